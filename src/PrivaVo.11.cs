@@ -239,7 +239,7 @@ namespace PosPrinterSO
                     }
                 }
 
-                string strNotSupported = "";
+                string strNotSupported = "", strPrinterFonts = GetFontInfoFromPrinter().ToUpper();
                 COUNT = dt.Rows.Count;
                 int colCount = dt.Columns.Count;
                 // Sized from the row count, so entries stay null when rows are not loaded.
@@ -265,7 +265,8 @@ namespace PosPrinterSO
                         objFontTypeFace.TotalCharWidth = Convert.ToInt32(dr["Total_Char_Width"].ToString());
                         objFontTypeFace.RightToLeft = dr["RightToLeft"].ToString();
 
-                        // Both branches store the font the same way, so every face is kept.
+                        // Both branches store the font the same way, so every face is kept; a face
+                        // that is not built in is looked up in the printer's file list, if it gave one.
                         if (objFontTypeFace.FontFace.ToUpper().ToString() == "D" || objFontTypeFace.FontFace.ToUpper().ToString() == "F" || objFontTypeFace.FontFace.ToUpper().ToString() == "A")
                         {
                             hsFont.Add(fontIndex, objFontTypeFace);
@@ -274,6 +275,8 @@ namespace PosPrinterSO
                         }
                         else
                         {
+                            if (strPrinterFonts.Length > 0 && strPrinterFonts.IndexOf(objFontTypeFace.FontFace.ToUpper()) < 0)
+                                strNotSupported += objFontTypeFace.FontFace + " ";
                             hsFont.Add(fontIndex, objFontTypeFace);
                             strFontList[i] = dr["Font_Face"].ToString().Trim();
                             i++;
@@ -361,7 +364,7 @@ namespace PosPrinterSO
                 string colFontTotCharWidth = "Total_Char_Width";
 
                 // The CPCL and ZPL tables share these eight columns; SetFontTypeface reads only
-                // ZPL.
+                // ZPL, which also has the character sets and the text direction.
                 DataSet dsFontXML = new DataSet("FontTypeFace");
 
                 DataTable dtCPCL = new DataTable("CPCL");
@@ -435,6 +438,8 @@ namespace PosPrinterSO
                 dtZPL.Columns.Add(dc16);
                 dtZPL.Columns.Add(dc17);
                 dtZPL.Columns.Add(dc18);
+                dtZPL.Columns.Add("CharacterSetNumber").DefaultValue = "437";
+                dtZPL.Columns.Add("RightToLeft").DefaultValue = "NO";
 
                 // Default ZPL fonts; in each row Total_Char_Width equals Font_Width plus
                 // Char_Gap_Width, e.g. 10 + 2 = 12.
@@ -762,7 +767,7 @@ namespace PosPrinterSO
                         curpos -= (hugeLineHeight * hugeVertScale);
                         yPOSIncreased = true;
                     }
-                    else if (txtRotation == "N")
+                    else if (txtRotation == "N" && !isContinuous)
                     {
                         currentY -= (hugeLineHeight * hugeVertScale);
                         yPOSIncreased = true;

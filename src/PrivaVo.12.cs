@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using Microsoft.PointOfService;
 using Microsoft.PointOfService.BaseServiceObjects;
+using PowerState = Microsoft.PointOfService.PowerState;
 
 namespace PosPrinterSO
 {
@@ -319,6 +320,7 @@ namespace PosPrinterSO
                                 initialize = false;
                                 FontInitialize(0);
                             }
+                            DoPropertiesLogAfterEnable();
                         }
                         else
                         {

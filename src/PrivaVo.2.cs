@@ -374,8 +374,8 @@ namespace PosPrinterSO
         {
             try
             {
-                // The default font is set up only when the font table contains key "0".
-                if (hsFont.ContainsKey("0") == true)
+                // The default font is set up only when the font table contains key 0.
+                if (hsFont.ContainsKey(0) == true)
                 {
                     FontInitialize(0);
                 }

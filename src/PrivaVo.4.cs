@@ -17,15 +17,14 @@ namespace PosPrinterSO
     {
         /// <summary>
         /// Measures a barcode with the given settings and stores its narrow width and real width
-        /// and height in fields for the caller, and sets topTextSpace per symbology. Height and
-        /// width are passed to the factory swapped.
+        /// and height in fields for the caller, and sets topTextSpace per symbology.
         /// </summary>
         private void BarcodeDetails(string barcodeData,BarCodeSymbology objBarCodeSymbology, int height, int width, BarCodeTextPosition textPosition)
         {
             try
             {
-                int height1 = width;
-                int width1 = height;
+                int height1 = height;
+                int width1 = width;
                 int horzAlign = 0;
                 string orientation = string.Empty;
                 int module = 1;
@@ -541,6 +540,7 @@ namespace PosPrinterSO
                 storedBitmap[bitmapNumber].Length = bitmapHeight;
                 storedBitmap[bitmapNumber].FileName = orgDesc;
                 storedBitmap[bitmapNumber].GraphicData = HexData;
+                hsBitmap[bitmapNumber] = storedBitmap[bitmapNumber];
                 SendBitmapToPrinter(filestr);
             }
             catch (Exception ex)

@@ -1509,7 +1509,7 @@ namespace PosPrinterSO
         }
 
         /// <summary>
-        /// The value returned by TransmitData is not checked. An unknown interfaceType sends
+        /// The value returned by SendDataToPrinter is not checked. An unknown interfaceType sends
         /// nothing and gives no error. An interface that has not been opened throws
         /// NullReferenceException.
         /// </summary>
@@ -1521,23 +1521,23 @@ namespace PosPrinterSO
             {
                 if (interfaceType == "USB")
                 {
-                    commResult = objUSBInterface.TransmitData(commData);
+                    commResult = objUSBInterface.SendDataToPrinter(commData);
                 }
                 if (interfaceType == "ETHERNET")
                 {
-                    commResult = objEthernetInterface.TransmitData(commData);
+                    commResult = objEthernetInterface.SendDataToPrinter(commData);
                 }
                 if (interfaceType == "SERIAL")
                 {
-                    commResult = objSerialInterface.TransmitData(commData);
+                    commResult = objSerialInterface.SendDataToPrinter(commData);
                 }
                 if (interfaceType == "PARALLEL")
                 {
-                    commResult = objParallelInterface.TransmitData(commData);
+                    commResult = objParallelInterface.SendDataToPrinter(commData);
                 }
                 if (interfaceType == "BLUETOOTH")
                 {
-                    commResult = objBTInterface.TransmitData(commData);
+                    commResult = objBTInterface.SendDataToPrinter(commData);
                 }
 
             }

@@ -211,6 +211,7 @@ namespace PosPrinterSO
                                 sbLogic.Append("^FO0,0^AFN,26,13^FD ^FS").Append("^MMC^XZ");
                             }
                             PrintData(sbLogic.ToString());
+                            ResetNonContinuousMode();
                         }
                         else
                         {

@@ -577,6 +577,7 @@ namespace PosPrinterSO
                 throw e;
             }
 
+            MyHealthText = retString;
             return retString;
         }
         #endregion

@@ -1,0 +1,551 @@
+// Stands in for the POS for .NET framework: the printer base class that a service object derives
+// from. It does the host's part: it keeps the configuration, the device state and the properties,
+// checks the state on each public call, collects the operations of TransactionPrint, RotatePrint
+// and PageModePrint between their begin and end, and hands the work on to the *Impl methods.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+
+namespace Microsoft.PointOfService.BaseServiceObjects
+{
+    public class PosPrinterBase : IDisposable
+    {
+        private readonly Dictionary<string, string> configuration = new Dictionary<string, string>();
+        private readonly Queue<StatusUpdateEventArgs> heldEvents = new Queue<StatusUpdateEventArgs>();
+        private ControlState state = ControlState.Closed;
+        private bool claimed;
+        private bool enabled;
+        private PrintRotation recRotationMode;
+        private PrintOperationCollection transaction;
+        private PageModePrintCollection pageMode;
+        private RotatePrintCollection rotate;
+
+        // Raised by QueueEvent.
+        public event EventHandler<StatusUpdateEventArgs> StatusUpdateEvent;
+
+        protected PosPrinterProperties Properties { get; } = new PosPrinterProperties();
+
+        #region Host
+
+        // The host hands in the device's configuration entries before Open.
+        public void Configure(IDictionary<string, string> entries)
+        {
+            configuration.Clear();
+            foreach (KeyValuePair<string, string> entry in entries)
+            {
+                configuration[entry.Key] = entry.Value;
+            }
+        }
+
+        // The configuration entry of that name, or null when there is none.
+        protected string GetConfigurationProperty(string name)
+        {
+            string value;
+            return configuration.TryGetValue(name, out value) ? value : null;
+        }
+
+        // The device path the host found for the device (used for USB printers).
+        public string DevicePath { get; set; }
+
+        // Delivers a status update to the application's handlers on the calling thread. While
+        // FreezeEvents is true the event is held and delivered when FreezeEvents is set false.
+        protected void QueueEvent(StatusUpdateEventArgs e)
+        {
+            lock (heldEvents)
+            {
+                if (Properties.FreezeEvents)
+                {
+                    heldEvents.Enqueue(e);
+                    return;
+                }
+            }
+            StatusUpdateEvent?.Invoke(this, e);
+        }
+
+        #endregion
+
+        #region State
+
+        public virtual ControlState State => state;
+
+        public virtual bool Claimed => claimed;
+
+        public virtual bool DeviceEnabled
+        {
+            get => enabled;
+            set
+            {
+                if (value)
+                {
+                    VerifyState(true, false);
+                }
+                enabled = value;
+            }
+        }
+
+        public virtual void Open()
+        {
+            state = ControlState.Idle;
+        }
+
+        public virtual void Claim(int timeout)
+        {
+            VerifyState(false, false);
+            claimed = true;
+        }
+
+        public virtual void Release()
+        {
+            VerifyState(true, false);
+            enabled = false;
+            claimed = false;
+        }
+
+        public virtual void Close()
+        {
+            VerifyState(false, false);
+            ClearOutput();
+            enabled = false;
+            claimed = false;
+            state = ControlState.Closed;
+        }
+
+        protected void VerifyState(bool mustBeClaimed, bool mustBeEnabled)
+        {
+            if (state == ControlState.Closed)
+            {
+                throw new PosControlException("Device not open", ErrorCode.Closed);
+            }
+            if (mustBeClaimed && !claimed)
+            {
+                throw new PosControlException("Device not claimed", ErrorCode.NotClaimed);
+            }
+            if (mustBeEnabled && !enabled)
+            {
+                throw new PosControlException("Device not enabled", ErrorCode.Disabled);
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            transaction = null;
+            pageMode = null;
+            rotate = null;
+            enabled = false;
+            claimed = false;
+            state = ControlState.Closed;
+        }
+
+        #endregion
+
+        #region Properties
+
+        public virtual bool FreezeEvents
+        {
+            get => Properties.FreezeEvents;
+            set
+            {
+                Properties.FreezeEvents = value;
+                while (!value)
+                {
+                    StatusUpdateEventArgs e;
+                    lock (heldEvents)
+                    {
+                        if (heldEvents.Count == 0)
+                        {
+                            break;
+                        }
+                        e = heldEvents.Dequeue();
+                    }
+                    StatusUpdateEvent?.Invoke(this, e);
+                }
+            }
+        }
+
+        public virtual bool AsyncMode { get => Properties.AsyncMode; set => Properties.AsyncMode = value; }
+        public virtual PrinterCartridgeNotify CartridgeNotify { get => Properties.CartridgeNotify; set => Properties.CartridgeNotify = value; }
+        public virtual bool FlagWhenIdle { get => Properties.FlagWhenIdle; set => Properties.FlagWhenIdle = value; }
+        public virtual int CharacterSet { get => Properties.CharacterSet; set => Properties.CharacterSet = value; }
+        public virtual bool MapCharacterSet { get => Properties.MapCharacterSet; set => Properties.MapCharacterSet = value; }
+        public virtual MapMode MapMode { get => Properties.MapMode; set => Properties.MapMode = value; }
+        public virtual int PageModeHorizontalPosition { get => Properties.PageModeHorizontalPosition; set => Properties.PageModeHorizontalPosition = value; }
+        public virtual int PageModeVerticalPosition { get => Properties.PageModeVerticalPosition; set => Properties.PageModeVerticalPosition = value; }
+        public virtual Rectangle PageModePrintArea { get => Properties.PageModePrintArea; set => Properties.PageModePrintArea = value; }
+        public virtual PageModePrintDirection PageModePrintDirection { get => Properties.PageModePrintDirection; set => Properties.PageModePrintDirection = value; }
+        public virtual PrinterStation PageModeStation { get => Properties.PageModeStation; set => Properties.PageModeStation = value; }
+        public virtual PrinterColors RecCurrentCartridge { get => Properties.RecCurrentCartridge; set => Properties.RecCurrentCartridge = value; }
+        public virtual bool RecLetterQuality { get => Properties.RecLetterQuality; set => Properties.RecLetterQuality = value; }
+        public virtual int RecLineChars { get => Properties.RecLineChars; set => Properties.RecLineChars = value; }
+        public virtual int RecLineHeight { get => Properties.RecLineHeight; set => Properties.RecLineHeight = value; }
+        public virtual int RecLineSpacing { get => Properties.RecLineSpacing; set => Properties.RecLineSpacing = value; }
+        public virtual Rotation RotateSpecial { get => Properties.RotateSpecial; set => Properties.RotateSpecial = value; }
+        public virtual PowerNotification PowerNotify { get => Properties.PowerNotify; set => Properties.PowerNotify = value; }
+        public virtual CharacterSetCapability CapCharacterSet => Properties.CapCharacterSet;
+        public virtual bool CapCompareFirmwareVersion => Properties.CapCompareFirmwareVersion;
+        public virtual bool CapConcurrentJrnRec => Properties.CapConcurrentJrnRec;
+        public virtual bool CapConcurrentJrnSlp => Properties.CapConcurrentJrnSlp;
+        public virtual bool CapConcurrentPageMode => Properties.CapConcurrentPageMode;
+        public virtual bool CapConcurrentRecSlp => Properties.CapConcurrentRecSlp;
+        public virtual bool CapCoverSensor => Properties.CapCoverSensor;
+        public virtual bool CapJrn2Color => Properties.CapJrn2Color;
+        public virtual bool CapJrnBold => Properties.CapJrnBold;
+        public virtual bool CapJrnCartridgeSensor => Properties.CapJrnCartridgeSensor;
+        public virtual bool CapJrnColor => Properties.CapJrnColor;
+        public virtual bool CapJrnDHigh => Properties.CapJrnDHigh;
+        public virtual bool CapJrnDWide => Properties.CapJrnDWide;
+        public virtual bool CapJrnDWideDHigh => Properties.CapJrnDWideDHigh;
+        public virtual bool CapJrnEmptySensor => Properties.CapJrnEmptySensor;
+        public virtual bool CapJrnItalic => Properties.CapJrnItalic;
+        public virtual bool CapJrnNearEndSensor => Properties.CapJrnNearEndSensor;
+        public virtual bool CapJrnPresent => Properties.CapJrnPresent;
+        public virtual bool CapJrnUnderline => Properties.CapJrnUnderline;
+        public virtual bool CapMapCharacterSet => Properties.CapMapCharacterSet;
+        public virtual PowerReporting CapPowerReporting => Properties.CapPowerReporting;
+        public virtual bool CapRec2Color => Properties.CapRec2Color;
+        public virtual bool CapRecBarCode => Properties.CapRecBarCode;
+        public virtual bool CapRecBitmap => Properties.CapRecBitmap;
+        public virtual bool CapRecBold => Properties.CapRecBold;
+        public virtual bool CapRecCartridgeSensor => Properties.CapRecCartridgeSensor;
+        public virtual bool CapRecColor => Properties.CapRecColor;
+        public virtual bool CapRecDHigh => Properties.CapRecDHigh;
+        public virtual bool CapRecDWide => Properties.CapRecDWide;
+        public virtual bool CapRecDWideDHigh => Properties.CapRecDWideDHigh;
+        public virtual bool CapRecEmptySensor => Properties.CapRecEmptySensor;
+        public virtual bool CapRecItalic => Properties.CapRecItalic;
+        public virtual bool CapRecLeft90 => Properties.CapRecLeft90;
+        public virtual bool CapRecMarkFeed => Properties.CapRecMarkFeed;
+        public virtual bool CapRecNearEndSensor => Properties.CapRecNearEndSensor;
+        public virtual bool CapRecPageMode => Properties.CapRecPageMode;
+        public virtual bool CapRecPaperCut => Properties.CapRecPaperCut;
+        public virtual bool CapRecPresent => Properties.CapRecPresent;
+        public virtual bool CapRecRight90 => Properties.CapRecRight90;
+        public virtual bool CapRecRotate180 => Properties.CapRecRotate180;
+        public virtual bool CapRecRuledLine => Properties.CapRecRuledLine;
+        public virtual bool CapRecStamp => Properties.CapRecStamp;
+        public virtual bool CapRecUnderline => Properties.CapRecUnderline;
+        public virtual bool CapSlp2Color => Properties.CapSlp2Color;
+        public virtual bool CapSlpBarCode => Properties.CapSlpBarCode;
+        public virtual bool CapSlpBitmap => Properties.CapSlpBitmap;
+        public virtual bool CapSlpBold => Properties.CapSlpBold;
+        public virtual bool CapSlpBothSidesPrint => Properties.CapSlpBothSidesPrint;
+        public virtual bool CapSlpCartridgeSensor => Properties.CapSlpCartridgeSensor;
+        public virtual bool CapSlpColor => Properties.CapSlpColor;
+        public virtual bool CapSlpDHigh => Properties.CapSlpDHigh;
+        public virtual bool CapSlpDWide => Properties.CapSlpDWide;
+        public virtual bool CapSlpDWideDHigh => Properties.CapSlpDWideDHigh;
+        public virtual bool CapSlpEmptySensor => Properties.CapSlpEmptySensor;
+        public virtual bool CapSlpFullSlip => Properties.CapSlpFullSlip;
+        public virtual bool CapSlpItalic => Properties.CapSlpItalic;
+        public virtual bool CapSlpLeft90 => Properties.CapSlpLeft90;
+        public virtual bool CapSlpNearEndSensor => Properties.CapSlpNearEndSensor;
+        public virtual bool CapSlpPageMode => Properties.CapSlpPageMode;
+        public virtual bool CapSlpPresent => Properties.CapSlpPresent;
+        public virtual bool CapSlpRight90 => Properties.CapSlpRight90;
+        public virtual bool CapSlpRotate180 => Properties.CapSlpRotate180;
+        public virtual bool CapSlpRuledLine => Properties.CapSlpRuledLine;
+        public virtual bool CapSlpUnderline => Properties.CapSlpUnderline;
+        public virtual bool CapStatisticsReporting => Properties.CapStatisticsReporting;
+        public virtual bool CapTransaction => Properties.CapTransaction;
+        public virtual bool CapUpdateFirmware => Properties.CapUpdateFirmware;
+        public virtual bool CapUpdateStatistics => Properties.CapUpdateStatistics;
+        public virtual int[] CharacterSetList => Properties.CharacterSetList;
+        public virtual string CheckHealthText => Properties.CheckHealthText;
+        public virtual int Compatibility => Properties.Compatibility;
+        public virtual bool CoverOpen => Properties.CoverOpen;
+        public virtual string DeviceDescription => Properties.DeviceDescription;
+        public virtual string DeviceName => Properties.DeviceName;
+        public virtual int ErrorLevel => Properties.ErrorLevel;
+        public virtual PrinterStation ErrorStation => Properties.ErrorStation;
+        public virtual string ErrorString => Properties.ErrorString;
+        public virtual string[] FontTypefaceList => Properties.FontTypefaceList;
+        public virtual PrinterCartridgeStates JrnCartridgeState => Properties.JrnCartridgeState;
+        public virtual PrinterColors JrnCurrentCartridge => Properties.JrnCurrentCartridge;
+        public virtual bool JrnEmpty => Properties.JrnEmpty;
+        public virtual bool JrnLetterQuality => Properties.JrnLetterQuality;
+        public virtual int JrnLineChars => Properties.JrnLineChars;
+        public virtual int[] JrnLineCharsList => Properties.JrnLineCharsList;
+        public virtual int JrnLineHeight => Properties.JrnLineHeight;
+        public virtual int JrnLineSpacing => Properties.JrnLineSpacing;
+        public virtual int JrnLineWidth => Properties.JrnLineWidth;
+        public virtual bool JrnNearEnd => Properties.JrnNearEnd;
+        public virtual int OutputId => Properties.OutputId;
+        public virtual Point PageModeArea => Properties.PageModeArea;
+        public virtual int PageModeDescriptor => Properties.PageModeDescriptor;
+        public virtual PowerState PowerState => Properties.PowerState;
+        public virtual Rotation[] RecBarCodeRotationList => Properties.RecBarCodeRotationList;
+        public virtual Rotation[] RecBitmapRotationList => Properties.RecBitmapRotationList;
+        public virtual PrinterCartridgeStates RecCartridgeState => Properties.RecCartridgeState;
+        public virtual bool RecEmpty => Properties.RecEmpty;
+        public virtual int[] RecLineCharsList => Properties.RecLineCharsList;
+        public virtual int RecLineWidth => Properties.RecLineWidth;
+        public virtual int RecLinesToPaperCut => Properties.RecLinesToPaperCut;
+        public virtual bool RecNearEnd => Properties.RecNearEnd;
+        public virtual int RecSidewaysMaxChars => Properties.RecSidewaysMaxChars;
+        public virtual int RecSidewaysMaxLines => Properties.RecSidewaysMaxLines;
+        public virtual string ServiceObjectDescription => Properties.ServiceObjectDescription;
+        public virtual Version ServiceObjectVersion => Properties.ServiceObjectVersion;
+
+        #endregion
+
+        #region Printer calls
+
+        // Each call checks the state. Between the begin and end of TransactionPrint, RotatePrint
+        // (Left90/Right90) and PageModePrint the call is collected with the current settings and
+        // returns null; otherwise it runs at once and returns what the *Impl method returns.
+
+        public virtual PrintResults PrintNormal(PrinterStation station, string data)
+        {
+            VerifyState(true, true);
+            if (Collect(new PrintNormalOperation(station, Snapshot(), data)))
+            {
+                return null;
+            }
+            return PrintNormalImpl(station, data);
+        }
+
+        public virtual PrintResults PrintImmediate(PrinterStation station, string data)
+        {
+            VerifyState(true, true);
+            return PrintImmediateImpl(station, data);
+        }
+
+        public virtual PrintResults PrintBarCode(PrinterStation station, string data, BarCodeSymbology symbology, int height, int width, int alignment, BarCodeTextPosition textPosition)
+        {
+            VerifyState(true, true);
+            if (Collect(new PrintBarCodeOperation(station, Snapshot(), data, symbology, height, width, alignment, textPosition)))
+            {
+                return null;
+            }
+            return PrintBarCodeImpl(station, data, symbology, height, width, alignment, textPosition);
+        }
+
+        public virtual PrintResults PrintBitmap(PrinterStation station, string fileName, int width, int alignment)
+        {
+            VerifyState(true, true);
+            if (Collect(new PrintBitmapOperation(station, Snapshot(), fileName, width, alignment)))
+            {
+                return null;
+            }
+            return PrintBitmapImpl(station, fileName, width, alignment);
+        }
+
+        public virtual void SetBitmap(int bitmapNumber, PrinterStation station, string fileName, int width, int alignment)
+        {
+            VerifyState(true, true);
+            SetBitmapImpl(bitmapNumber, station, fileName, width, alignment);
+        }
+
+        public virtual PrintResults CutPaper(int percentage)
+        {
+            VerifyState(true, true);
+            if (Collect(new CutPaperOperation(PrinterStation.Receipt, Snapshot(), percentage)))
+            {
+                return null;
+            }
+            return CutPaperImpl(percentage);
+        }
+
+        public virtual PrintResults MarkFeed(PrinterMarkFeeds type)
+        {
+            VerifyState(true, true);
+            if (Collect(new MarkFeedOperation(PrinterStation.Receipt, Snapshot(), type)))
+            {
+                return null;
+            }
+            return MarkFeedImpl(type);
+        }
+
+        public virtual void ValidateData(PrinterStation station, string data)
+        {
+            VerifyState(false, false);
+            ValidateDataImpl(station, data);
+        }
+
+        // Transaction begins collecting; Normal ends it and prints the collection.
+        public virtual PrintResults TransactionPrint(PrinterStation station, PrinterTransactionControl control)
+        {
+            VerifyState(true, true);
+            if (control == PrinterTransactionControl.Transaction)
+            {
+                transaction = new PrintOperationCollection(station);
+                return null;
+            }
+            if (transaction == null)
+            {
+                throw new PosControlException("No transaction to end", ErrorCode.Illegal);
+            }
+            PrintOperationCollection collection = transaction;
+            transaction = null;
+            return TransactionPrintImpl(collection);
+        }
+
+        // Left90 and Right90 begin collecting; Normal ends it and prints the collection (inside a
+        // transaction it becomes one operation of the transaction). Rotate180 and Normal also set
+        // the rotation mode that later operations carry in their State.
+        public virtual PrintResults RotatePrint(PrinterStation station, PrintRotation rotation)
+        {
+            VerifyState(true, true);
+            if (rotation == PrintRotation.Left90 || rotation == PrintRotation.Right90)
+            {
+                rotate = new RotatePrintCollection(station, rotation);
+                return null;
+            }
+            recRotationMode = rotation;
+            if (rotation != PrintRotation.Normal || rotate == null)
+            {
+                return null;
+            }
+            RotatePrintCollection collection = rotate;
+            rotate = null;
+            if (transaction != null)
+            {
+                transaction.Add(new RotatePrintOperation(Snapshot(), collection));
+                return null;
+            }
+            return RotatePrintImpl(collection);
+        }
+
+        // PageMode begins collecting for PageModeStation; PrintSave ends it and prints the
+        // collection (inside a transaction it becomes one operation of the transaction); Cancel
+        // drops it.
+        public virtual PrintResults PageModePrint(PageModePrintControl control)
+        {
+            VerifyState(true, true);
+            if (control == PageModePrintControl.PageMode)
+            {
+                pageMode = new PageModePrintCollection(PageModeStation);
+                return null;
+            }
+            if (pageMode == null)
+            {
+                throw new PosControlException("Not in page mode", ErrorCode.Illegal);
+            }
+            PageModePrintCollection collection = pageMode;
+            pageMode = null;
+            if (control == PageModePrintControl.Cancel)
+            {
+                return null;
+            }
+            if (transaction != null)
+            {
+                transaction.Add(new PageModePrintOperation(Snapshot(), collection));
+                return null;
+            }
+            return PageModePrintImpl(collection);
+        }
+
+        // Drops whatever has been collected and not printed.
+        public virtual void ClearOutput()
+        {
+            transaction = null;
+            pageMode = null;
+            rotate = null;
+        }
+
+        public virtual string CheckHealth(HealthCheckLevel level)
+        {
+            throw NotSupported("CheckHealth");
+        }
+
+        public virtual DirectIOData DirectIO(int command, int data, object obj)
+        {
+            throw NotSupported("DirectIO");
+        }
+
+        #endregion
+
+        #region Service object's part
+
+        protected virtual PrintResults PrintNormalImpl(PrinterStation station, string data)
+        {
+            throw NotSupported("PrintNormal");
+        }
+
+        protected virtual PrintResults PrintImmediateImpl(PrinterStation station, string data)
+        {
+            throw NotSupported("PrintImmediate");
+        }
+
+        protected virtual PrintResults PrintBarCodeImpl(PrinterStation station, string data, BarCodeSymbology symbology, int height, int width, int alignment, BarCodeTextPosition textPosition)
+        {
+            throw NotSupported("PrintBarCode");
+        }
+
+        protected virtual PrintResults PrintBitmapImpl(PrinterStation station, string fileName, int width, int alignment)
+        {
+            throw NotSupported("PrintBitmap");
+        }
+
+        protected virtual void SetBitmapImpl(int bitmapNumber, PrinterStation station, string fileName, int width, int alignment)
+        {
+            throw NotSupported("SetBitmap");
+        }
+
+        protected virtual PrintResults CutPaperImpl(int percentage)
+        {
+            throw NotSupported("CutPaper");
+        }
+
+        protected virtual PrintResults MarkFeedImpl(PrinterMarkFeeds type)
+        {
+            throw NotSupported("MarkFeed");
+        }
+
+        protected virtual void ValidateDataImpl(PrinterStation station, string data)
+        {
+            throw NotSupported("ValidateData");
+        }
+
+        protected virtual PrintResults TransactionPrintImpl(PrintOperationCollection collection)
+        {
+            throw NotSupported("TransactionPrint");
+        }
+
+        protected virtual PrintResults RotatePrintImpl(RotatePrintCollection collection)
+        {
+            throw NotSupported("RotatePrint");
+        }
+
+        protected virtual PrintResults PageModePrintImpl(PageModePrintCollection collection)
+        {
+            throw NotSupported("PageModePrint");
+        }
+
+        #endregion
+
+        private static PosControlException NotSupported(string call)
+        {
+            return new PosControlException(call + " is not supported by this service object", ErrorCode.Illegal);
+        }
+
+        // The collection that is open, innermost first.
+        private bool Collect(PrintOperation operation)
+        {
+            PrintOperationCollection open = rotate ?? pageMode ?? transaction;
+            if (open == null)
+            {
+                return false;
+            }
+            open.Add(operation);
+            return true;
+        }
+
+        private PrinterState Snapshot()
+        {
+            return new PrinterState
+            {
+                PageModePrintDirection = PageModePrintDirection,
+                PageModePrintArea = PageModePrintArea,
+                PageModeHorizontalPosition = PageModeHorizontalPosition,
+                PageModeVerticalPosition = PageModeVerticalPosition,
+                RecRotationMode = recRotationMode
+            };
+        }
+    }
+}
