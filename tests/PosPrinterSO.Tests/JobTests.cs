@@ -391,7 +391,7 @@ namespace PosPrinterSO.Tests
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
                 PrivaVo so = Enable(printer);
-                Assert.Equal(Path.Combine(LogFolder, "").TrimEnd('/') + "\\ZPLSOAudit.log", so.LogFile);
+                Assert.Equal(LogFolder + "\\ZPLSOAudit.log", so.LogFile);
                 so.PrintNormal(Receipt, "logged line");
                 Assert.Contains("logged line", File.ReadAllText(so.LogFile));
                 so.LogSwitch = "OFF";

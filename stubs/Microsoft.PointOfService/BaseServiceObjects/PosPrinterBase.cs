@@ -5,6 +5,8 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
+using Microsoft.Win32;
 
 namespace Microsoft.PointOfService.BaseServiceObjects
 {
@@ -24,6 +26,19 @@ namespace Microsoft.PointOfService.BaseServiceObjects
         public event EventHandler<StatusUpdateEventArgs> StatusUpdateEvent;
 
         protected PosPrinterProperties Properties { get; } = new PosPrinterProperties();
+
+        // The framework's install leaves its Logging key, with the log folder, for the service objects.
+        static PosPrinterBase()
+        {
+            string path = (Environment.Is64BitOperatingSystem ? @"SOFTWARE\Wow6432Node" : "SOFTWARE") + @"\POSfor.Net\Logging";
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(path))
+            {
+                if (key.GetValue("Location") == null)
+                {
+                    key.SetValue("Location", Path.Combine(Path.GetTempPath(), "POSfor.Net", "Logs"));
+                }
+            }
+        }
 
         #region Host
 
