@@ -185,12 +185,14 @@ namespace PosPrinterSO
                             PrintData(formattedPrinterData.ToString());
                     }
                     // After a cut the next label starts clean. The buffer, Y positions and X
-                    // cursor are reset, and the label length check is set back to labelLength.
+                    // cursor are reset, and the label length check is set back to labelLength;
+                    // the setup format is closed, so the next label opens its own.
                     formattedPrinterData = new StringBuilder();
                     labelLengthChk = labelLength;
                     currentY = 0;
                     yPosPM = 0;
                     curpos = 0;
+                    initialize = true;
                 }
                 else if ((hasCut == "Y") && (pgWidth == 0))
                 {

@@ -89,23 +89,19 @@ namespace PosPrinterSO.Tests
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
                 PrivaVo so = Enable(printer);
-                Assert.Equal("", After(printer, () =>
-                {
-                    so.PrintNormal(Receipt, "one\n");
-                    so.PrintNormal(Receipt, "ESC|cAtwo\n");
-                }));
-                Assert.Equal("^XA^LL276^FO0,0^ADN,18,10^FDone^FS^FO185,24^ADN,18,10^FDtwo^FS^XZ",
+                // A cut sequence sends the label with a cut, the first into the format the setup
+                // left open; the text after it begins the next label.
+                Assert.Equal("^FO0,0^ADN,18,10^FDzero^FS^MMC^XZ^XA^XZ^XA^LL48^FO0,0^ADN,18,10^FDone^FS^MMC^XZ^XA^XZ",
+                    After(printer, () => so.PrintNormal(Receipt, "zero\nESC|100Pone\nESC|Ptwo\n")));
+                Assert.Equal("", After(printer, () => so.PrintNormal(Receipt, "ESC|cAthree\n")));
+                Assert.Equal("^XA^LL276^FO0,0^ADN,18,10^FDtwo^FS^FO173,24^ADN,18,10^FDthree^FS^XZ",
                     After(printer, () => so.MarkFeed(PrinterMarkFeeds.ToCutter)));
 
-                // A cut sequence sends the label with a cut; the text after it begins the next.
-                Assert.Equal("^XA^LL48^FO0,0^ADN,18,10^FDthree^FS^MMC^XZ^XA^XZ",
-                    After(printer, () => so.PrintNormal(Receipt, "three\nESC|100Pfour\n")));
-
                 // The twelfth line does not fit above the gap (276 - 24 = 252): the label goes.
-                string full = After(printer, () => so.PrintNormal(Receipt, "1\n2\n3\n4\n5\n6\n7\n8\n9\n10\n11\n"));
-                Assert.StartsWith("^XA^LL276^FO0,0^ADN,18,10^FDfour^FS^FO0,24^ADN,18,10^FD1^FS", full);
-                Assert.EndsWith("^FO0,240^ADN,18,10^FD10^FS^XZ", full);
-                Assert.Equal("^XA^LL276^FO0,0^ADN,18,10^FD11^FS^XZ", After(printer, () => so.Close()));
+                string full = After(printer, () => so.PrintNormal(Receipt, "1\n2\n3\n4\n5\n6\n7\n8\n9\n10\n11\n12\n"));
+                Assert.StartsWith("^XA^LL276^FO0,0^ADN,18,10^FD1^FS^FO0,24^ADN,18,10^FD2^FS", full);
+                Assert.EndsWith("^FO0,240^ADN,18,10^FD11^FS^XZ", full);
+                Assert.Equal("^XA^LL276^FO0,0^ADN,18,10^FD12^FS^XZ", After(printer, () => so.Close()));
             }
         }
 
