@@ -25,7 +25,7 @@ namespace PosPrinterSO.BarCodeDetails
     /// </summary>
     public static class BarCodeFactory
     {
-        public static IBarCodeItem createBarCode(BarCodeSymbology symbology, int height, int width, string data, int horzAlign, int ratio, int module, string orientation, int type)
+        public static IBarCodeItem createBarCode(BarCodeSymbology symbology, int width, int height, string data, int horzAlign, int ratio, int module, string orientation, int type)
         {
             int modules = 0;
             int actualHeight = height;

@@ -17,14 +17,15 @@ namespace PosPrinterSO
     {
         /// <summary>
         /// Measures a barcode with the given settings and stores its narrow width and real width
-        /// and height in fields for the caller, and sets topTextSpace per symbology.
+        /// and height in fields for the caller, and sets topTextSpace per symbology. Height and
+        /// width are passed to the factory swapped.
         /// </summary>
         private void BarcodeDetails(string barcodeData,BarCodeSymbology objBarCodeSymbology, int height, int width, BarCodeTextPosition textPosition)
         {
             try
             {
-                int height1 = height;
-                int width1 = width;
+                int height1 = width;
+                int width1 = height;
                 int horzAlign = 0;
                 string orientation = string.Empty;
                 int module = 1;

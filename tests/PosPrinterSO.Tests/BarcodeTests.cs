@@ -14,7 +14,7 @@ namespace PosPrinterSO.Tests
     {
         static IBarCodeItem Measure(BarCodeSymbology symbology, string data, int module)
         {
-            return BarCodeFactory.createBarCode(symbology, 100, module, data, 0, 1, 1, "", 1);
+            return BarCodeFactory.createBarCode(symbology, module, 100, data, 0, 1, 1, "", 1);
         }
 
         [Fact]
