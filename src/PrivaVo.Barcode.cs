@@ -122,55 +122,12 @@ namespace PosPrinterSO
         /// </summary>
         private string getActualWidthHeightViaHBCmd(string data, int height, BarCodeSymbology symbology)
         {
-            string strQuery, strResponse;
-            strResponse = string.Empty;
-            objMutex.WaitOne();
-            try
+            string strQuery = "^XA^HB^FO0,0" + ComposeBarcode(symbology, height, BarCodeTextPosition.None) + "^FD";
+            if (symbology == BarCodeSymbology.QRCode)
             {
-                strQuery = "^XA^HB^FO0,0" + ComposeBarcode(symbology, height, BarCodeTextPosition.None) + "^FD";
-                if (symbology == BarCodeSymbology.QRCode)
-                {
-                    strQuery += "QA,";
-                }
-                strQuery += data + "^FS^XZ";
-
-                switch (interfaceType)
-                {
-                    case "USB":
-                        objUSBInterface.SendDataToPrinter(strQuery);
-                        objUSBInterface.RecvDataFromPrinter(ref strResponse);
-                        break;
-
-                    case "ETHERNET":
-                        objEthernetInterface.SendDataToPrinter(strQuery);
-                        objEthernetInterface.RecvDataFromPrinter(ref strResponse);
-                        break;
-
-                    case "SERIAL":
-                        objSerialInterface.SendDataToPrinter(strQuery);
-                        objSerialInterface.RecvDataFromPrinter(ref strResponse);
-                        break;
-
-                    case "BLUETOOTH":
-                        objBTInterface.SendDataToPrinter(strQuery);
-                        objBTInterface.RecvDataFromPrinter(ref strResponse);
-                        break;
-
-                    case "PARALLEL":
-                        objParallelInterface.SendDataToPrinter(strQuery);
-                        objParallelInterface.RecvDataFromPrinter(ref strResponse);
-                        break;
-                }
+                strQuery += "QA,";
             }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
-            finally
-            {
-                objMutex.ReleaseMutex();
-            }
-            return strResponse;
+            return QueryPrinter(strQuery + data + "^FS^XZ");
         }
 
         #endregion

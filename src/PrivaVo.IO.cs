@@ -80,41 +80,50 @@ namespace PosPrinterSO
 
         /// <summary>
         /// Asks the printer for its status: ~HS, or ~HQES in kiosk mode. Returns the reply as
-        /// received, or an empty string when nothing came back. The status poll's callers hold
-        /// objMutex already; the others take it here, so a poll cannot take their reply.
+        /// received, or an empty string when nothing came back.
         /// </summary>
         private string QueryPrinterStatus()
         {
             string strCommand = "~HS";
-            string strStatus = string.Empty;
+            if (operationMode.ToUpper() == "KIOSK")
+            {
+                strCommand = "~HQES";
+            }
+            return QueryPrinter(strCommand);
+        }
+
+        /// <summary>
+        /// Sends a query through the configured interface and returns the reply as received, or an
+        /// empty string when nothing came back. The status poll's callers hold objMutex already; the
+        /// others take it here, so a poll cannot take their reply.
+        /// </summary>
+        private string QueryPrinter(string strQuery)
+        {
+            string strResponse = string.Empty;
             objMutex.WaitOne();
             try
             {
-                if (operationMode.ToUpper() == "KIOSK")
-                {
-                    strCommand = "~HQES";
-                }
                 switch (interfaceType)
                 {
                     case "USB":
-                        objUSBInterface.SendDataToPrinter(strCommand);
-                        objUSBInterface.RecvDataFromPrinter(ref strStatus);
+                        objUSBInterface.SendDataToPrinter(strQuery);
+                        objUSBInterface.RecvDataFromPrinter(ref strResponse);
                         break;
                     case "ETHERNET":
-                        objEthernetInterface.SendDataToPrinter(strCommand);
-                        objEthernetInterface.RecvDataFromPrinter(ref strStatus);
+                        objEthernetInterface.SendDataToPrinter(strQuery);
+                        objEthernetInterface.RecvDataFromPrinter(ref strResponse);
                         break;
                     case "SERIAL":
-                        objSerialInterface.SendDataToPrinter(strCommand);
-                        objSerialInterface.RecvDataFromPrinter(ref strStatus);
+                        objSerialInterface.SendDataToPrinter(strQuery);
+                        objSerialInterface.RecvDataFromPrinter(ref strResponse);
                         break;
                     case "BLUETOOTH":
-                        objBTInterface.SendDataToPrinter(strCommand);
-                        objBTInterface.RecvDataFromPrinter(ref strStatus);
+                        objBTInterface.SendDataToPrinter(strQuery);
+                        objBTInterface.RecvDataFromPrinter(ref strResponse);
                         break;
                     case "PARALLEL":
-                        objParallelInterface.SendDataToPrinter(strCommand);
-                        objParallelInterface.RecvDataFromPrinter(ref strStatus);
+                        objParallelInterface.SendDataToPrinter(strQuery);
+                        objParallelInterface.RecvDataFromPrinter(ref strResponse);
                         break;
                 }
             }
@@ -126,7 +135,7 @@ namespace PosPrinterSO
             {
                 objMutex.ReleaseMutex();
             }
-            return strStatus;
+            return strResponse;
         }
 
         // Sends a ~DG graphic download as it is.
