@@ -20,8 +20,11 @@ static class Program
             return 2;
         }
         var so = new PrivaVo();
-        so.Configure(XDocument.Load(args[0]).Descendants("Property")
-            .ToDictionary(p => (string)p.Attribute("Name"), p => (string)p.Attribute("Value")));
+        var entries = XDocument.Load(args[0]).Descendants("Property")
+            .ToDictionary(p => (string)p.Attribute("Name"), p => (string)p.Attribute("Value"));
+        so.Configure(entries);
+        // The framework finds a USB printer's device path itself; this host takes the DevicePath entry.
+        so.DevicePath = entries.TryGetValue("DevicePath", out var devicePath) ? devicePath : null;
         so.StatusUpdateEvent += (s, e) => Console.WriteLine("StatusUpdateEvent " + e.Status);
         so.DirectIOEvent += (s, e) => Console.WriteLine("DirectIOEvent " + e.EventNumber + " " + e.Data + " " + e.Object);
         foreach (var line in new[] { "Open", "Claim 1000", "DeviceEnabled true" })

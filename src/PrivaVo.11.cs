@@ -239,7 +239,7 @@ namespace PosPrinterSO
                     }
                 }
 
-                string strNotSupported = "", strPrinterFonts = GetFontInfoFromPrinter().ToUpper();
+                string strNotSupported = "", strPrinterFonts = GetFontInfoFromPrinter().Trim((char)0).ToUpper();
                 COUNT = dt.Rows.Count;
                 int colCount = dt.Columns.Count;
                 // Sized from the row count, so entries stay null when rows are not loaded.

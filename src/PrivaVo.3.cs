@@ -346,7 +346,7 @@ namespace PosPrinterSO
 					PrintData(InitializeMarginNonContinuous());
 
 				if (additionalStatusCheck)
-					results = PrinterStatusCheck(station);
+					results = PrinterStatusCheck(station) ?? results;
 
 				results.PrinterStation = station;
 				return results;

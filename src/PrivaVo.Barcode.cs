@@ -122,6 +122,14 @@ namespace PosPrinterSO
         /// </summary>
         private string getActualWidthHeightViaHBCmd(string data, int height, BarCodeSymbology symbology)
         {
+            // The query is a format of its own, so an open immediate label is closed first, as
+            // CheckHealth External does.
+            if (printImmediate)
+            {
+                MoveNextLabel();
+                printImmediate = false;
+                printImmediateXA = true;
+            }
             string strQuery = "^XA^HB^FO0,0" + ComposeBarcode(symbology, height, BarCodeTextPosition.None) + "^FD";
             if (symbology == BarCodeSymbology.QRCode)
             {

@@ -98,6 +98,8 @@ namespace PosPrinterSO
                         // Stored bitmap n sits at slot n+(n-1)*3, as SetBitmapImpl stores it.
                         int bitmapNumber = valueN + ((valueN - 1) * 3);
                         FormBitmapWrap(bitmapNumber, (BitmapStore)hsBitmap[bitmapNumber]);
+                        // The bitmap fills its row as text does, so the next call starts below it.
+                        shouldGoToNextLine = true;
                         break;
                     case "R":
                     case "*R":
@@ -395,11 +397,14 @@ namespace PosPrinterSO
         {
             try
             {
-                // CommandEndFormation closes only continuous formats with ^XZ.
-                CommandEndFormation();
+                // CommandEndFormation closes only continuous formats with ^XZ. An immediate label's
+                // ^XA is on the printer already, so it is only closed, and its position reset.
+                if (!printImmediate)
+                    CommandEndFormation();
                 if (!isContinuous)
                     formattedPrinterData.Append("^XZ");
                 PrintData(formattedPrinterData.ToString());
+                yPosPM = 0;
                 // The format the label setup left open is closed now, so a label that a cut
                 // sends (QueryFormation) opens its own.
                 initialize = true;
