@@ -561,6 +561,7 @@ namespace PosPrinterSO
                 currentJustify =1;
                 isBold = false;
                 isUnderline = false;
+                userThickness = 0;
                 reverseVideo = false;
                 currentHorzScale = 1;
                 currentVertScale = 1;

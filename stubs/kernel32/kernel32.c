@@ -152,6 +152,8 @@ intptr_t CreateFileA(const char *path, DWORD access, DWORD share, void *security
     int fd, one = 1;
     struct object *o;
 
+    if (!path || !*path)
+        return fail(ERROR_FILE_NOT_FOUND), INVALID_HANDLE_VALUE;
     if (setting && sscanf(setting, "%63[^:]:%d", host, &port) != 2)
         return fail(ERROR_FILE_NOT_FOUND), INVALID_HANDLE_VALUE;
     address.sin_port = htons(port);

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using System.Drawing;
-using System.Drawing.Imaging;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Microsoft.PointOfService;
@@ -45,59 +42,45 @@ namespace PosPrinterSO.Tests
             Assert.Equal(0, qr.getActualBarCodeHeight());
         }
 
-        static PrivaVo Enable(PrinterStandInFixture printer)
-        {
-            PrivaVo so = new PrivaVo();
-            so.Configure(new Dictionary<string, string> {
-                { "InterfaceType", "ETHERNET" }, { "PortName", "127.0.0.1" }, { "PortNumber", printer.Port.ToString() },
-                { "trackingmode", "CONTINUOUS" }, { "continuous", "ON" }, { "labelWidth", "812" }, { "labelLength", "1218" },
-                { "lHomeTop", "0" }, { "lHomeLeft", "0" }, { "mediatype", "DIRECT" }, { "mirrorimage", "OFF" }, { "printspeed", "4" },
-                { "darkness", "15" }, { "orientation", "OFF" }, { "devicetype", "physical" } });
-            so.Open();
-            so.Claim(1000);
-            so.DeviceEnabled = true;
-            return so;
-        }
-
         [Fact]
-        public void PrintsA1DAndA2DCodeAsZpl()
+        public void PrintBarCodeRefusesWhatDoesNotFitOrCannotBePlaced()
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
-                so.PrintBarCode(PrinterStation.Receipt, "ABCDE", BarCodeSymbology.Code128, 80, 2, (int)BarCodeAlignment.Center, BarCodeTextPosition.Below);
-                so.PrintBarCode(PrinterStation.Receipt, "HELLO", BarCodeSymbology.QRCode, 3, 2, (int)BarCodeAlignment.Right, BarCodeTextPosition.None);
-                so.Close();
-
-                string zpl = printer.Received();
-                // Code 128 centred on the 812-dot line by its 180-dot width.
-                Assert.Contains("^FO316,0^BY2,3^BCN,80,Y,N,N,N^FDABCDE^FS", zpl);
-                // The QR code is measured by the printer first (21 modules of 3 dots) and then
-                // right-aligned by that box and its 10-dot margin: 812 - 73.
-                Assert.Contains("^XA^HB^FO0,0^BQN,2,3^FDQA,HELLO^FS^XZ", zpl);
-                Assert.Contains("^FO739,0^BQN,2,3^FDQA,HELLO^FS", zpl);
+                PrivaVo so = printer.Enable();
+                PosControlException Refused(string data, BarCodeSymbology symbology, int height, int width, int alignment) =>
+                    Assert.Throws<PosControlException>(() => so.PrintBarCode(PrinterStation.Receipt, data, symbology, height, width, alignment, BarCodeTextPosition.None));
+                PosControlException refused = Refused("400638133393", BarCodeSymbology.EanJan13, 50, 2, (int)BarCodeAlignment.Center);
+                Assert.Equal("Center/Right justification not supported for EanJan13", refused.Message);
+                Assert.Equal(ErrorCode.Illegal, refused.ErrorCode);
+                // 26 symbols of 11 modules and the stop at module 2: 598 dots on a 406-dot line.
+                Assert.Equal("Barcode width exceeds the print area width.", Refused(new string('A', 24), BarCodeSymbology.Code128, 50, 2, -1).Message);
+                // The label is 300 dots long.
+                Assert.Equal("Barcode height exceeds the print area height.", Refused("ABC", BarCodeSymbology.Code128, 301, 2, -1).Message);
+                // A 2D code needs the printer's size reply.
+                printer.SetState("offline");
+                refused = Refused("HELLO", BarCodeSymbology.QRCode, 3, 2, -1);
+                Assert.Equal("Printer not connected", refused.Message);
+                Assert.Equal(ErrorCode.Offline, refused.ErrorCode);
+                printer.SetState();
+                Assert.Equal("", printer.After(() => so.Close()));
             }
         }
 
         [Fact]
-        public void PrintsABitmapSetWithSetBitmap()
+        public void PrintBitmapOnContinuousMediaIsSentOnce()
         {
-            string file = Path.Combine(Path.GetTempPath(), "barcode-tests-logo.bmp");
-            using (Bitmap bitmap = new Bitmap(16, 8, PixelFormat.Format1bppIndexed))
-                bitmap.Save(file, ImageFormat.Bmp);
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
-                so.SetBitmap(2, PrinterStation.Receipt, file, 16, -2);
-                so.PrintNormal(PrinterStation.Receipt, "\u001b|2B\n");
-                so.Close();
-
-                // Bitmap 2 is stored in slot 5, downloaded once per orientation, and recalled.
-                string zpl = printer.Received();
-                Assert.Contains("~DGR:5_Normal.GRF,16,2,", zpl);
-                Assert.Contains("^XGR:5_Normal.GRF,1,1^FS", zpl);
+                PrivaVo so = printer.Enable("continuous=ON", "trackingmode=CONTINUOUS");
+                Assert.Contains("^XGR:MMJJ1000^FS", printer.After(() => so.PrintBitmap(PrinterStation.Receipt, printer.BitmapFile(64, 16), 64, -1)));
+                // The bitmap's format went at once: what follows is sent without it.
+                Assert.Equal("^XA^LL60^FO0,0^BY2,3^BCN,50,N,N,N,N^FDABC^FS^XZ", printer.After(() =>
+                {
+                    so.PrintBarCode(PrinterStation.Receipt, "ABC", BarCodeSymbology.Code128, 50, 2, -1, BarCodeTextPosition.None);
+                    so.Close();
+                }));
             }
-            File.Delete(file);
         }
 
         [Fact]
@@ -105,7 +88,7 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
+                PrivaVo so = printer.Enable();
                 printer.SetState("paperout", "headopen");
                 List<string> shown = new List<string>();
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };

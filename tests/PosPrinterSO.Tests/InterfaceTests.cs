@@ -1,4 +1,5 @@
 using System;
+using Microsoft.PointOfService;
 using Xunit;
 
 namespace PosPrinterSO.Tests
@@ -27,6 +28,20 @@ namespace PosPrinterSO.Tests
         const int Success = (int)POSPrinterException.E_SUCCESS, Failure = (int)POSPrinterException.E_FAILURE;
         const string UsbPath = @"\\?\usb#vid_0000&pid_0001#1#{28d78fad-5a12-11d1-ae5b-0000f803a8c2}";
         const string Label = "^XA^FO20,20^FDhello^FS^XZ";
+
+        [Fact]
+        public void PrivaVoPrintsOverUsbAtTheFrameworksDevicePath()
+        {
+            using (PrinterStandInFixture printer = Kernel32Printer.Start())
+            {
+                PrivaVo so = printer.Open("InterfaceType=USB", "continuous=ON");
+                so.DevicePath = UsbPath;
+                so.Claim(1000);
+                so.DeviceEnabled = true;
+                Assert.Equal("^XA^LL24^FO0,0^ADN,18,10^FDover USB^FS^XZ", printer.After(() => so.PrintNormal(PrinterStation.Receipt, "over USB\n")));
+                so.Close();
+            }
+        }
 
         [Theory]
         [InlineData(false)]

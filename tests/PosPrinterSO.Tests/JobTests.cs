@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
-using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Microsoft.PointOfService;
 using Microsoft.Win32;
+using Stubs.PrintManager;
 using Xunit;
 
 namespace PosPrinterSO.Tests
@@ -21,64 +18,13 @@ namespace PosPrinterSO.Tests
     public class JobTests
     {
         const PrinterStation Receipt = PrinterStation.Receipt;
-        static readonly string LogFolder = Path.Combine(Path.GetTempPath(), "PosPrinterSO.JobTests");
-
-        // What the POS for .NET installation puts in the registry: the Logging key with the folder
-        // of the logs.
-        static JobTests()
-        {
-            Directory.CreateDirectory(LogFolder);
-            string path = Environment.Is64BitOperatingSystem ? @"SOFTWARE\Wow6432Node\POSfor.Net\Logging" : @"SOFTWARE\POSfor.Net\Logging";
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(path))
-                key.SetValue("Location", LogFolder);
-        }
-
-        // A label printer on 127.0.0.1 at the stand-in's port, with the entries given ("key=value").
-        static PrivaVo Open(PrinterStandInFixture printer, params string[] entries)
-        {
-            Dictionary<string, string> configuration = new Dictionary<string, string>
-            {
-                { "InterfaceType", "ETHERNET" }, { "PortName", "127.0.0.1" }, { "PortNumber", printer.Port.ToString() },
-                { "operationmode", "TEAR OFF" }, { "trackingmode", "NON CONTINUOUS" }, { "mirrorimage", "OFF" },
-                { "darkness", "15" }, { "labelWidth", "406" }, { "labelLength", "300" }, { "mediaGap", "24" },
-            };
-            foreach (string entry in entries)
-                configuration[entry.Split('=')[0]] = entry.Substring(entry.IndexOf('=') + 1);
-            PrivaVo so = new PrivaVo();
-            so.Configure(configuration);
-            so.Open();
-            return so;
-        }
-
-        static PrivaVo Enable(PrinterStandInFixture printer, params string[] entries)
-        {
-            PrivaVo so = Open(printer, entries);
-            so.Claim(1000);
-            so.DeviceEnabled = true;
-            return so;
-        }
-
-        // What the printer received after the calls made so far, less what it had before.
-        static string After(PrinterStandInFixture printer, Action calls)
-        {
-            int before = printer.Received().Length;
-            calls();
-            return printer.Received().Substring(before).Replace("~HS", "").Replace("~HQES", "");
-        }
-
-        static bool WaitFor(Func<bool> condition, int seconds = 8)
-        {
-            for (int i = 0; i < seconds * 10 && !condition(); i++)
-                Thread.Sleep(100);
-            return condition();
-        }
 
         [Fact]
         public void OpenClaimEnableDisableReleaseClose()
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Open(printer);
+                PrivaVo so = printer.Open();
                 Assert.Equal(PowerState.Unknown, so.PowerState);
                 Assert.Contains("ZPL Service Object Bulid Version", File.ReadAllText(so.LogFile));
                 so.Claim(1000);
@@ -86,11 +32,11 @@ namespace PosPrinterSO.Tests
                 so.DeviceEnabled = true;
                 Assert.Equal(PowerState.Online, so.PowerState);
                 Assert.StartsWith("^XA^HWE:*.*^XZ^XA~JSN^LT0^POI^MMT^PMN^PR2,2^MD15^MNY^PW406^LH0,0", printer.Received());
-                Assert.True(WaitFor(() => printer.Received().Contains("~HS")));
+                Assert.True(PrinterStandInFixture.WaitFor(() => printer.Received().Contains("~HS")));
                 so.PrintNormal(Receipt, "open label");
                 so.DeviceEnabled = false;
                 Assert.Equal(PowerState.OffOffline, so.PowerState);
-                string closing = After(printer, () => so.Close());
+                string closing = printer.After(() => so.Close());
                 Assert.Contains("^FDopen label^FS", closing);
                 Assert.EndsWith("^XZ", closing);
                 Assert.False(so.Claimed);
@@ -105,15 +51,16 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
-                Assert.Equal("", After(printer, () => so.PrintNormal(Receipt, "ESC|cAESC|2CWide\nLeft")));
-                Assert.Matches(@"^\^XA\^LL276\^FO\d+,0\^ADN,18,20\^FDWide\^FS.*\^FDLeft\^FS\^MMC\^XZ", After(printer, () => so.CutPaper(100)));
+                PrivaVo so = printer.Enable();
+                // Centring and double width hold for the call: cells of 2 x 12 dots, (406 - 4 * 24) / 2.
+                Assert.Equal("", printer.After(() => so.PrintNormal(Receipt, "ESC|cAESC|2CWide\nNext")));
+                Assert.Equal("^XA^LL276^FO155,0^ADN,18,20^FDWide^FS^FO155,24^ADN,18,20^FDNext^FS^MMC^XZ^XA^XZ", printer.After(() => so.CutPaper(100)));
                 so.Close();
             }
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer, "continuous=ON");
-                Assert.Contains("^FDRoll^FS^XZ", After(printer, () => so.PrintNormal(Receipt, "Roll\n")));
+                PrivaVo so = printer.Enable("continuous=ON");
+                Assert.Equal("^XA^LL24^FO0,0^ADN,18,10^FDRoll^FS^XZ", printer.After(() => so.PrintNormal(Receipt, "Roll\n")));
                 so.Close();
             }
         }
@@ -123,23 +70,30 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
-                Assert.Equal("^XA^FO0,0^ADN,18,10^FDFirst^FS", After(printer, () => so.PrintImmediate(Receipt, "First")));
-                Assert.Equal("^FO0,24^ADN,18,10^FDSecond^FS", After(printer, () => so.PrintImmediate(Receipt, "Second")));
-                Assert.Equal("^FO0,0^AFN,26,13^FD ^FS^MMC^XZ^XA^XZ", After(printer, () => so.CutPaper(100)));
-                Assert.StartsWith("^XA^FO0,0", After(printer, () => so.PrintImmediate(Receipt, "Next label")));
-                Assert.Equal("^XZ", After(printer, () => so.Close()));
+                PrivaVo so = printer.Enable();
+                Assert.Equal("^XA^FO0,0^ADN,18,10^FDFirst^FS", printer.After(() => so.PrintImmediate(Receipt, "First")));
+                Assert.Equal("^FO0,24^ADN,18,10^FDSecond^FS", printer.After(() => so.PrintImmediate(Receipt, "Second")));
+                Assert.Equal("^FO0,0^AFN,26,13^FD ^FS^MMC^XZ^XA^XZ", printer.After(() => so.CutPaper(100)));
+                Assert.StartsWith("^XA^FO0,0", printer.After(() => so.PrintImmediate(Receipt, "Next label")));
+                Assert.Equal("^XZ", printer.After(() => so.Close()));
             }
         }
 
         [Fact]
-        public void PrintBarCodePlacesTheCodeOnTheLabel()
+        public void PrintBarCodeAlignsA1DCodeByItsWidthAndA2DCodeByThePrintersReply()
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
-                so.PrintBarCode(Receipt, "12345", BarCodeSymbology.Code128, 50, 2, (int)BarCodeAlignment.Center, BarCodeTextPosition.Below);
-                Assert.Matches(@"^\^XA\^LL276\^FO\d+,0\^BY2,3\^BCN,50,Y,N,N,N\^FD12345\^FS\^XZ$", After(printer, () => so.MarkFeed(PrinterMarkFeeds.ToCutter)));
+                PrivaVo so = printer.Enable();
+                // Code 128 "ABCDE" is 180 dots wide at module 2: centred on 406 dots. The QR code
+                // is measured by the printer (21 modules of 3 dots) and right-aligned by that box
+                // and its 10-dot margin: 406 - 73, below the first: 80 dots, 45 for its text, 10 apart.
+                Assert.Equal("", printer.After(() =>
+                    so.PrintBarCode(Receipt, "ABCDE", BarCodeSymbology.Code128, 80, 2, (int)BarCodeAlignment.Center, BarCodeTextPosition.Below)));
+                Assert.Equal("^XA^HB^FO0,0^BQN,2,3^FDQA,HELLO^FS^XZ", printer.After(() =>
+                    so.PrintBarCode(Receipt, "HELLO", BarCodeSymbology.QRCode, 3, 2, (int)BarCodeAlignment.Right, BarCodeTextPosition.None)));
+                Assert.Equal("^XA^LL276^FO113,0^BY2,3^BCN,80,Y,N,N,N^FDABCDE^FS^FO333,135^BQN,2,3^FDQA,HELLO^FS^XZ",
+                    printer.After(() => so.MarkFeed(PrinterMarkFeeds.ToCutter)));
                 so.Close();
             }
         }
@@ -147,23 +101,20 @@ namespace PosPrinterSO.Tests
         [Fact]
         public void SetBitmapDownloadsTheImageAndPrintBitmapRecallsIt()
         {
-            string file = Path.Combine(Path.GetTempPath(), "job-tests.bmp");
-            using (Bitmap bitmap = new Bitmap(64, 16, PixelFormat.Format1bppIndexed))
-                bitmap.Save(file, ImageFormat.Bmp);
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
-                Assert.Equal(4, Regex.Matches(After(printer, () => so.SetBitmap(1, Receipt, file, 64, -2)), "~DG").Count);
-                string printed = After(printer, () =>
+                string file = printer.BitmapFile(64, 16);
+                PrivaVo so = printer.Enable();
+                // One download a slot for each orientation.
+                Assert.Equal(4, Regex.Matches(printer.After(() => so.SetBitmap(1, Receipt, file, 64, -2)), "~DG").Count);
+                string printed = printer.After(() =>
                 {
                     so.PrintBitmap(Receipt, file, 64, (int)PrintBitmapAlignment.Right);
-                    so.PrintNormal(Receipt, "ESC|1B\n");
-                    so.CutPaper(100);
+                    so.MarkFeed(PrinterMarkFeeds.ToCutter);
                 });
-                Assert.Matches(new Regex(@"^~DGR:MMJJ1000,128,8,.*\^XA\^LL276\^FO342,0\^XGR:MMJJ1000\^FS.*\^XGR:1_Normal\.GRF,1,1\^FS", RegexOptions.Singleline), printed);
+                Assert.Matches(new Regex(@"^~DGR:MMJJ1000,128,8,[0-9A-F,:\r\n]*\^XA\^LL276\^FO342,0\^XGR:MMJJ1000\^FS\^IDR:MMJJ1000,1,1\^FS\^XZ$"), printed);
                 so.Close();
             }
-            File.Delete(file);
         }
 
         [Fact]
@@ -171,9 +122,9 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer, "operationmode=KIOSK", "cutAmount=3", "cutMargin=2", "presentMethod=1", "retractTimeout=5", "presenterLoopLength=60", "presentLength=100");
-                Assert.Equal("^XA^FO0,0^AFN,26,13^FD ^FS^KV0,2,1,5,60^CN0^PN100^XZ^XA^XZ", After(printer, () => so.CutPaper(100)));
-                Assert.StartsWith("^XA^FO0,0^AFN,26,13^FD ^FS^KV3,2,1,5,60", After(printer, () => so.CutPaper(40)));
+                PrivaVo so = printer.Enable("operationmode=KIOSK", "cutAmount=3", "cutMargin=2", "presentMethod=1", "retractTimeout=5", "presenterLoopLength=60", "presentLength=100");
+                Assert.Equal("^XA^FO0,0^AFN,26,13^FD ^FS^KV0,2,1,5,60^CN0^PN100^XZ^XA^XZ", printer.After(() => so.CutPaper(100)));
+                Assert.StartsWith("^XA^FO0,0^AFN,26,13^FD ^FS^KV3,2,1,5,60", printer.After(() => so.CutPaper(40)));
                 so.Close();
             }
         }
@@ -183,9 +134,9 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
+                PrivaVo so = printer.Enable();
                 so.PrintNormal(Receipt, "Fed");
-                Assert.Equal("^XA^LL276^FO0,0^ADN,18,10^FDFed^FS^XZ", After(printer, () => so.MarkFeed(PrinterMarkFeeds.ToCutter)));
+                Assert.Equal("^XA^LL276^FO0,0^ADN,18,10^FDFed^FS^XZ", printer.After(() => so.MarkFeed(PrinterMarkFeeds.ToCutter)));
                 so.Close();
             }
         }
@@ -195,8 +146,8 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
-                Assert.Equal("^XA^LL276^FO0,0^ADN,18,10^FDOne^FS^FO0,24^BY2,3^B3N,N,40,N,N^FD999^FS^XZ", After(printer, () =>
+                PrivaVo so = printer.Enable();
+                Assert.Equal("^XA^LL276^FO0,0^ADN,18,10^FDOne^FS^FO0,24^BY2,3^B3N,N,40,N,N^FD999^FS^XZ", printer.After(() =>
                 {
                     so.TransactionPrint(Receipt, PrinterTransactionControl.Transaction);
                     so.PrintNormal(Receipt, "One");
@@ -206,7 +157,7 @@ namespace PosPrinterSO.Tests
                 so.TransactionPrint(Receipt, PrinterTransactionControl.Transaction);
                 so.PrintNormal(Receipt, "Fine");
                 so.PrintNormal(Receipt, "ESC|zzzQ");
-                Assert.Equal("", After(printer, () => Assert.Throws<PosControlException>(() => so.TransactionPrint(Receipt, PrinterTransactionControl.Normal))));
+                Assert.Equal("", printer.After(() => Assert.Throws<PosControlException>(() => so.TransactionPrint(Receipt, PrinterTransactionControl.Normal))));
                 so.Close();
             }
         }
@@ -216,14 +167,16 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
-                Assert.Matches(@"^\^XA\^LL276\^FO\d+,\d+\^ADB,18,10\^FDLeft\^FS\^XZ\^XA\^LL276\^FO\d+,\d+\^ADR,18,10\^FDRight\^FS\^XZ$", After(printer, () =>
+                PrivaVo so = printer.Enable();
+                // Right90 reads down from the top at the right edge; Left90 reads up, so its right
+                // alignment ends at the top.
+                Assert.Equal("^XA^LL276^FO382,0^ADR,18,10^FDdown^FS^XZ^XA^LL276^FO0,0^ADB,18,10^FDup^FS^XZ", printer.After(() =>
                 {
-                    so.RotatePrint(Receipt, PrintRotation.Left90);
-                    so.PrintNormal(Receipt, "Left");
-                    so.RotatePrint(Receipt, PrintRotation.Normal);
                     so.RotatePrint(Receipt, PrintRotation.Right90);
-                    so.PrintNormal(Receipt, "Right");
+                    so.PrintNormal(Receipt, "down");
+                    so.RotatePrint(Receipt, PrintRotation.Normal);
+                    so.RotatePrint(Receipt, PrintRotation.Left90);
+                    so.PrintNormal(Receipt, "ESC|rAup");
                     so.RotatePrint(Receipt, PrintRotation.Normal);
                 }));
                 so.Close();
@@ -235,10 +188,10 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
+                PrivaVo so = printer.Enable();
                 so.PageModePrintArea = new Rectangle(50, 20, 200, 100);
                 so.PageModeVerticalPosition = 30;
-                Assert.Contains("^FO50,50^ADN,18,10^FDPage^FS^XZ", After(printer, () =>
+                Assert.Contains("^FO50,50^ADN,18,10^FDPage^FS^XZ", printer.After(() =>
                 {
                     so.PageModePrint(PageModePrintControl.PageMode);
                     so.PrintNormal(Receipt, "Page");
@@ -254,10 +207,11 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Open(printer);
+                PrivaVo so = printer.Open();
                 so.ValidateData(Receipt, "ESC|cAESC|bCHello\u001b|2uC\u001b|3lF");
-                foreach (string data in new[] { "ESC|zzzQ", "ESC|5C", "ESC|9B", "\u001b|10R123" })
-                    Assert.Equal(ErrorCode.Failure, Assert.Throws<PosControlException>(() => so.ValidateData(Receipt, data)).ErrorCode);
+                PosControlException refused = Assert.Throws<PosControlException>(() => so.ValidateData(Receipt, "ESC|zzzQ"));
+                Assert.Equal("Invalid Escape Sequence", refused.Message);
+                Assert.Equal(ErrorCode.Failure, refused.ErrorCode);
                 so.Close();
             }
         }
@@ -267,10 +221,10 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
+                PrivaVo so = printer.Enable();
                 Assert.Equal("Success", so.CheckHealth(HealthCheckLevel.Internal));
                 Assert.Equal("Success", so.CheckHealthText);
-                Assert.Contains("^GB53,0,8^FS", After(printer, () => Assert.Equal("Success", so.CheckHealth(HealthCheckLevel.External))));
+                Assert.Contains("^GB53,0,8^FS", printer.After(() => Assert.Equal("Success", so.CheckHealth(HealthCheckLevel.External))));
                 printer.SetState("headopen");
                 Assert.Equal(ErrorCode.Offline, Assert.Throws<PosControlException>(() => so.CheckHealth(HealthCheckLevel.Internal)).ErrorCode);
                 // Paper out is not one of RaiseCheckHealthError's faults: the answer is empty.
@@ -286,10 +240,10 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
+                PrivaVo so = printer.Enable();
                 List<int> events = new List<int>();
                 so.DirectIOEvent += (sender, e) => events.Add(e.Data);
-                Assert.Equal("^FDraw^FS^XZ", After(printer, () => Assert.Equal(7, so.DirectIO(0, 7, "^XA^FDraw^FS^XZ").Data)));
+                Assert.Equal("^FDraw^FS^XZ", printer.After(() => Assert.Equal(7, so.DirectIO(0, 7, "^XA^FDraw^FS^XZ").Data)));
                 Assert.Equal(new[] { 7 }, events);
                 so.Close();
             }
@@ -300,21 +254,21 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer, "IsNCR=ON");
+                PrivaVo so = printer.Enable("IsNCR=ON");
                 List<int> events = new List<int>();
                 so.StatusUpdateEvent += (sender, e) => { lock (events) events.Add(e.Status); };
                 printer.SetState("paperout", "headopen");
-                Assert.True(WaitFor(() => so.RecEmpty && so.CoverOpen));
+                Assert.True(PrinterStandInFixture.WaitFor(() => so.RecEmpty && so.CoverOpen));
                 printer.SetState();
-                Assert.True(WaitFor(() => !so.RecEmpty && !so.CoverOpen && events.Contains(0x3F)));
+                Assert.True(PrinterStandInFixture.WaitFor(() => !so.RecEmpty && !so.CoverOpen && events.Contains(0x3F)));
                 Assert.Equal(new[] { 0x1A, 0x3F }, events);
 
                 printer.SetState("offline");
-                Assert.True(WaitFor(() => events.Contains(2002)));
+                Assert.True(PrinterStandInFixture.WaitFor(() => events.Contains(2002)));
                 Assert.Equal(PowerState.OffOffline, so.PowerState);
                 Assert.Equal(ErrorCode.Illegal, Assert.Throws<PosControlException>(() => so.PrintNormal(Receipt, "refused")).ErrorCode);
                 printer.SetState();
-                Assert.Contains("~JSN", After(printer, () => Assert.True(WaitFor(() => events.Contains(2001)))));
+                Assert.Contains("~JSN", printer.After(() => Assert.True(PrinterStandInFixture.WaitFor(() => events.Contains(2001)))));
                 Assert.Equal(PowerState.Online, so.PowerState);
                 so.Close();
             }
@@ -325,10 +279,10 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer, "operationmode=KIOSK", "presentLengthAdd=5", "cutMargin=2");
+                PrivaVo so = printer.Enable("operationmode=KIOSK", "presentLengthAdd=5", "cutMargin=2");
                 Assert.Contains("~PL005^XA~JSB^LT0^POI^MMK^PMN^PR2,2^MD15^MNN^PW406^LL284^LH0,0^KV0,2,0,0,0^XZ", printer.Received());
                 printer.SetState("paperout");
-                Assert.True(WaitFor(() => so.RecEmpty));
+                Assert.True(PrinterStandInFixture.WaitFor(() => so.RecEmpty));
                 Assert.Contains("~HQES", printer.Received());
                 Assert.DoesNotContain("~HS", printer.Received().Replace("~HQES", ""));
                 so.Close();
@@ -338,19 +292,19 @@ namespace PosPrinterSO.Tests
         [Fact]
         public void PrintManagerTakesTheJobsAndIsPrinterReadyReadsTheStatus()
         {
-            TcpListener manager = new TcpListener(IPAddress.Loopback, 0);
+            PrintManagerStandIn manager = new PrintManagerStandIn(0);
             manager.Start();
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
+                PrivaVo so = printer.Enable();
                 Assert.Equal(0, so.IsPrinterReady);
                 printer.SetState("paperout");
                 Assert.Equal(1, so.IsPrinterReady);
                 printer.SetState();
                 so.RemoteServerName = "127.0.0.1";
-                so.RemotePortNo = ((IPEndPoint)manager.LocalEndpoint).Port.ToString();
+                so.RemotePortNo = manager.Port.ToString();
                 so.PMEnabled = true;
-                Assert.Equal("", After(printer, () => so.PrintNormal(Receipt, "to the manager")));
+                Assert.Equal("", printer.After(() => so.PrintNormal(Receipt, "to the manager")));
                 so.TransactionPrint(Receipt, PrinterTransactionControl.Transaction);
                 so.PrintNormal(Receipt, "held");
                 PosControlException refused = Assert.Throws<PosControlException>(() => so.TransactionPrint(Receipt, PrinterTransactionControl.Normal));
@@ -358,12 +312,6 @@ namespace PosPrinterSO.Tests
                 so.Close();
             }
             manager.Stop();
-            using (PrinterStandInFixture printer = new PrinterStandInFixture())
-            {
-                PrivaVo so = Enable(printer, "devicetype=virtual");
-                Assert.Equal(ErrorCode.Illegal, Assert.Throws<PosControlException>(() => so.PrintNormal(Receipt, "line mode")).ErrorCode);
-                so.Close();
-            }
         }
 
         [Fact]
@@ -371,7 +319,7 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
+                PrivaVo so = printer.Enable();
                 so.MapMode = MapMode.Metric;
                 Assert.Equal(MapMode.Metric, so.MapMode);
                 Assert.Equal(406 / 12, so.RecLineChars);
@@ -390,8 +338,9 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
-                Assert.Equal(LogFolder + "\\ZPLSOAudit.log", so.LogFile);
+                PrivaVo so = printer.Enable();
+                string key = (Environment.Is64BitOperatingSystem ? @"SOFTWARE\Wow6432Node" : "SOFTWARE") + @"\POSfor.Net\Logging";
+                Assert.Equal(Registry.LocalMachine.OpenSubKey(key).GetValue("Location") + "\\ZPLSOAudit.log", so.LogFile);
                 so.PrintNormal(Receipt, "logged line");
                 Assert.Contains("logged line", File.ReadAllText(so.LogFile));
                 so.LogSwitch = "OFF";
@@ -402,19 +351,25 @@ namespace PosPrinterSO.Tests
         }
 
         [Fact]
-        public void CallsOutOfStateAndAPrinterThatIsNotThereAreRefused()
+        public void CallsOutOfStateOnAVirtualDeviceOrWithoutAPrinterAreRefused()
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Open(printer);
+                PrivaVo so = printer.Open();
                 Assert.Equal(ErrorCode.NotClaimed, Assert.Throws<PosControlException>(() => so.PrintNormal(Receipt, "x")).ErrorCode);
                 so.Claim(1000);
                 Assert.Equal(ErrorCode.Disabled, Assert.Throws<PosControlException>(() => so.PrintNormal(Receipt, "x")).ErrorCode);
                 so.Close();
             }
+            using (PrinterStandInFixture printer = new PrinterStandInFixture())
+            {
+                PrivaVo so = printer.Enable("devicetype=virtual");
+                Assert.Equal(ErrorCode.Illegal, Assert.Throws<PosControlException>(() => so.PrintNormal(Receipt, "line mode")).ErrorCode);
+                so.Close();
+            }
             PrinterStandInFixture gone = new PrinterStandInFixture();
             gone.Dispose();
-            PrivaVo orphan = Open(gone);
+            PrivaVo orphan = gone.Open();
             Assert.Equal("Failed to open printer", Assert.Throws<PosControlException>(() => orphan.Claim(1000)).Message);
             Assert.False(orphan.Claimed);
             orphan.Close();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Microsoft.PointOfService;
-using Microsoft.Win32;
 using Stubs.PrintManager;
 using Xunit;
 
@@ -17,39 +16,12 @@ namespace PosPrinterSO.Tests
     {
         const PrinterStation Receipt = PrinterStation.Receipt;
 
-        // The Logging key InitLogging reads, with the folder JobTests gives it.
-        static StateTests()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "PosPrinterSO.JobTests");
-            Directory.CreateDirectory(folder);
-            string path = Environment.Is64BitOperatingSystem ? @"SOFTWARE\Wow6432Node\POSfor.Net\Logging" : @"SOFTWARE\POSfor.Net\Logging";
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(path))
-                key.SetValue("Location", folder);
-        }
-
-        static PrivaVo Enable(PrinterStandInFixture printer, params string[] entries)
-        {
-            Dictionary<string, string> configuration = new Dictionary<string, string>
-            {
-                { "InterfaceType", "ETHERNET" }, { "PortName", "127.0.0.1" }, { "PortNumber", printer.Port.ToString() },
-                { "trackingmode", "NON CONTINUOUS" }, { "mirrorimage", "OFF" }, { "labelWidth", "406" }, { "labelLength", "300" },
-            };
-            foreach (string entry in entries)
-                configuration[entry.Split('=')[0]] = entry.Substring(entry.IndexOf('=') + 1);
-            PrivaVo so = new PrivaVo();
-            so.Configure(configuration);
-            so.Open();
-            so.Claim(1000);
-            so.DeviceEnabled = true;
-            return so;
-        }
-
         [Fact]
         public void StatusRepliesAreReadByTheirForm()
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
+                PrivaVo so = printer.Enable();
                 // No reply at all: the printer is not there.
                 printer.SetState("offline");
                 Assert.Equal(2, so.IsPrinterReady);
@@ -59,7 +31,7 @@ namespace PosPrinterSO.Tests
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
                 // Kiosk mode asks ~HQES and reads its ERRORS line.
-                PrivaVo so = Enable(printer, "operationmode=KIOSK");
+                PrivaVo so = printer.Enable("operationmode=KIOSK");
                 Assert.Equal("Success", so.CheckHealth(HealthCheckLevel.Internal));
                 printer.SetState("paperout");
                 PosControlException fault = Assert.Throws<PosControlException>(() => so.CheckHealth(HealthCheckLevel.Internal));
@@ -76,7 +48,7 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
+                PrivaVo so = printer.Enable();
                 string statusLog = so.LogFile.Replace("ZPLSOAudit.log", "ZPLSOStatus.log");
                 Assert.Contains("Printer Settings:\r\n^XA~JSN", File.ReadAllText(so.LogFile));
 
@@ -102,7 +74,7 @@ namespace PosPrinterSO.Tests
             manager.Start();
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = Enable(printer);
+                PrivaVo so = printer.Enable();
                 so.RemoteServerName = "127.0.0.1";
                 so.RemotePortNo = manager.Port.ToString();
                 so.PMEnabled = true;
