@@ -469,11 +469,12 @@ namespace PosPrinterSO
                     else
                     {
                         // Continuous media without side rotation replaces the pending buffer with
-                        // only this image and prints it at once.
+                        // only this image, prints it at once and empties it.
                         formattedPrinterData = imageComm;
                         currentY = currentY + bitmapHeight + bitmapHeightIncrement;
                         CommandEndFormation();
                         PrintData(formattedPrinterData.ToString());
+                        formattedPrinterData = new StringBuilder();
                     }
                 }
                 else

@@ -183,9 +183,6 @@ namespace PosPrinterSO
             {
                 LogBitmapPrintInfo(new PrintBitmapOperation(station, null, fileName, width, alignment));
                 PrintBitmap(station, fileName, alignment, "LINE");
-                // Continuous media has sent the bitmap's format at once; it is not sent again with the next.
-                if (isContinuous)
-                    formattedPrinterData = new StringBuilder();
             });
         }
 
