@@ -76,6 +76,10 @@ namespace PosPrinterSO.Tests
                 so.PrintNormal(Receipt, "ESC|2BLogo\n");
                 Assert.Equal("^XA^LL276^FO0,0^ADN,18,10^FDLogo^FS^FO169,0^XGR:5_Normal.GRF,1,1^FS^XZ",
                     printer.After(() => so.MarkFeed(PrinterMarkFeeds.ToCutter)));
+                // A line that holds only the bitmap moves the next line below it.
+                so.PrintNormal(Receipt, "ESC|2B\nAfter\n");
+                Assert.Equal("^XA^LL276^FO169,0^XGR:5_Normal.GRF,1,1^FS^FO0,36^ADN,18,10^FDAfter^FS^XZ",
+                    printer.After(() => so.MarkFeed(PrinterMarkFeeds.ToCutter)));
                 so.Close();
             }
         }
