@@ -357,7 +357,7 @@ namespace PosPrinterSO
                             objectHeight = barcodeActualHeight + topTextSpace;
                             PrintOnRotateMode(objectHeight);
                             currentY = trueLabelLength + trueTopMargin - width;
-                            tempXPos = curpos;
+                            tempXPos = curpos - barcodeActualHeight;
                         }
 
                         if (txtRotation == "I")
@@ -443,7 +443,7 @@ namespace PosPrinterSO
                             PrintOnRotateMode(objectHeight);
 
                             currentY = ((trueLabelLength + pgYPos) + trueTopMargin - width) / 2;
-                            tempXPos = curpos;
+                            tempXPos = curpos - barcodeActualHeight;
                         }
 
                         if (txtRotation == "I")
@@ -491,7 +491,7 @@ namespace PosPrinterSO
                         {
                             objectHeight = barcodeActualHeight + topTextSpace;
                             PrintOnRotateMode(objectHeight);
-                            tempXPos = curpos;
+                            tempXPos = curpos - barcodeActualHeight;
 
                             currentY = trueTopMargin + pgHorPos;
                         }

@@ -179,6 +179,17 @@ namespace PosPrinterSO.Tests
                     so.PrintNormal(Receipt, "ESC|rAup");
                     so.RotatePrint(Receipt, PrintRotation.Normal);
                 }));
+                // A Right90 barcode (50 high) after a text line lies inside the 406-dot label, left of the line.
+                string right90 = printer.After(() =>
+                {
+                    so.RotatePrint(Receipt, PrintRotation.Right90);
+                    so.PrintNormal(Receipt, "text\n");
+                    so.PrintBarCode(Receipt, "4711", BarCodeSymbology.Code39, 50, 2, -1, BarCodeTextPosition.Below);
+                    so.RotatePrint(Receipt, PrintRotation.Normal);
+                });
+                int textX = int.Parse(Regex.Match(right90, @"\^FO(\d+),\d+\^ADR").Groups[1].Value);
+                int codeX = int.Parse(Regex.Match(right90, @"\^FO(\d+),\d+\^BY").Groups[1].Value);
+                Assert.InRange(codeX + 50, 50, Math.Min(textX, 406));
                 so.Close();
             }
         }
