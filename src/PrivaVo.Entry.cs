@@ -78,6 +78,9 @@ namespace PosPrinterSO
                 // printer which of them it holds.
                 base.Properties.FontTypefaceList = SetFontTypeface();
                 InitFontDetails();
+                // The receipt line metrics of the default font, as the MapMode setter sets them.
+                SetRecLineCharsList();
+                SetReceiptLineProperties((FontTypeFace)hsFont[Convert.ToInt32(defaultFont)]);
 
                 objStatusTimerCallback = new TimerCallback(ThreadFunction);
                 objStatusTimer = new System.Threading.Timer(objStatusTimerCallback, null, dueTimeInterval, periodInterval);

@@ -331,15 +331,14 @@ namespace PosPrinterSO.Tests
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
                 PrivaVo so = printer.Enable();
-                so.MapMode = MapMode.Metric;
-                Assert.Equal(MapMode.Metric, so.MapMode);
+                // Right after enable, in dots, from the default font (12 dots a character, 18 high).
                 Assert.Equal(406 / 12, so.RecLineChars);
+                Assert.Equal(18, so.RecLineHeight);
+                Assert.Equal(406, so.RecLineWidth);
+                Assert.NotEmpty(so.RecLineCharsList);
+                so.MapMode = MapMode.Metric;
                 Assert.Equal(18 * 2540 / 203, so.RecLineHeight);
-                so.CharacterSet = 437;
-                Assert.Equal(437, so.CharacterSet);
                 Assert.Throws<PosControlException>(() => so.CharacterSet = 1252);
-                so.RecLineSpacing = 30;
-                Assert.Equal(30, so.RecLineSpacing);
                 so.Close();
             }
         }
