@@ -140,6 +140,7 @@ namespace PosPrinterSO
             return PrintCall(station, delegate
             {
                 Log("Print Normal Data:\r\n" + data);
+                ValidateDataImpl(station, data);
                 PrintText(data);
             });
         }
@@ -149,6 +150,7 @@ namespace PosPrinterSO
             return PrintCall(station, delegate
             {
                 Log("Print Immediate Data:\r\n" + data);
+                ValidateDataImpl(station, data);
                 if (isContinuous)
                 {
                     // Continuous media sends the text of every call at once anyway.

@@ -269,7 +269,7 @@ namespace PosPrinterSO
                 labelLengthChk = labelLength;
                 if (additionalStatusCheck)
                 {
-                    result = PrinterStatusCheck(PrinterStation.Receipt);
+                    result = PrinterStatusCheck(PrinterStation.Receipt) ?? result;
                 }
                 return result;
             }

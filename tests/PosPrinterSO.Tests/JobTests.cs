@@ -290,8 +290,10 @@ namespace PosPrinterSO.Tests
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
             {
-                PrivaVo so = printer.Enable("operationmode=KIOSK", "presentLengthAdd=5", "cutMargin=2");
+                PrivaVo so = printer.Enable("operationmode=KIOSK", "presentLengthAdd=5", "cutMargin=2", "additionalStatusCheck=ON", "StatusUpdate=ON");
                 Assert.Contains("~PL005^XA~JSB^LT0^POI^MMK^PMN^PR2,2^MD15^MNN^PW406^LL284^LH0,0^KV0,2,0,0,0^XZ", printer.Received());
+                // A healthy printer's status check gives no result of its own; the cut still returns one.
+                Assert.NotNull(so.CutPaper(100));
                 printer.SetState("paperout");
                 Assert.True(PrinterStandInFixture.WaitFor(() => so.RecEmpty));
                 Assert.Contains("~HQES", printer.Received());

@@ -42,6 +42,19 @@ namespace PosPrinterSO.Tests
         }
 
         [Fact]
+        public void ARefusedCallLeavesNothingForTheNext()
+        {
+            using (PrinterStandInFixture printer = new PrinterStandInFixture())
+            {
+                PrivaVo so = printer.Enable();
+                Assert.Throws<PosControlException>(() => so.PrintNormal(Receipt, "ESC|bCrefused ESC|iCitalic\n"));
+                so.PrintNormal(Receipt, "next\n");
+                Assert.Equal("^XA^LL276^FO0,0^ADN,18,10^FDnext^FS^XZ", printer.After(() => so.MarkFeed(PrinterMarkFeeds.ToCutter)));
+                so.Close();
+            }
+        }
+
+        [Fact]
         public void LabelMediaKeepsTheLabelOpenUntilItIsFedCutOrFull()
         {
             using (PrinterStandInFixture printer = new PrinterStandInFixture())
