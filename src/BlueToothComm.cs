@@ -15,7 +15,7 @@ namespace PosPrinterSO
 		}
 		/// <summary>
 		/// Upper bound on overlapped attempts per send or receive; zero or less means the
-		/// overlapped paths do no I/O at all and still report success.
+		/// overlapped paths do no I/O at all: sends still report success, receives -4.
 		/// </summary>
 		private int retries=3;
 		/// <summary>
@@ -137,8 +137,8 @@ namespace PosPrinterSO
 		// Initializes Com Port Values such as  BaudRate, ByteSize, Parity, StopBits.
 		public int InitSettings(int BaudRate,byte ByteSize,byte Parity,byte StopBits,int TimeOut,int fDtrValue)
 		{
-			// Failures of the Get/Set calls are only logged, so this method returns E_SUCCESS
-			// unless the port is not open.
+			// A failed Get/Set call is logged and returns E_FAILURE; a port that is not open
+			// returns E_NOTOPEN.
 			try
 			{
 				// Check if the Printer handle is opened or not.
@@ -158,6 +158,7 @@ namespace PosPrinterSO
 				if(!NativeMethods.GetCommState(handlePrinter,ref commblock))
 				{
 					Console.Write("\n GetCommState failed in InitSettigs.,");
+					return (int)POSPrinterException.E_FAILURE;
 				}
 				
 				// Initialize Serial-Port Properties.
@@ -179,6 +180,7 @@ namespace PosPrinterSO
 				if(!NativeMethods.SetCommState(handlePrinter,ref commblock))
 				{
 					Console.Write("\n SetCommState Failed in InitSettings");
+					return (int)POSPrinterException.E_FAILURE;
 				}
 				
 				//Get the Communication Settings.
@@ -192,6 +194,7 @@ namespace PosPrinterSO
 				if(!NativeMethods.GetCommTimeouts(handlePrinter,ref timeoutCom))
 				{
 					Console.Write("\n GetCommTimeOut Failed in InitSettings");
+					return (int)POSPrinterException.E_FAILURE;
 				}
 				
 				// Zero interval and multipliers make both read and write timeouts a flat TimeOut
@@ -206,6 +209,7 @@ namespace PosPrinterSO
 				if(!NativeMethods.SetCommTimeouts(handlePrinter,ref timeoutCom))
 				{
 					Console.Write("\n SetCommTimeOut Failed in InitSettings");
+					return (int)POSPrinterException.E_FAILURE;
 				}
 			}
 			catch(Exception ex)
@@ -262,20 +266,21 @@ namespace PosPrinterSO
 				else
 				{
 					//Write Data in OverLapped Mode
+					// The buffer stays pinned, and the OVERLAPPED with its one event in place, until
+					// the write has ended.
+					GCHandle pinnedBuffer=GCHandle.Alloc(BufferToSendData,GCHandleType.Pinned);
+					NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
+					overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
+					bool pending=false;
 					try
 					{
-						// Each attempt creates a new unnamed auto-reset event, and nothing here
-						// closes it.
 						for(int index=0;index<Retries;index++)
 						{
-							NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
-							
-							overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
-							
 							int noOfBytesWritten=0;
 							
-							// writing data asynchronously...
-							NativeMethods.WriteFile(handlePrinter,BufferToSendData,BufferToSendData.Length,out noOfBytesWritten,ref overlapped);
+							// writing data asynchronously, once: a pending write is not issued again.
+							if(!pending)
+								NativeMethods.WriteFile(handlePrinter,BufferToSendData,BufferToSendData.Length,out noOfBytesWritten,ref overlapped);
 							
 							//Wait Till Completion - Timeout
 							NativeMethods.WaitForSingleObject(overlapped.hEvent,timeOut);
@@ -284,24 +289,21 @@ namespace PosPrinterSO
 							int numberOfBytesTransferred=0;
 							
 							// bWait=false: the result is only polled after the wait, so an
-							// unfinished write reports error 997 (ERROR_IO_PENDING).
+							// unfinished write reports error 996 (ERROR_IO_INCOMPLETE) or 997.
 							if(!NativeMethods.GetOverlappedResult (handlePrinter,ref overlapped,out numberOfBytesTransferred,false))
 							{
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
 								
-								// A pending write is retried by issuing the whole buffer again,
-								// which can duplicate data if the earlier write completes later.
-								if(errorCode==997)
+								pending=errorCode==997 || errorCode==996;
+								if(pending)
 								{
-									// Retry Write For Timeout Period.
+									// Wait for the same write another Timeout Period.
 									continue;
 								}
 								else if(errorCode == 38)
 								{
-									// Come out of Retry.
-									index = 3;
-									// Setting 3 ends the loop only while Retries is 3 or less;
-									// error 38 then gives success.
+									// Come out of Retry; error 38 gives success.
+									index = Retries;
 									continue;
 								}
 								else
@@ -309,17 +311,28 @@ namespace PosPrinterSO
 									return (int)POSPrinterException.E_TIMEOUT;
 								}
 							}
-							// Completion exits the loop; running out of attempts on 997 also falls
-							// through to E_SUCCESS.
+							// Completion exits the loop.
 							index = Retries;		// Now Come out of retry.
 							
 							
+						}
+						// Still pending after the last attempt: cancelled, and waited for, as a timeout.
+						if(pending)
+						{
+							NativeMethods.CancelIo(handlePrinter);
+							NativeMethods.GetOverlappedResult(handlePrinter,ref overlapped,out NumberOfBytesWritten,true);
+							return (int)POSPrinterException.E_TIMEOUT;
 						}
 					}
 					catch(Exception e)
 					{
 						Console.WriteLine("Exception Occurred while BT-COM SendDataToPrinter Asynchronous = true" + e.Message.ToString());
 						return (int)POSPrinterException.E_TIMEOUT;
+					}
+					finally
+					{
+						pinnedBuffer.Free();
+						NativeMethods.CloseHandle(overlapped.hEvent);
 					}
 					
 				}
@@ -330,7 +343,7 @@ namespace PosPrinterSO
 		
 		/// <summary>
 		/// Same as SendDataToPrinter but sends the bytes as given; a null array throws inside the
-		/// try.
+		/// try and returns E_TIMEOUT.
 		/// </summary>
 		public int SendByteDataToPrinter(byte[] printData)
 		{
@@ -348,8 +361,7 @@ namespace PosPrinterSO
 					try
 					{
 						NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
-						// Blocking write; throws only through the catch, where it is logged and
-						// E_SUCCESS is still returned.
+						// Blocking write; an exception is logged in the catch and is a timeout too.
 						if(!NativeMethods.WriteFile(handlePrinter,printData,printData.Length,out NumberOfBytesWritten,ref overlapped))
 						{
 							return(int) POSPrinterException.E_TIMEOUT;
@@ -359,45 +371,49 @@ namespace PosPrinterSO
 					{
 						
 						Console.WriteLine(e.ToString());
+						return(int) POSPrinterException.E_TIMEOUT;
 					}
 				}
 				else
 				{
+					// Same pinning, event and pending rules as SendDataToPrinter.
+					GCHandle pinnedBuffer=GCHandle.Alloc(printData,GCHandleType.Pinned);
+					NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
+					overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
+					bool pending=false;
 					try
 					{
 						// Same retry rules as SendDataToPrinter.
 						for(int index=0;index<Retries;index++)
 						{
-							NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
-							
-							overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
-							
 							int noOfBytesWritten=0;
 							
 							// writing data asynchronously...
-							NativeMethods.WriteFile(handlePrinter,printData,printData.Length,out noOfBytesWritten,ref overlapped);
+							if(!pending)
+								NativeMethods.WriteFile(handlePrinter,printData,printData.Length,out noOfBytesWritten,ref overlapped);
 							
 							//Wait Till Completion.. Timeout..
-							NativeMethods.WaitForSingleObject(handlePrinter,timeOut);
+							NativeMethods.WaitForSingleObject(overlapped.hEvent,timeOut);
 							
 							int numberOfBytesTransferred=0;
 							
 							// wait for overlapped operation to complete..
 							if(!NativeMethods.GetOverlappedResult(handlePrinter,ref overlapped,out numberOfBytesTransferred,false))
 							{
-								// Same error mapping: 997 retries, 38 ends the loop, anything else
-								// is a timeout.
+								// Same error mapping: 996 or 997 waits again, 38 ends the loop,
+								// anything else is a timeout.
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
 								
-								if(errorCode==997)
+								pending=errorCode==997 || errorCode==996;
+								if(pending)
 								{
-									// Retry Write For Timeout Period.
+									// Wait for the same write another Timeout Period.
 									continue;
 								}
 								else if(errorCode == 38)
 								{
 									// Come out of Retry.
-									index = 3;
+									index = Retries;
 									continue;
 								}
 								else
@@ -411,12 +427,23 @@ namespace PosPrinterSO
 							index = Retries;		// Now Come out of retry.
 							
 						}
+						if(pending)
+						{
+							NativeMethods.CancelIo(handlePrinter);
+							NativeMethods.GetOverlappedResult(handlePrinter,ref overlapped,out NumberOfBytesWritten,true);
+							return (int)POSPrinterException.E_TIMEOUT;
+						}
 					}
 					catch(Exception ee)
 					{
 						
 						Console.WriteLine("Exception Occurred while BT-COM SendDataToPrinter Asynchronous = true" + ee.ToString());
 						return (int)POSPrinterException.E_TIMEOUT;
+					}
+					finally
+					{
+						pinnedBuffer.Free();
+						NativeMethods.CloseHandle(overlapped.hEvent);
 					}
 				}
 			}
@@ -471,26 +498,29 @@ namespace PosPrinterSO
 				else
 				{
 					//Reading Data in OverLapped Mode
+					// One pinned buffer, one OVERLAPPED and one event for the whole call, kept until
+					// the read has ended: a pending read is waited for again, not issued anew.
+					const int numberOfBytesToRead=1024;
+					
+					byte [] DataReceived = new byte[numberOfBytesToRead];
+					GCHandle pinnedBuffer=GCHandle.Alloc(DataReceived,GCHandleType.Pinned);
+					
+					//  NuberOfBytesWritten.
+					int NumberOfBytesRead;
+					
+					//  Overlapped Structure.
+					NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
+					overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
+					bool pending=false, received=false;
 					try
 					{
-						// On any GetOverlappedResult failure the attempt is dropped and the next
-						// one starts, so if all fail printerData is unchanged and E_SUCCESS is
-						// returned.
+						// On any other GetOverlappedResult failure the read is issued again; if
+						// none completes, printerData is unchanged and -4 is returned.
 						for(int index =0;index<Retries;index++)
 						{
-							const int numberOfBytesToRead=1024;
-							
-							byte [] DataReceived = new byte[numberOfBytesToRead];
-							
-							//  NuberOfBytesWritten.
-							int NumberOfBytesRead;
-							
-							//  Overlapped Structure.
-							NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
-							overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
-							
 							// Read Data From The Printer Asynchronously.
-							NativeMethods.ReadFile(handlePrinter, DataReceived, DataReceived.Length,out NumberOfBytesRead,ref overlapped);
+							if(!pending)
+								NativeMethods.ReadFile(handlePrinter, DataReceived, DataReceived.Length,out NumberOfBytesRead,ref overlapped);
 							
 							// Wait For TimeOut Interval.
 							NativeMethods.WaitForSingleObject(overlapped.hEvent,timeOut);
@@ -502,15 +532,16 @@ namespace PosPrinterSO
 							{
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
 								
-								if(errorCode==997)
+								pending=errorCode==997 || errorCode==996;
+								if(pending)
 								{
-									// Retry Write For Timeout Period.
+									// Wait for the same read another Timeout Period.
 									continue;
 								}
 								else if(errorCode==38)
 								{
 									// Come out of Retry.
-									index=3;
+									index=Retries;
 									continue;
 								}
 								else
@@ -521,16 +552,30 @@ namespace PosPrinterSO
 							}
 							// Written only after a completed read.
 							printerData=Encoding.ASCII.GetString(DataReceived);
+							received=true;
 							//Run the Loop only Once..
 							index = Retries;
 							
 							
 						}// End Of For Loop..
+						// Still pending after the last attempt: cancelled, and waited for.
+						if(pending)
+						{
+							NativeMethods.CancelIo(handlePrinter);
+							NativeMethods.GetOverlappedResult(handlePrinter,ref overlapped,out NumberOfBytesRead,true);
+						}
+						if(!received)
+							return -4;
 					}// End of Try
 					catch(Exception e)
 					{
 						Console.WriteLine("Exception Occurred while BT-COM RecvDataFromPrinter Asynchronous = true" + e.Message.ToString());
 						return -4;
+					}
+					finally
+					{
+						pinnedBuffer.Free();
+						NativeMethods.CloseHandle(overlapped.hEvent);
 					}
 				}
 			}
@@ -569,10 +614,12 @@ namespace PosPrinterSO
 						byte [] DataReceived = new byte[numberOfBytesToRead];
 						
 						// Read Write from The Printer. unsigned mode.
-						NativeMethods.ReadFile(handlePrinter, DataReceived, numberOfBytesToRead,out NumberOfBytesRead,ref overlapped);
+						// A failed read returns -4, as RecvDataFromPrinter does, and leaves byteArray.
+						if(!NativeMethods.ReadFile(handlePrinter, DataReceived, numberOfBytesToRead,out NumberOfBytesRead,ref overlapped))
+						{
+							return -4;
+						}
 						
-						// The ReadFile result is not checked here, so a failed read still hands
-						// back a zeroed buffer.
 						byteArray=DataReceived;
 					}
 					
@@ -585,25 +632,28 @@ namespace PosPrinterSO
 				else
 				{
 					//Setting Write in Overlapped Mode.
+					// Same buffer, event and pending rules as RecvDataFromPrinter.
+					const int numberOfBytesToRead=1024;
+					
+					byte [] DataReceived = new byte[numberOfBytesToRead];
+					GCHandle pinnedBuffer=GCHandle.Alloc(DataReceived,GCHandleType.Pinned);
+					
+					//  NuberOfBytesWritten.
+					int NumberOfBytesRead;
+					
+					//  Overlapped Structure.
+					NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
+					overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
+					bool pending=false, received=false;
 					try
 					{
 						// Same retry rules as RecvDataFromPrinter; byteArray stays as passed in if
-						// no attempt completes.
+						// no attempt completes, and -4 is returned.
 						for(int index =0;index<Retries;index++)
 						{
-							const int numberOfBytesToRead=1024;
-							
-							byte [] DataReceived = new byte[numberOfBytesToRead];
-							
-							//  NuberOfBytesWritten.
-							int NumberOfBytesRead;
-							
-							//  Overlapped Structure.
-							NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
-							overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
-							
 							// Read Data From The Printer Asynchronously.
-							NativeMethods.ReadFile(handlePrinter, DataReceived, DataReceived.Length,out NumberOfBytesRead,ref overlapped);
+							if(!pending)
+								NativeMethods.ReadFile(handlePrinter, DataReceived, DataReceived.Length,out NumberOfBytesRead,ref overlapped);
 							
 							//Wait For Time-Out Interval.
 							NativeMethods.WaitForSingleObject(overlapped.hEvent,timeOut);
@@ -615,15 +665,16 @@ namespace PosPrinterSO
 							{
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
 								
-								if(errorCode==997)
+								pending=errorCode==997 || errorCode==996;
+								if(pending)
 								{
-									// Retry Write For Timeout Period.
+									// Wait for the same read another Timeout Period.
 									continue;
 								}
 								else if(errorCode==38)
 								{
 									// Come out of Retry.
-									index=3;
+									index=Retries;
 									continue;
 								}
 								else
@@ -633,16 +684,29 @@ namespace PosPrinterSO
 								
 							}
 							byteArray=DataReceived;
+							received=true;
 							//Run the Loop only Once..
 							index = Retries;
 							
 							
 						}// End Of For Loop..
+						if(pending)
+						{
+							NativeMethods.CancelIo(handlePrinter);
+							NativeMethods.GetOverlappedResult(handlePrinter,ref overlapped,out NumberOfBytesRead,true);
+						}
+						if(!received)
+							return -4;
 					}// End of "Try".
 					catch(Exception e)
 					{
 						Console.WriteLine("Exception Occurred while BT-COM RecvDataFromPrinter Asynchronous = true" + e.ToString());
 						return -4;
+					}
+					finally
+					{
+						pinnedBuffer.Free();
+						NativeMethods.CloseHandle(overlapped.hEvent);
 					}
 				}
 			}

@@ -2,7 +2,8 @@
  * A device that CreateFileA opens (a USB device path, \\.\COMn, LPTn) is a TCP connection to the
  * printer stand-in at KERNEL32_PRINTER_ADDRESS ("127.0.0.1:port", default 127.0.0.1:9100). Every
  * read and write completes within the call, so the overlapped calls, the events and
- * GetOverlappedResult only report what was done. The error codes are Windows' (errno carries them
+ * GetOverlappedResult only report what was done; an overlapped read that gets nothing stays pending
+ * until CancelIo. The error codes are Windows' (errno carries them
  * to Marshal.GetLastWin32Error). */
 #define _GNU_SOURCE
 #include <arpa/inet.h>
@@ -40,6 +41,7 @@ typedef struct { DWORD ReadIntervalTimeout, ReadTotalTimeoutMultiplier, ReadTota
 #define ERROR_INVALID_HANDLE 6
 #define ERROR_INVALID_FUNCTION 1
 #define ERROR_INSUFFICIENT_BUFFER 122
+#define ERROR_OPERATION_ABORTED 995
 #define ERROR_IO_INCOMPLETE 996
 #define ERROR_IO_PENDING 997
 #define ERROR_DEVICE_NOT_CONNECTED 1167
@@ -56,6 +58,7 @@ enum { DEVICE = 1, EVENT };
 struct object {
     int kind;
     int fd, overlapped;          /* DEVICE */
+    OVERLAPPED *pending;         /* DEVICE: the read left pending, until CancelIo */
     char path[260];
     DCB dcb;
     COMMTIMEOUTS timeouts;
@@ -221,11 +224,12 @@ BOOL ReadFile(intptr_t h, unsigned char *buffer, int length, int *done, OVERLAPP
         return fail(ERROR_INVALID_HANDLE);
     error = receive(o, buffer, length, &n);
     if (o->overlapped && !error && n == 0) {
-        /* Nothing came: the read stays pending, and nothing completes it later. */
+        /* Nothing came: the read stays pending until CancelIo; nothing else completes it. */
         if (done)
             *done = 0;
         ov->Internal = STATUS_PENDING;
         ov->InternalHigh = 0;
+        o->pending = ov;
         return fail(ERROR_IO_PENDING);
     }
     return complete(ov, done, n, error);
@@ -258,6 +262,19 @@ BOOL GetOverlappedResult(intptr_t h, OVERLAPPED *ov, int *transferred, BOOL wait
         return fail(ERROR_IO_INCOMPLETE);
     *transferred = (int)ov->InternalHigh;
     return ov->Internal ? fail((int)ov->Internal) : 1;
+}
+
+/* Ends the pending read, if any, as aborted. */
+BOOL CancelIo(intptr_t h)
+{
+    struct object *o = find(h, DEVICE);
+
+    if (!o)
+        return fail(ERROR_INVALID_HANDLE);
+    if (o->pending)
+        complete(o->pending, NULL, 0, ERROR_OPERATION_ABORTED);
+    o->pending = NULL;
+    return 1;
 }
 
 intptr_t CreateEventA(void *security, BOOL manualReset, BOOL initialState, const char *name)

@@ -83,6 +83,35 @@ namespace PosPrinterSO.Tests
         }
 
         [Fact]
+        public void BlueToothCommReportsAReadThatGetsNothing()
+        {
+            using (PrinterStandInFixture printer = Kernel32Printer.Start())
+            {
+                BlueToothComm overlapped = new BlueToothComm();
+                Assert.Equal(Success, overlapped.OpenPrinter("COM5", true));
+                Assert.Equal(Success, overlapped.InitSettings(19200, 8, 0, 0, 100, 1));
+                // Nothing was asked: the read stays pending until it is given up.
+                string reply = "before";
+                Assert.Equal(-4, overlapped.RecvDataFromPrinter(ref reply));
+                Assert.Equal("before", reply);
+                Assert.Equal(Success, overlapped.SendDataToPrinter("~HS"));
+                Assert.Equal(Success, overlapped.RecvDataFromPrinter(ref reply));
+                Assert.Equal("~HS", printer.Received());
+                Assert.StartsWith("\u0002", reply);
+
+                BlueToothComm blocking = new BlueToothComm();
+                Assert.Equal(Success, blocking.OpenPrinter("COM6", false));
+                Assert.Equal(Success, blocking.SendDataToPrinter("~HS"));
+                Assert.Equal(Success, blocking.RecvDataFromPrinter(ref reply));
+                // The printer hangs up.
+                printer.Dispose();
+                byte[] data = null;
+                Assert.Equal(-4, blocking.RecvByteDataFromPrinter(ref data));
+                Assert.Null(data);
+            }
+        }
+
+        [Fact]
         public void ParallelPortCommOpensOverlappedPrintsAndReadsTheStatus()
         {
             using (PrinterStandInFixture printer = Kernel32Printer.Start())
