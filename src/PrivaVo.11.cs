@@ -109,8 +109,8 @@ namespace PosPrinterSO
                             dtRow[2] = objBMPOpn.FileName.ToString();
                             dtRow[3] = objBMPOpn.Width.ToString();
                             dtRow[4] = objBMPOpn.Alignment.ToString();
-                            // The bitmap file's text content is embedded in the row next to its
-                            // file name.
+                            // The bitmap file's content, a character a byte, is embedded in the
+                            // row next to its file name.
                             dtRow[5] = LoadBitmap(objBMPOpn.FileName.ToString());
                             dtCollection.Rows.Add(dtRow);
 
@@ -143,10 +143,10 @@ namespace PosPrinterSO
             StreamReader srCollections = null;
             try
             {
-                // OpenOrCreate can create an empty file when the name does not exist, and the read
-                // then returns an empty string.
-                fsCltions = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Read);
-                srCollections = new StreamReader(fsCltions);
+                // A name that does not exist throws FileNotFoundException. Latin-1 makes one
+                // character of each byte, so a binary bitmap comes through whole.
+                fsCltions = new FileStream(fileName, FileMode.Open, FileAccess.Read);
+                srCollections = new StreamReader(fsCltions, Encoding.GetEncoding(28591), false);
                 return srCollections.ReadToEnd();
             }
             catch (Exception ex)

@@ -251,9 +251,8 @@ namespace PosPrinterSO
                 }
                 else
                 {
-                    // OpenOrCreate with read access creates an empty file when the name does not
-                    // exist, which then fails the format check.
-                    FileStream fileStream = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.Read);
+                    // A name that does not exist throws FileNotFoundException; no file is created.
+                    FileStream fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                     StreamReader tsrFile = new StreamReader(fileStream);
 
                     printerData = tsrFile.ReadToEnd();
@@ -318,7 +317,7 @@ namespace PosPrinterSO
                     // Width is checked in dots as bytes per row times 8, e.g. 25 bytes is 200 dots
                     // plus the width increment. Height is checked only on non-continuous media,
                     // where the label length less top margin and media gap bounds it.
-                    if (((freePageWidth - freelabelLeftMargin) < ((rowBytes * 8) + bitmapWidthIncrement)) || ((labelLength - freetopMargin - nonContMediaGap) < (bitmapHeight + bitmapHeightIncrement)))
+                    if (((freePageWidth - freelabelLeftMargin) < ((rowBytes * 8) + bitmapWidthIncrement)) || ((freelabelLength - freetopMargin - nonContMediaGap) < (bitmapHeight + bitmapHeightIncrement)))
                     {
                         LogInfo("Exception:", "Bitmap Image too large:" + ErrorCode.Illegal.ToString() + " Exception");
                         throw new PosControlException("Bitmap Image too large", ErrorCode.Illegal);
@@ -333,10 +332,9 @@ namespace PosPrinterSO
                     }
                 }
 
-                // Every occurrence of the original name in the data is replaced, not just the
-                // header field, so a name that also appears inside the hex text would alter the
-                // image data.
-                printerData = printerData.Replace(orgDesc, descriptor);
+                // Only the header's name, which starts after "~DGd:", is replaced, so a name that
+                // also appears in the sizes or the hex text leaves them as they are.
+                printerData = printerData.Remove(5, orgDesc.Length).Insert(5, descriptor);
                 // The graphic must reach the printer before the recall command built below refers
                 // to it by name.
                 SendBitmapToPrinter(printerData);

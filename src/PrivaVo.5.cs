@@ -211,6 +211,7 @@ namespace PosPrinterSO
                         width = (Convert.ToInt32(splitAuxByteData[2]) - Convert.ToInt32(splitAuxByteData[0]) + 10);
                         height = (actualHeight + 5);
                         barcodeActualHeight = height;
+                        barcodeActualWidth = width;
                     }
                 }
 
@@ -803,9 +804,10 @@ namespace PosPrinterSO
                 throw ex;
             }
 
-            // The subset is cleared after each successful call so that a plain Code 128 request
-            // that follows does not use an old subset in its width estimate.
+            // The subset and the switch count are cleared after each successful call so that a
+            // plain Code 128 request that follows does not use old ones in its width estimate.
             code128ParsedSubset = 'N';
+            code128SubsetSwitchCount = 0;
         }
 
         /// <summary>
@@ -819,10 +821,10 @@ namespace PosPrinterSO
         {
             try
             {
-                // The Bitmap is not disposed here; it is passed to ConvertBitmapToGRF, which may
-                // rotate it in place.
-                Bitmap baseImage = new Bitmap(filename);
-                return ConvertBitmapToGRF(name, baseImage);
+                // ConvertBitmapToGRF may rotate the Bitmap in place; it is disposed once converted,
+                // which also lets go of the file.
+                using (Bitmap baseImage = new Bitmap(filename))
+                    return ConvertBitmapToGRF(name, baseImage);
             }
             catch (Exception ex)
             {
@@ -862,7 +864,9 @@ namespace PosPrinterSO
                         break;
                 }
 
-                return ConvertBitmapToGRFInline(name, baseImage, mode);
+                // Disposed once converted, which also lets go of the file.
+                using (baseImage)
+                    return ConvertBitmapToGRFInline(name, baseImage, mode);
             }
             catch (Exception ex)
             {
@@ -930,14 +934,9 @@ namespace PosPrinterSO
 
             grfCommand = "~DGR:" + name + ".GRF," + totalBytes.ToString() + "," + widthBytes.ToString() + ",";
 
-            BitmapData bitmapData = baseImage.LockBits(
-             new Rectangle(0, 0, baseImage.Width, baseImage.Height),
-             ImageLockMode.ReadOnly,
-             baseImage.PixelFormat);
-
             // In continuous mode only the width is limited, because the roll has no label length.
             // On labels the height must also fit the label length minus the top margin and the
-            // gap. These checks run after LockBits, so a throw here leaves the bits locked.
+            // gap. These checks run before LockBits, so a throw leaves no bits locked.
             if (isContinuous)
             {
                 if ((pageWidth - leftMargin) < (baseImage.Width + bitmapWidthIncrement))
@@ -955,6 +954,11 @@ namespace PosPrinterSO
                     throw new PosControlException("Bitmap Image too large", ErrorCode.Illegal);
                 }
             }
+
+            BitmapData bitmapData = baseImage.LockBits(
+             new Rectangle(0, 0, baseImage.Width, baseImage.Height),
+             ImageLockMode.ReadOnly,
+             baseImage.PixelFormat);
 
             for (int i = 0; i < bitmapData.Height; ++i)
             {

@@ -716,7 +716,7 @@ namespace PosPrinterSO
                                     }
                                     horPosition = horPosition - paraIndent - (lastTextLine.Length * lineWidth * lineHeight);
                                     availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
-                                    if (lastTextLine.IndexOf(" ") == (lastTextLine.Length - 1) && lastTextLine.Length > 0)
+                                    if (lastTextLine.LastIndexOf(" ") == (lastTextLine.Length - 1) && lastTextLine.Length > 0)
                                     {
                                         spaceFound = true;
                                     }

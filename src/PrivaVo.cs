@@ -402,10 +402,6 @@ namespace PosPrinterSO
                     return result;
                 }
             }
-            // transModeEnabled stops CutPaperImpl and MarkFeedImpl, when called from the loop
-            // below, from repeating the virtual-printer check. The finally block always clears it,
-            // even when an operation throws.
-            transModeEnabled = true;
             if (additionalStatusCheck)
             {
                 result = PrinterStatusCheck(printerStation);
@@ -414,6 +410,10 @@ namespace PosPrinterSO
             printImmediate = false;
             printImmediateXA = true;
             formattedPrinterData = new StringBuilder();
+            // transModeEnabled stops CutPaperImpl and MarkFeedImpl, when called from the loop
+            // below, from repeating the virtual-printer check. It is set just before the try, whose
+            // finally block always clears it, even when an operation throws.
+            transModeEnabled = true;
             try
             {
                 // All normal-text operations are validated before anything is printed, so invalid

@@ -94,6 +94,13 @@ namespace PosPrinterSO.Tests
                     so.PrintBarCode(Receipt, "HELLO", BarCodeSymbology.QRCode, 3, 2, (int)BarCodeAlignment.Right, BarCodeTextPosition.None)));
                 Assert.Equal("^XA^LL276^FO113,0^BY2,3^BCN,80,Y,N,N,N^FDABCDE^FS^FO333,135^BQN,2,3^FDQA,HELLO^FS^XZ",
                     printer.After(() => so.MarkFeed(PrinterMarkFeeds.ToCutter)));
+                // A subset switch inside one Code128Parsed code leaves the next Code 128 centred as before.
+                so.PrintBarCode(Receipt, "{Bab{C1234", BarCodeSymbology.Code128Parsed, 80, 2, (int)BarCodeAlignment.Center, BarCodeTextPosition.Below);
+                Assert.Contains("^FO113,135^BY2,3^BCN,80,Y,N,N,N^FDABCDE^FS", printer.After(() =>
+                {
+                    so.PrintBarCode(Receipt, "ABCDE", BarCodeSymbology.Code128, 80, 2, (int)BarCodeAlignment.Center, BarCodeTextPosition.Below);
+                    so.MarkFeed(PrinterMarkFeeds.ToCutter);
+                }));
                 so.Close();
             }
         }
@@ -113,6 +120,11 @@ namespace PosPrinterSO.Tests
                     so.MarkFeed(PrinterMarkFeeds.ToCutter);
                 });
                 Assert.Matches(new Regex(@"^~DGR:MMJJ1000,128,8,[0-9A-F,:\r\n]*\^XA\^LL276\^FO342,0\^XGR:MMJJ1000\^FS\^IDR:MMJJ1000,1,1\^FS\^XZ$"), printed);
+                // A GRF file is sent as it is under the new name, even where its own name is in its data.
+                string grf = Path.ChangeExtension(file, ".grf");
+                File.WriteAllText(grf, "~DGR:12,2,1,12\r\n12\r\n");
+                Assert.Equal("~DGR:MMJJ1001,2,1,12\r\n12", printer.After(() => so.PrintBitmap(Receipt, grf, 8, -1)));
+                File.Delete(grf);
                 so.Close();
             }
         }
