@@ -88,9 +88,8 @@ namespace PosPrinterSO
                     }
                 }
 
-                // ToUpper() is called on the result with no null check, so a missing "mirrorimage"
-                // property throws here. Any value other than ON gives ^PMN.
-                string Prop2 = GetConfigurationProperty("mirrorimage").ToUpper();
+                // Any value other than ON, or no "mirrorimage" property at all, gives ^PMN.
+                string Prop2 = (GetConfigurationProperty("mirrorimage") ?? "").ToUpper();
                 switch (Prop2)
                 {
                     case "OFF":
@@ -136,9 +135,8 @@ namespace PosPrinterSO
                 // missing value produces a bare "^MD".
                 command.Append("^MD"); command.Append(GetConfigurationProperty("darkness"));
                 // Only the exact text "NON CONTINUOUS MARK SENSING", in any letter case, selects
-                // ^MNM. Every other value selects ^MNN. As with mirrorimage, a missing
-                // "trackingmode" throws here.
-                if (GetConfigurationProperty("trackingmode").ToUpper() == "NON CONTINUOUS MARK SENSING")
+                // ^MNM. Every other value, or no "trackingmode" property, selects ^MNN.
+                if ((GetConfigurationProperty("trackingmode") ?? "").ToUpper() == "NON CONTINUOUS MARK SENSING")
                 {
                     command.Append("^MNM");
                 }
@@ -543,6 +541,7 @@ namespace PosPrinterSO
                                 break;
                             case "3":
                                 isReady[1] = true;
+                                isReady[2] = true;
                                 break;
                             case "4":
                                 isReady[4] = true;
@@ -568,6 +567,7 @@ namespace PosPrinterSO
                                 break;
                             case "B":
                                 isReady[1] = true;
+                                isReady[2] = true;
                                 break;
                             case "C":
                                 isReady[4] = true;

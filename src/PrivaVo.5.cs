@@ -1220,8 +1220,8 @@ namespace PosPrinterSO
                 // LH (Label Home)
                 strPrinterData.Append("^LH" + labelLeftMargin.ToString() + ",3");
 
-                // PM (Print Mirror Image)
-                switch (GetConfigurationProperty("mirrorimage").ToUpper())
+                // PM (Print Mirror Image); ^PMN when not configured
+                switch ((GetConfigurationProperty("mirrorimage") ?? "").ToUpper())
                 {
                     case "OFF":
                         strPrinterData.Append("^PMN");
@@ -1363,8 +1363,8 @@ namespace PosPrinterSO
                 // LH (Label Home)
                 strPrinterData.Append("^LH" + labelLeftMargin.ToString() + ",3");
 
-                // PM (Print Mirror Image)
-                switch (GetConfigurationProperty("mirrorimage").ToUpper())
+                // PM (Print Mirror Image); ^PMN when not configured
+                switch ((GetConfigurationProperty("mirrorimage") ?? "").ToUpper())
                 {
                     case "OFF":
                         strPrinterData.Append("^PMN");

@@ -495,6 +495,7 @@ namespace PosPrinterSO
                                     {
                                         ChangeThreadIntervalToPolling();
                                     }
+                                    status += "Ribbon Out;";
                                     break;
                                 }
                             case "4":
@@ -562,9 +563,9 @@ namespace PosPrinterSO
                                     status += "Cutter Fault;";
                                     break;
                                 }
-                            // "B" adds only Media Out and no Cutter Fault. "C" and "E" add Cutter
-                            // Fault although their own flag bits do not include it. Callers act
-                            // only on the names this switch returns.
+                            // Each digit names the faults of its bits: 1 Media Out, 2 Ribbon Out,
+                            // 4 Print Head Open, 8 Cutter Fault. Callers act only on the names this
+                            // switch returns.
                             case "B":
                                 {
                                     status += "Media Out;";
@@ -572,6 +573,8 @@ namespace PosPrinterSO
                                     {
                                         ChangeThreadIntervalToPolling();
                                     }
+                                    status += "Ribbon Out;";
+                                    status += "Cutter Fault;";
                                     break;
                                 }
                             case "C":

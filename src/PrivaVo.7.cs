@@ -68,10 +68,11 @@ namespace PosPrinterSO
                         // Once online, polling returns to periodInterval after one dueTimeInterval
                         // wait.
                         objStatusTimer = new Timer(objStatusTimerCallback, null, dueTimeInterval, periodInterval);
-                        Properties.PowerState = GetOnline();
                         // initialize stays true only while the stored settings are resent, so
                         // PrintData can tell a settings reapply from normal print data. It is
-                        // cleared before the online event is raised.
+                        // cleared before the online event is raised. PowerState is set to Online
+                        // only after the settings have been resent, so a failure in PrintData
+                        // leaves the state offline and the next poll tries again.
                         initialize = true;
                         if (isContinuous)
                         {
@@ -82,6 +83,7 @@ namespace PosPrinterSO
                             PrintData(LoadKioskPrinterSettings_NonContinuous(), true);
                         }
                         initialize = false;
+                        Properties.PowerState = GetOnline();
                         ThrowPrinterPowerStatus(true);
                     }
                 }
@@ -192,7 +194,6 @@ namespace PosPrinterSO
                     {
                         objStatusTimer.Dispose();
                         objStatusTimer = new Timer(objStatusTimerCallback, null, dueTimeInterval, periodInterval);
-                        Properties.PowerState = GetOnline();
                         initialize = true;
                         if (isContinuous)
                         {
@@ -203,6 +204,7 @@ namespace PosPrinterSO
                             PrintData(LoadKioskPrinterSettings_NonContinuous(), true);
                         }
                         initialize = false;
+                        Properties.PowerState = GetOnline();
                         ThrowPrinterPowerStatus(true);
                     }
                 }
@@ -364,16 +366,18 @@ namespace PosPrinterSO
                             PrintData(LoadPrinterSettings_NonContinuous(), true);
                         }
                         initialize = false;
-                        // Here PowerState is set to Online only after the settings have been
-                        // resent, the reverse of the kiosk methods. A failure in PrintData
-                        // therefore leaves the state offline, and the next poll tries again.
+                        // Here, as in the kiosk methods, PowerState is set to Online only after the
+                        // settings have been resent. A failure in PrintData therefore leaves the
+                        // state offline, and the next poll tries again.
                         Properties.PowerState = GetOnline();
                         LogStatus("Online:" + statusQueryCount.ToString() + " Error Code Microsoft.PointOfService.PowerState.Online");
                         ThrowPrinterPowerStatus(true);
                     }
                 }
 
-                if (printerStatus.Length > 0)
+                // A reply too short to hold the head flag (position 43) is incomplete and is not
+                // read.
+                if (printerStatus.Length > 43)
                 {
                     //checking media                   
                     if (printerStatus.Substring(5, 1) == "1")
@@ -600,7 +604,9 @@ namespace PosPrinterSO
                 }
 
 
-                if (printerStatus.Length > 0)
+                // A reply too short to hold the head flag (position 43) is incomplete and is not
+                // read.
+                if (printerStatus.Length > 43)
                 {
                     //checking media                   
                     if (printerStatus.Substring(5, 1) == "1")
@@ -630,10 +636,10 @@ namespace PosPrinterSO
                     //checking cover (head) close/open
                     if (printerStatus.Substring(43, 1) == "1")
                     {
+                        Properties.CoverOpen = true;
                         printResult.ErrorCode = ErrorCode.Extended;
                         // Passing (false, true) selects the cover-open code, 0x003E for Receipt.
-                        // Properties.CoverOpen is never set to true in this overload, so the
-                        // cover-closed branch below only fires if something else set it.
+                        // CoverOpen is set as RecEmpty is above, so the closing is reported below.
                         printResult.ErrorCodeExtended = GetExtendedErrorCode(station, outCoverFlgOFF, outCoverOpenFlg);
                         if (printResult.ErrorString == "Printer OK")
                         {

@@ -495,7 +495,9 @@ namespace PosPrinterSO
 							// Success, whatever status was shown.
 							do
 							{
-								frm = null;
+								// The form shown last is disposed before the next is built.
+								if (frm != null)
+									frm.Dispose();
 
 								if (operationMode.ToUpper() != "KIOSK")
 								{
@@ -506,6 +508,7 @@ namespace PosPrinterSO
 									frm = new ChkHealth(KioskCheckHealthInteractive());
 								}
 							} while (frm.ShowDialog() == DialogResult.Retry);
+							frm.Dispose();
 							result = ErrorCode.Success;
 							retString = result.ToString();
 						}
@@ -655,10 +658,10 @@ namespace PosPrinterSO
                     }
                 }
 
-                //Mirror Image
+                //Mirror Image: when not configured, the default ^PMN.
 
 
-                switch (GetConfigurationProperty("mirrorimage").ToUpper())
+                switch ((GetConfigurationProperty("mirrorimage") ?? "").ToUpper())
                 {
                     case "OFF": lobjPrinterSettingBlock1.Append("^PMN"); break;
                     case "ON": lobjPrinterSettingBlock1.Append("^PMY"); break;
@@ -686,8 +689,8 @@ namespace PosPrinterSO
                 // default. An empty value produces a bare ^MD.
                 lobjPrinterSettingBlock1.Append(GetConfigurationProperty("darkness"));
 
-                //tracking mode
-                switch (GetConfigurationProperty("trackingmode").ToUpper())
+                //tracking mode: when not configured, the default ^MNN.
+                switch ((GetConfigurationProperty("trackingmode") ?? "").ToUpper())
                 {
                     case "CONTINUOUS": lobjPrinterSettingBlock1.Append("^MNN"); break;
                     // VARIABLE CONTINUOUS is sent to the printer as the same ^MNN as CONTINUOUS.

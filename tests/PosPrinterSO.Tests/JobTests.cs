@@ -44,6 +44,13 @@ namespace PosPrinterSO.Tests
                 Thread.Sleep(1500);
                 Assert.Equal(received, printer.Received().Length);
             }
+            using (PrinterStandInFixture printer = new PrinterStandInFixture())
+            {
+                // Without the mirror image and tracking mode entries the setup takes their defaults.
+                PrivaVo so = printer.Enable("mirrorimage", "trackingmode");
+                Assert.StartsWith("^XA^HWE:*.*^XZ^XA~JSN^LT0^POI^MMT^PMN^PR2,2^MD15^MNN^PW406^LH0,0", printer.Received());
+                so.Close();
+            }
         }
 
         [Fact]

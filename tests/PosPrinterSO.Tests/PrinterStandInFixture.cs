@@ -32,7 +32,8 @@ namespace PosPrinterSO.Tests
 
         /// <summary>
         /// A PrivaVo configured as a 406 x 300 dot label printer (24 dot gap) on 127.0.0.1 at this
-        /// stand-in's port, the entries given ("key=value") added or replaced, and opened.
+        /// stand-in's port, the entries given ("key=value") added or replaced ("key" alone: removed),
+        /// and opened.
         /// </summary>
         public PrivaVo Open(params string[] entries)
         {
@@ -43,7 +44,10 @@ namespace PosPrinterSO.Tests
                 { "darkness", "15" }, { "labelWidth", "406" }, { "labelLength", "300" }, { "mediaGap", "24" },
             };
             foreach (string entry in entries)
-                configuration[entry.Split('=')[0]] = entry.Substring(entry.IndexOf('=') + 1);
+                if (entry.Contains("="))
+                    configuration[entry.Split('=')[0]] = entry.Substring(entry.IndexOf('=') + 1);
+                else
+                    configuration.Remove(entry);
             PrivaVo so = new PrivaVo();
             so.Configure(configuration);
             so.Open();
