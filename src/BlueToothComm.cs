@@ -312,6 +312,7 @@ namespace PosPrinterSO
 								}
 							}
 							// Completion exits the loop.
+							pending=false;
 							index = Retries;		// Now Come out of retry.
 							
 							
@@ -424,6 +425,7 @@ namespace PosPrinterSO
 									
 							}
 							// Stop after the first completed write.
+							pending=false;
 							index = Retries;		// Now Come out of retry.
 							
 						}
@@ -552,6 +554,7 @@ namespace PosPrinterSO
 							}
 							// Written only after a completed read.
 							printerData=Encoding.ASCII.GetString(DataReceived);
+							pending=false;
 							received=true;
 							//Run the Loop only Once..
 							index = Retries;
@@ -684,6 +687,7 @@ namespace PosPrinterSO
 								
 							}
 							byteArray=DataReceived;
+							pending=false;
 							received=true;
 							//Run the Loop only Once..
 							index = Retries;

@@ -91,13 +91,18 @@ namespace PosPrinterSO
 					string secondLastPath =finalPath + "\\Device Parameters";
 					
 					// Throws if a subkey has no Device Parameters key or PortName value; this line
-					// is outside the try, so the exception reaches the caller.
-					if(Registry.LocalMachine.OpenSubKey(secondLastPath,false).GetValue("PortName").ToString()==szDevicePath)
+					// is outside the try, so the exception reaches the caller. Each key opened is
+					// closed once read.
+					RegistryKey parametersKey = Registry.LocalMachine.OpenSubKey(secondLastPath,false);
+					string portName = parametersKey.GetValue("PortName").ToString();
+					parametersKey.Close();
+					if(portName==szDevicePath)
 					{
 						ArrayList AListValues = new ArrayList();
 						// HardwareID is a multi-string; index 1 requires at least two entries or
 						// this throws.
 						AListValues.AddRange((ICollection)finalKey.GetValue("HardwareID"));
+						finalKey.Close();
 						HardWareIDForPrinter=AListValues[0].ToString();
 						string LocationInformation=AListValues[1].ToString();
 						if(HardWareIDForPrinter=="LPTENUM\\MicrosoftRawPort958A")
@@ -107,8 +112,13 @@ namespace PosPrinterSO
 							break;
 						}
 					}
+					else
+					{
+						finalKey.Close();
+					}
 					
 				}
+				LPTENUMRegistryKey.Close();
 				
 			}
 			
@@ -174,8 +184,8 @@ namespace PosPrinterSO
 			// Create a managed structure from the unmanaged block.
 			Marshal.StructureToPtr(psi,ptrSizeInfo,true);
 			
-			// A failed query returns E_FAILURE with the printer left unopened but the handle still
-			// open.
+			// A failed query frees the memory, closes the handle and returns E_FAILURE with the
+			// printer left unopened.
 			try
 			{
 				int nOutSize=0;
@@ -184,7 +194,8 @@ namespace PosPrinterSO
 				//IOCTL_PAR_QUERY_DEVICE_ID_SIZE=1441808
 				if(!NativeMethods.DeviceIoControl(handlePrinter,1441808,IntPtr.Zero,0,ptrSizeInfo,nSize,out nOutSize,IntPtr.Zero))
 				{
-					// ptrSizeInfo is not freed on this return.
+					Marshal.FreeHGlobal(ptrSizeInfo);
+					NativeMethods.CloseHandle(handlePrinter);
 					return (int)POSPrinterException.E_FAILURE;
 				}
 				
@@ -202,9 +213,12 @@ namespace PosPrinterSO
 				// Create ptr to the Area of Memory....
 				IntPtr ptrIDStruct=Marshal.AllocHGlobal(nSize);
 				
-				// IOCTL_PAR_QUERY_DEVICE_ID; ptrIDStruct is never freed on any path.
+				// IOCTL_PAR_QUERY_DEVICE_ID
 				if(!NativeMethods.DeviceIoControl(handlePrinter,1441804,IntPtr.Zero,0,ptrIDStruct,nSize,out nOutSize,IntPtr.Zero))
 				{
+					Marshal.FreeHGlobal(ptrIDStruct);
+					Marshal.FreeHGlobal(ptrSizeInfo);
+					NativeMethods.CloseHandle(handlePrinter);
 					return (int)POSPrinterException.E_FAILURE;
 				}
 				
@@ -213,6 +227,7 @@ namespace PosPrinterSO
 				
 				byte[] byteArray=new byte[nSize];
 				Marshal.Copy(ptrIDStruct,byteArray,0,byteArray.Length);
+				Marshal.FreeHGlobal(ptrIDStruct);
 				
 				// The decoded ID is not used after this; the call only confirms the device answers
 				// the IOCTL.
@@ -276,8 +291,8 @@ namespace PosPrinterSO
 				}
 				int NumberOfBytesWritten;
 				
-				// Chars are passed to WriteFile directly; the bytes sent depend on how the
-				// NativeMethods WriteFile overload marshals char[].
+				// Chars are passed to the blocking WriteFile directly; the bytes sent depend on how
+				// the NativeMethods WriteFile overload marshals char[].
 				char [] dataBuffer = printerData.ToCharArray(0,printerData.Length);
 				
 				//Check if data written in Non-OverLapped Mode.
@@ -300,20 +315,27 @@ namespace PosPrinterSO
 				else
 				{
 					//Write Data in OverLapped Mode
+					// The chars go out one byte each, as the blocking write sends them, from a
+					// buffer that stays pinned, with the OVERLAPPED and its one event, until the
+					// write has ended.
+					byte [] bufferToSend = new byte[dataBuffer.Length];
+					for(int index=0;index<dataBuffer.Length;index++)
+						bufferToSend[index]=(byte)dataBuffer[index];
+					GCHandle pinnedBuffer=GCHandle.Alloc(bufferToSend,GCHandleType.Pinned);
+					NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
+					overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
+					bool pending=false;
 					try
 					{
 						// Same retry rules as the Bluetooth class, except the bound reads the
 						// field rather than the virtual property.
 						for(int index=0;index<retries;index++)
 						{
-							NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
-							
-							overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
-							
 							int noOfBytesWritten=0;
 							
-							// writing data asynchronously...
-							NativeMethods.WriteFile(handlePrinter,dataBuffer,dataBuffer.Length,out noOfBytesWritten,ref overlapped);
+							// writing data asynchronously, once: a pending write is not issued again.
+							if(!pending)
+								NativeMethods.WriteFile(handlePrinter,bufferToSend,bufferToSend.Length,out noOfBytesWritten,ref overlapped);
 							
 							//Wait Till Completion - Timeout
 							NativeMethods.WaitForSingleObject(overlapped.hEvent,timeOut);
@@ -325,15 +347,16 @@ namespace PosPrinterSO
 							{
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
 								
-								if(errorCode==997)
+								pending=errorCode==997 || errorCode==996;
+								if(pending)
 								{
-									// Retry Write For Timeout Period.
+									// Wait for the same write another Timeout Period.
 									continue;
 								}
 								else if(errorCode == 38)
 								{
 									// Come out of Retry.
-									index = 3;
+									index = retries;
 									continue;
 								}
 								else
@@ -341,15 +364,28 @@ namespace PosPrinterSO
 									return (int)POSPrinterException.E_TIMEOUT;
 								}
 							}
+							pending=false;
 							index = retries;		// Now Come out of retry.
 							
 							
+						}
+						// Still pending after the last attempt: cancelled, and waited for, as a timeout.
+						if(pending)
+						{
+							NativeMethods.CancelIo(handlePrinter);
+							NativeMethods.GetOverlappedResult(handlePrinter,ref overlapped,out NumberOfBytesWritten,true);
+							return (int)POSPrinterException.E_TIMEOUT;
 						}
 					}
 					catch(Exception e)
 					{
 						Console.WriteLine("Exception Occurred while USBCOM SendDataToPrinter Asynchronous = true" + e.Message.ToString());
 						return (int)POSPrinterException.E_TIMEOUT;
+					}
+					finally
+					{
+						pinnedBuffer.Free();
+						NativeMethods.CloseHandle(overlapped.hEvent);
 					}
 					
 				}
@@ -388,22 +424,24 @@ namespace PosPrinterSO
 				}
 				else
 				{
+					// Same pinning, event and pending rules as SendDataToPrinter.
+					GCHandle pinnedBuffer=GCHandle.Alloc(printData,GCHandleType.Pinned);
+					NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
+					overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
+					bool pending=false;
 					try
 					{
 						// Same retry and error rules as SendDataToPrinter.
 						for(int index=0;index<retries;index++)
 						{
-							NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
-							
-							overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
-							
 							int noOfBytesWritten=0;
 							
 							// writing data asynchronously...
-							NativeMethods.WriteFile(handlePrinter,printData,printData.Length,out noOfBytesWritten,ref overlapped);
+							if(!pending)
+								NativeMethods.WriteFile(handlePrinter,printData,printData.Length,out noOfBytesWritten,ref overlapped);
 							
 							//Wait Till Completion.. Timeout..
-							NativeMethods.WaitForSingleObject(handlePrinter,timeOut);
+							NativeMethods.WaitForSingleObject(overlapped.hEvent,timeOut);
 							
 							int numberOfBytesTransferred=0;
 							
@@ -412,15 +450,16 @@ namespace PosPrinterSO
 							{
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
 								
-								if(errorCode==997)
+								pending=errorCode==997 || errorCode==996;
+								if(pending)
 								{
-									// Retry Write For Timeout Period.
+									// Wait for the same write another Timeout Period.
 									continue;
 								}
 								else if(errorCode == 38)
 								{
 									// Come out of Retry.
-									index = 3;
+									index = retries;
 									continue;
 								}
 								else
@@ -430,8 +469,15 @@ namespace PosPrinterSO
 								}
 									
 							}
+							pending=false;
 							index = retries;		// Now Come out of retry.
 							
+						}
+						if(pending)
+						{
+							NativeMethods.CancelIo(handlePrinter);
+							NativeMethods.GetOverlappedResult(handlePrinter,ref overlapped,out NumberOfBytesWritten,true);
+							return (int)POSPrinterException.E_TIMEOUT;
 						}
 					}
 					catch(Exception ee)
@@ -439,6 +485,11 @@ namespace PosPrinterSO
 						
 						Console.WriteLine("Exception Occurred while USBCOM SendDataToPrinter Asynchronous = true" + ee.ToString());
 						return (int)POSPrinterException.E_TIMEOUT;
+					}
+					finally
+					{
+						pinnedBuffer.Free();
+						NativeMethods.CloseHandle(overlapped.hEvent);
 					}
 				}
 			}
@@ -489,25 +540,29 @@ namespace PosPrinterSO
 				else
 				{
 					//Reading Data in OverLapped Mode
+					// One pinned buffer, one OVERLAPPED and one event for the whole call, kept until
+					// the read has ended: a pending read is waited for again, not issued anew.
+					const int numberOfBytesToRead=1024;
+					
+					byte [] DataReceived = new byte[numberOfBytesToRead];
+					GCHandle pinnedBuffer=GCHandle.Alloc(DataReceived,GCHandleType.Pinned);
+					
+					//  NuberOfBytesWritten.
+					int NumberOfBytesRead;
+					
+					//  Overlapped Structure.
+					NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
+					overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
+					bool pending=false, received=false;
 					try
 					{
-						// Failed attempts are skipped; after all retries the string is unchanged
-						// and success is returned.
+						// Failed attempts are read again; if none completes, the string is
+						// unchanged and -4 is returned.
 						for(int index =0;index<retries;index++)
 						{
-							const int numberOfBytesToRead=1024;
-							
-							byte [] DataReceived = new byte[numberOfBytesToRead];
-							
-							//  NuberOfBytesWritten.
-							int NumberOfBytesRead;
-							
-							//  Overlapped Structure.
-							NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
-							overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
-							
 							// Read Data From The Printer Asynchronously.
-							NativeMethods.ReadFile(handlePrinter, DataReceived, DataReceived.Length,out NumberOfBytesRead,ref overlapped);
+							if(!pending)
+								NativeMethods.ReadFile(handlePrinter, DataReceived, DataReceived.Length,out NumberOfBytesRead,ref overlapped);
 							
 							// Wait For TimeOut Interval.
 							NativeMethods.WaitForSingleObject(overlapped.hEvent,timeOut);
@@ -518,15 +573,16 @@ namespace PosPrinterSO
 							if(!NativeMethods.GetOverlappedResult(handlePrinter,ref overlapped,out numberOfBytesTransferred,false))
 							{
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
-								if(errorCode==997)
+								pending=errorCode==997 || errorCode==996;
+								if(pending)
 								{
-									// Retry Write For Timeout Period.
+									// Wait for the same read another Timeout Period.
 									continue;
 								}
 								else if(errorCode==38)
 								{
 									// Come out of Retry.
-									index=3;
+									index=retries;
 									continue;
 								}
 								else
@@ -536,16 +592,31 @@ namespace PosPrinterSO
 								
 							}
 							printerData=Encoding.ASCII.GetString(DataReceived);
+							pending=false;
+							received=true;
 							//Run the Loop only Once..
 							index = retries;
 							
 							
 						}// End Of For Loop..
+						// Still pending after the last attempt: cancelled, and waited for.
+						if(pending)
+						{
+							NativeMethods.CancelIo(handlePrinter);
+							NativeMethods.GetOverlappedResult(handlePrinter,ref overlapped,out NumberOfBytesRead,true);
+						}
+						if(!received)
+							return -4;
 					}// End of Try
 					catch(Exception e)
 					{
 						Console.WriteLine("Exception Occurred while USBCOM RecvDataFromPrinter Asynchronous = true" + e.Message.ToString());
 						return -4;
+					}
+					finally
+					{
+						pinnedBuffer.Free();
+						NativeMethods.CloseHandle(overlapped.hEvent);
 					}
 				}
 			}
@@ -583,7 +654,11 @@ namespace PosPrinterSO
 						byte [] DataReceived = new byte[numberOfBytesToRead];
 						
 						// Read Write from The Printer. unsigned mode.
-						NativeMethods.ReadFile(handlePrinter, DataReceived, numberOfBytesToRead,out NumberOfBytesRead,ref overlapped);
+						// A failed read returns -4, as RecvDataFromPrinter does, and leaves byteArray.
+						if(!NativeMethods.ReadFile(handlePrinter, DataReceived, numberOfBytesToRead,out NumberOfBytesRead,ref overlapped))
+						{
+							return -4;
+						}
 						
 						byteArray=DataReceived;
 					}
@@ -597,24 +672,28 @@ namespace PosPrinterSO
 				else
 				{
 					//Setting Write in Overlapped Mode.
+					// Same buffer, event and pending rules as RecvDataFromPrinter.
+					const int numberOfBytesToRead=1024;
+					
+					byte [] DataReceived = new byte[numberOfBytesToRead];
+					GCHandle pinnedBuffer=GCHandle.Alloc(DataReceived,GCHandleType.Pinned);
+					
+					//  NuberOfBytesWritten.
+					int NumberOfBytesRead;
+					
+					//  Overlapped Structure.
+					NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
+					overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
+					bool pending=false, received=false;
 					try
 					{
-						// byteArray is replaced only after a completed read.
+						// byteArray is replaced only after a completed read; if none completes,
+						// -4 is returned.
 						for(int index =0;index<retries;index++)
 						{
-							const int numberOfBytesToRead=1024;
-							
-							byte [] DataReceived = new byte[numberOfBytesToRead];
-							
-							//  NuberOfBytesWritten.
-							int NumberOfBytesRead;
-							
-							//  Overlapped Structure.
-							NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
-							overlapped.hEvent=NativeMethods.CreateEvent(IntPtr.Zero,false,false,"");
-							
 							// Read Data From The Printer Asynchronously.
-							NativeMethods.ReadFile(handlePrinter, DataReceived, DataReceived.Length,out NumberOfBytesRead,ref overlapped);
+							if(!pending)
+								NativeMethods.ReadFile(handlePrinter, DataReceived, DataReceived.Length,out NumberOfBytesRead,ref overlapped);
 							
 							//Wait For Time-Out Interval.
 							NativeMethods.WaitForSingleObject(overlapped.hEvent,timeOut);
@@ -626,15 +705,16 @@ namespace PosPrinterSO
 							{
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
 								
-								if(errorCode==997)
+								pending=errorCode==997 || errorCode==996;
+								if(pending)
 								{
-									// Retry Write For Timeout Period.
+									// Wait for the same read another Timeout Period.
 									continue;
 								}
 								else if(errorCode==38)
 								{
 									// Come out of Retry.
-									index=3;
+									index=retries;
 									continue;
 								}
 								else
@@ -644,16 +724,30 @@ namespace PosPrinterSO
 								
 							}
 							byteArray=DataReceived;
+							pending=false;
+							received=true;
 							//Run the Loop only Once..
 							index = retries;
 							
 							
 						}// End Of For Loop..
+						if(pending)
+						{
+							NativeMethods.CancelIo(handlePrinter);
+							NativeMethods.GetOverlappedResult(handlePrinter,ref overlapped,out NumberOfBytesRead,true);
+						}
+						if(!received)
+							return -4;
 					}// End of "Try".
 					catch(Exception e)
 					{
 						Console.WriteLine("Exception Occurred while USBCOM RecvDataFromPrinter Asynchronous = true" + e.ToString());
 						return -4;
+					}
+					finally
+					{
+						pinnedBuffer.Free();
+						NativeMethods.CloseHandle(overlapped.hEvent);
 					}
 				}
 			}

@@ -101,16 +101,16 @@ namespace PosPrinterSO
         public int OpenPrinter(string devicePath, bool asynchronous)
         {
                                    
-           usbdevicePath = devicePath;
-           usbasynchronous = asynchronous;
-            
             lock (lockThis)
             {
-                // A second open while a handle is held returns -2 and keeps the existing handle.
+                // A second open while a handle is held returns -2 and keeps the existing handle,
+                // path and mode.
                 if(printerOpened)
                 {
                     return -2;
                 }
+                usbdevicePath = devicePath;
+                usbasynchronous = asynchronous;
                 try
                 {
 
@@ -215,19 +215,26 @@ namespace PosPrinterSO
                 }
                 else
                 {
+                    // The chars go out one byte each, as the blocking write sends them, from a
+                    // buffer that stays pinned, with the OVERLAPPED and its one event, until the
+                    // write has ended. The event is auto-reset and starts unsignalled.
+                    byte[] bytes = new byte[buf.Length];
+                    for (int index = 0; index < buf.Length; index++)
+                        bytes[index] = (byte)buf[index];
+                    GCHandle pinnedBuffer = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+                    NativeMethods.OVERLAPPED overlap = new NativeMethods.OVERLAPPED();
+                    overlap.hEvent = NativeMethods.CreateEvent(IntPtr.Zero, false, false, "");
+                    bool pending = false;
                     try
                     {
                         // This path makes three attempts no matter what Retries is set to.
                         for (int i = 0; i < 3; i++)
                         {
-                            NativeMethods.OVERLAPPED overlap = new NativeMethods.OVERLAPPED();
-                            // The event is auto-reset and starts unsignalled. GetOverlappedResult
-                            // is called with bWait false, so it only reports the state reached
-                            // after the timed wait.
-                            overlap.hEvent = NativeMethods.CreateEvent(IntPtr.Zero, false, false, "");
-
+                            // GetOverlappedResult is called with bWait false, so it only reports
+                            // the state reached after the timed wait.
                             int num_bytes_to_write = 0;
-                            NativeMethods.WriteFile(handlePrinter, buf, buf.Length, out num_bytes_to_write, ref overlap);
+                            if (!pending)
+                                NativeMethods.WriteFile(handlePrinter, bytes, bytes.Length, out num_bytes_to_write, ref overlap);
                             // Waits at most timeOut milliseconds (256 by default) for this
                             // attempt.
                             NativeMethods.WaitForSingleObject(overlap.hEvent, timeOut);
@@ -236,11 +243,13 @@ namespace PosPrinterSO
                             if (!NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out bytes_written, false))
                             {
                                 uint error = Convert.ToUInt32(System.Runtime.InteropServices.Marshal.GetLastWin32Error());
+                                pending = error == NativeMethods.ERROR_IO_PENDING || error == NativeMethods.ERROR_IO_INCOMPLETE;
                                 switch (error)
                                 {
                                     // If the write is still pending after the wait, the next pass
-                                    // issues a new write with a new OVERLAPPED and event.
+                                    // waits for the same write again.
                                     case NativeMethods.ERROR_IO_PENDING:
+                                    case NativeMethods.ERROR_IO_INCOMPLETE:
                                         continue;
                                     // Setting i to 3 and continuing ends this three-pass loop, so
                                     // the method returns 0.
@@ -252,13 +261,27 @@ namespace PosPrinterSO
                                         return -3;
                                 }
                             }
-                            i = retries;
+                            pending = false;
+                            i = 3;
+                        }
+                        // Still pending after the last pass: cancelled, and waited for, as a write
+                        // error.
+                        if (pending)
+                        {
+                            NativeMethods.CancelIo(handlePrinter);
+                            NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out numBytesToWrite, true);
+                            return -3;
                         }
                     }
                     catch (Exception e)
                     {
                         Console.WriteLine("Exception Occurred while USBCOM SendDataToPrinter Asynchronous = true" + e.Message.ToString());
                         return -3;
+                    }
+                    finally
+                    {
+                        pinnedBuffer.Free();
+                        NativeMethods.CloseHandle(overlap.hEvent);
                     }
                 }
             }
@@ -283,11 +306,12 @@ namespace PosPrinterSO
                     {
                         
                         // last is true only after a successful blocking byte write. When it is
-                        // false (the first call, or the call after a failure), the device is
-                        // opened again from the path and mode stored by OpenPrinter, and
-                        // handlePrinter is replaced before writing.
+                        // false (the first call, or the call after a failure), the handle held is
+                        // closed, the device is opened again from the path and mode stored by
+                        // OpenPrinter, and handlePrinter is replaced before writing.
                         if (!last)
                         {
+                            NativeMethods.CloseHandle(handlePrinter);
                             if (!usbasynchronous)
                             {
                                 asyncFlag = false;
@@ -336,35 +360,47 @@ namespace PosPrinterSO
                 }
                 else
                 {
+                    // Same pinning, event and pending rules as SendDataToPrinter.
+                    GCHandle pinnedBuffer = GCHandle.Alloc(printData, GCHandleType.Pinned);
+                    NativeMethods.OVERLAPPED overlap = new NativeMethods.OVERLAPPED();
+                    overlap.hEvent = NativeMethods.CreateEvent(IntPtr.Zero, false, false, "");
+                    bool pending = false;
                     try
                     {
                         // This path uses Retries as the number of attempts.
                         for (int i = 0; i < retries; i++)
                         {
-                            NativeMethods.OVERLAPPED overlap = new NativeMethods.OVERLAPPED();
-                            overlap.hEvent = NativeMethods.CreateEvent(IntPtr.Zero, false, false, "");
-
                             int num_bytes_to_write = 0;
-                            NativeMethods.WriteFile(handlePrinter, printData, printData.Length, out num_bytes_to_write, ref overlap);
-                            NativeMethods.WaitForSingleObject(handlePrinter, timeOut);
+                            if (!pending)
+                                NativeMethods.WriteFile(handlePrinter, printData, printData.Length, out num_bytes_to_write, ref overlap);
+                            NativeMethods.WaitForSingleObject(overlap.hEvent, timeOut);
                             int bytes_written=0;
 
                             if (!NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out bytes_written, false))
                             {
                                 uint error = Convert.ToUInt32(System.Runtime.InteropServices.Marshal.GetLastWin32Error());
+                                pending = error == NativeMethods.ERROR_IO_PENDING || error == NativeMethods.ERROR_IO_INCOMPLETE;
                                 switch (error)
                                 {
                                     case NativeMethods.ERROR_IO_PENDING:
+                                    case NativeMethods.ERROR_IO_INCOMPLETE:
                                         continue;
                                     case 38:    // ERROR_HANDLE_EOF
-                                        i = 3;
+                                        i = retries;
                                         continue;
                                     default:
                                         GetStatus();
                                         return -3;
                                 }
                             }
+                            pending = false;
                             i = retries;
+                        }
+                        if (pending)
+                        {
+                            NativeMethods.CancelIo(handlePrinter);
+                            NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out numBytesToWrite, true);
+                            return -3;
                         }
 
                     }
@@ -372,6 +408,11 @@ namespace PosPrinterSO
                     {
                         Console.WriteLine("Exception Occurred while USBCOM SendDataToPrinter Asynchronous = true" + e.ToString());
                         return -3;
+                    }
+                    finally
+                    {
+                        pinnedBuffer.Free();
+                        NativeMethods.CloseHandle(overlap.hEvent);
                     }
                 }
             }
@@ -435,16 +476,20 @@ namespace PosPrinterSO
                 }
                 else
                 {
+                    // One pinned buffer, one OVERLAPPED and one event for the whole call, kept
+                    // until the read has ended: a pending read is waited for again, not issued anew.
+                    byte[] buff = new byte[1024];
+                    int bytes_read;
+                    GCHandle pinnedBuffer = GCHandle.Alloc(buff, GCHandleType.Pinned);
+                    NativeMethods.OVERLAPPED overlap = new NativeMethods.OVERLAPPED();
+                    overlap.hEvent = NativeMethods.CreateEvent(IntPtr.Zero, false, false, "");
+                    bool pending = false, received = false;
                     try
                     {
                         for (int i = 0; i < retries; i++)
                         {
-                            byte[] buff = new byte[1024];
-                            int bytes_read;
-
-                            NativeMethods.OVERLAPPED overlap = new NativeMethods.OVERLAPPED();
-                            overlap.hEvent = NativeMethods.CreateEvent(IntPtr.Zero, false, false, "");
-                            NativeMethods.ReadFile(handlePrinter, buff, buff.Length, out bytes_read, ref overlap);
+                            if (!pending)
+                                NativeMethods.ReadFile(handlePrinter, buff, buff.Length, out bytes_read, ref overlap);
                             NativeMethods.WaitForSingleObject(overlap.hEvent, timeOut);
                             int bytes_written=0;
                        
@@ -452,35 +497,50 @@ namespace PosPrinterSO
                             if (!NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out bytes_written, false))
                             {
                                 uint error = Convert.ToUInt32(System.Runtime.InteropServices.Marshal.GetLastWin32Error());
+                                pending = error == NativeMethods.ERROR_IO_PENDING || error == NativeMethods.ERROR_IO_INCOMPLETE;
                                 
                                 switch (error)
                                 {
                                     case NativeMethods.ERROR_IO_PENDING:
+                                    case NativeMethods.ERROR_IO_INCOMPLETE:
                                         continue;
                                     case 38:    // ERROR_HANDLE_EOF
-                                        i = 3;
+                                        i = retries;
                                         continue;
                                     default:
                                         GetStatus();
                                         // Unlike the send loops, an unexpected error here does not
-                                        // abort. It queries the status and tries again. If every
-                                        // attempt fails, the method returns 0 and printerData
+                                        // abort. It queries the status and reads again. If every
+                                        // attempt fails, the method returns -4 and printerData
                                         // keeps its previous value.
                                         continue;
                                 }
                             }
-                            // The whole 1024-byte buffer is decoded, not just the bytes
-                            // transferred, so the string is always 1024 characters long and the
-                            // unfilled tail comes out as '\0' characters.
-                            printerData = System.Text.Encoding.ASCII.GetString(buff);
+                            // Only the bytes transferred are decoded.
+                            printerData = System.Text.Encoding.ASCII.GetString(buff, 0, bytes_written);
+                            pending = false;
+                            received = true;
                             i = retries;
                         }
+                        // Still pending after the last attempt: cancelled, and waited for.
+                        if (pending)
+                        {
+                            NativeMethods.CancelIo(handlePrinter);
+                            NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out bytes_read, true);
+                        }
+                        if (!received)
+                            return -4;
                     }
                     catch (Exception e)
                     {
                             Console.WriteLine("Exception Occurred while USBCOM RecvDataFromPrinter Asynchronous = true" + e.Message.ToString());
 
                         return -4;
+                    }
+                    finally
+                    {
+                        pinnedBuffer.Free();
+                        NativeMethods.CloseHandle(overlap.hEvent);
                     }
                 }
             }
@@ -508,14 +568,15 @@ namespace PosPrinterSO
                         byte[] buf = new byte[_PRINTER_BUFFER_SIZE];
 
                         bool readOk = NativeMethods.ReadFile(handlePrinter, buf, _PRINTER_BUFFER_SIZE, out bytes_read, ref overlap);
-                        // byteArray gets the full 1024-byte buffer whether or not the read
-                        // succeeded, and the caller is not told how many bytes arrived. A failed
-                        // read only triggers a status query, and the method still returns 0.
-                        byteArray = buf;
+                        // A failed read triggers a status query and returns -4, leaving byteArray.
+                        // Otherwise byteArray gets the full 1024-byte buffer, and the caller is
+                        // not told how many bytes arrived.
                         if (!readOk)
                         {
                             GetStatus();
+                            return -4;
                         }
+                        byteArray = buf;
                     }
                     catch (Exception e)
                     {
@@ -525,16 +586,19 @@ namespace PosPrinterSO
                 }
                 else
                 {
+                    // Same buffer, event and pending rules as RecvDataFromPrinter.
+                    byte[] buff = new byte[1024];
+                    int bytes_read;
+                    GCHandle pinnedBuffer = GCHandle.Alloc(buff, GCHandleType.Pinned);
+                    NativeMethods.OVERLAPPED overlap = new NativeMethods.OVERLAPPED();
+                    overlap.hEvent = NativeMethods.CreateEvent(IntPtr.Zero, false, false, "");
+                    bool pending = false, received = false;
                     try
                     {
                         for (int i = 0; i < retries; i++)
                         {
-                            byte[] buff = new byte[1024];
-                            int bytes_read;
-
-                            NativeMethods.OVERLAPPED overlap = new NativeMethods.OVERLAPPED();
-                            overlap.hEvent = NativeMethods.CreateEvent(IntPtr.Zero, false, false, "");
-                            NativeMethods.ReadFile(handlePrinter, buff, buff.Length, out bytes_read, ref overlap);
+                            if (!pending)
+                                NativeMethods.ReadFile(handlePrinter, buff, buff.Length, out bytes_read, ref overlap);
                             NativeMethods.WaitForSingleObject(overlap.hEvent, timeOut);
                             int bytes_written = 0;
 
@@ -542,13 +606,15 @@ namespace PosPrinterSO
                             if (!NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out bytes_written, false))
                             {
                                 uint error = Convert.ToUInt32(System.Runtime.InteropServices.Marshal.GetLastWin32Error());
+                                pending = error == NativeMethods.ERROR_IO_PENDING || error == NativeMethods.ERROR_IO_INCOMPLETE;
 
                                 switch (error)
                                 {
                                     case NativeMethods.ERROR_IO_PENDING:
+                                    case NativeMethods.ERROR_IO_INCOMPLETE:
                                         continue;
                                     case 38:    // ERROR_HANDLE_EOF
-                                        i = 3;
+                                        i = retries;
                                         continue;
                                     default:
                                         GetStatus();
@@ -556,13 +622,27 @@ namespace PosPrinterSO
                                 }
                             }
                             byteArray = buff;
+                            pending = false;
+                            received = true;
                             i = retries;
                         }
+                        if (pending)
+                        {
+                            NativeMethods.CancelIo(handlePrinter);
+                            NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out bytes_read, true);
+                        }
+                        if (!received)
+                            return -4;
                     }
                     catch (Exception e)
                     {
                         Console.WriteLine("Exception Occurred while USBCOM RecvDataFromPrinter Asynchronous = true"+e.ToString());
                         return -4;
+                    }
+                    finally
+                    {
+                        pinnedBuffer.Free();
+                        NativeMethods.CloseHandle(overlap.hEvent);
                     }
                 }
             }

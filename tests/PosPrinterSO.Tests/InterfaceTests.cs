@@ -58,8 +58,55 @@ namespace PosPrinterSO.Tests
                 string reply = "";
                 Assert.Equal(0, usb.RecvDataFromPrinter(ref reply));
                 Assert.Equal("1", reply.Substring(5, 1));
+                Assert.Equal("\r\n", reply.Substring(reply.Length - 2));
                 Assert.Equal(Label + "~HS", printer.Received());
                 Assert.Equal(0, usb.ClosePrinter());
+            }
+        }
+
+        [Fact]
+        public void PortClassesReportReadsThatGetNothingOrFail()
+        {
+            using (PrinterStandInFixture printer = Kernel32Printer.Start())
+            {
+                USBPortComm usb = new USBPortComm(), usbBlocking = new USBPortComm();
+                BlueToothComm bluetooth = new BlueToothComm(), bluetoothBlocking = new BlueToothComm();
+                ParallelPortComm parallel = new ParallelPortComm(), parallelBlocking = new ParallelPortComm();
+                Assert.Equal(0, usb.OpenPrinter(UsbPath, true));
+                Assert.Equal(0, usbBlocking.OpenPrinter(UsbPath, false));
+                Assert.Equal(Success, bluetooth.OpenPrinter("COM5", true));
+                Assert.Equal(Success, bluetooth.InitSettings(19200, 8, 0, 0, 100, 1));
+                Assert.Equal(Success, bluetoothBlocking.OpenPrinter("COM6", false));
+                Assert.Equal(Success, parallel.OpenPrinter("LPT1", true));
+                Assert.Equal(Success, parallelBlocking.OpenPrinter("LPT2", false));
+                // Nothing was asked: an overlapped read stays pending until it is given up.
+                string reply = "before";
+                Assert.Equal(-4, usb.RecvDataFromPrinter(ref reply));
+                Assert.Equal(-4, bluetooth.RecvDataFromPrinter(ref reply));
+                Assert.Equal(-4, parallel.RecvDataFromPrinter(ref reply));
+                Assert.Equal("before", reply);
+                Assert.Equal(Success, bluetooth.SendDataToPrinter("~HS"));
+                Assert.Equal(Success, bluetooth.RecvDataFromPrinter(ref reply));
+                Assert.StartsWith("\u0002", reply);
+                Assert.Equal(0, usb.SendDataToPrinter("~HS"));
+                Assert.Equal(0, usb.RecvDataFromPrinter(ref reply));
+                Assert.Equal(0, usbBlocking.SendDataToPrinter("~HS"));
+                Assert.Equal(0, usbBlocking.RecvDataFromPrinter(ref reply));
+                Assert.Equal(Success, bluetoothBlocking.SendDataToPrinter("~HS"));
+                Assert.Equal(Success, bluetoothBlocking.RecvDataFromPrinter(ref reply));
+                Assert.Equal(Success, parallelBlocking.SendDataToPrinter("~HS"));
+                Assert.Equal(Success, parallelBlocking.RecvDataFromPrinter(ref reply));
+
+                // The printer hangs up: every read fails.
+                printer.Dispose();
+                reply = "before";
+                Assert.Equal(-4, usb.RecvDataFromPrinter(ref reply));
+                Assert.Equal("before", reply);
+                byte[] data = null;
+                Assert.Equal(-4, usbBlocking.RecvByteDataFromPrinter(ref data));
+                Assert.Equal(-4, bluetoothBlocking.RecvByteDataFromPrinter(ref data));
+                Assert.Equal(-4, parallelBlocking.RecvByteDataFromPrinter(ref data));
+                Assert.Null(data);
             }
         }
 
@@ -79,35 +126,6 @@ namespace PosPrinterSO.Tests
                 Assert.Contains("ERRORS:         1 00000000 00000004", reply);
                 Assert.Equal(Label + "~HQES", printer.Received());
                 Assert.Equal(Success, bluetooth.ClosePrinter());
-            }
-        }
-
-        [Fact]
-        public void BlueToothCommReportsAReadThatGetsNothing()
-        {
-            using (PrinterStandInFixture printer = Kernel32Printer.Start())
-            {
-                BlueToothComm overlapped = new BlueToothComm();
-                Assert.Equal(Success, overlapped.OpenPrinter("COM5", true));
-                Assert.Equal(Success, overlapped.InitSettings(19200, 8, 0, 0, 100, 1));
-                // Nothing was asked: the read stays pending until it is given up.
-                string reply = "before";
-                Assert.Equal(-4, overlapped.RecvDataFromPrinter(ref reply));
-                Assert.Equal("before", reply);
-                Assert.Equal(Success, overlapped.SendDataToPrinter("~HS"));
-                Assert.Equal(Success, overlapped.RecvDataFromPrinter(ref reply));
-                Assert.Equal("~HS", printer.Received());
-                Assert.StartsWith("\u0002", reply);
-
-                BlueToothComm blocking = new BlueToothComm();
-                Assert.Equal(Success, blocking.OpenPrinter("COM6", false));
-                Assert.Equal(Success, blocking.SendDataToPrinter("~HS"));
-                Assert.Equal(Success, blocking.RecvDataFromPrinter(ref reply));
-                // The printer hangs up.
-                printer.Dispose();
-                byte[] data = null;
-                Assert.Equal(-4, blocking.RecvByteDataFromPrinter(ref data));
-                Assert.Null(data);
             }
         }
 
