@@ -9,9 +9,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Drawing;
 using Microsoft.Win32;
-using TorvoVoSO;
-using ZPLBarcode;
-using PosPrinterSO.Printer;
 
 namespace PosPrinterSO
 {

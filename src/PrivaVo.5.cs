@@ -5,7 +5,6 @@ namespace PosPrinterSO
     using System;
     using System.Drawing;
     using System.Drawing.Imaging;
-    using ZPLBarcodeLib;
     using System.Text;
 
     public partial class PrivaVo : PosPrinterBase

@@ -1,13 +1,10 @@
 using System;
 using System.IO;
-using ZPLPrinter.ZPLBarcodeResourceManager;
 using Microsoft.PointOfService.BaseServiceObjects;
-using Zebra.Epson.POSPrinter;
 using Microsoft.PointOfService;
 using System.Xml.Serialization;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using ZPLBarcodeLib;
 using System.Windows;
 using System.Drawing.Imaging;
 using System.Threading;

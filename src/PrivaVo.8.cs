@@ -4,7 +4,6 @@ using Microsoft.PointOfService; //PosExplorer
 using Microsoft.Win32; 
 using System.Drawing.Printing; 
 using System.Windows.Forms; 
-using ZPLBarcodeLib;
 
 namespace PosPrinterSO 
 { 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Windows.Forms;
 using Microsoft.PointOfService;
 using Microsoft.PointOfService.BaseServiceObjects;
-using ZPLBarcode;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Xml;

@@ -13,7 +13,6 @@ using System.Windows.Forms;
 using Microsoft.PointOfService;
 using Microsoft.PointOfService.BaseServiceObjects;
 
-using ZPLBarcodeLib;
 namespace PosPrinterSO
 {
     public partial class PrivaVo : PosPrinterBase
