@@ -57,7 +57,7 @@ namespace PosPrinterSO
                 // right alignment can be worked out before anything is printed.
                 if (arrFormatted[k].IndexOf(ctrlCharRowSeparator.ToString()) >= 0)//Bitmap with String
                 {
-                    int totalBitmapWidth = 0;
+                    int rowWidth = 0;
                     string[] arrProcessingString = arrFormatted[k].Split(ctrlCharRowSeparator);
 
                     // Only the last segment is skipped as text, so a trailing segment after the
@@ -80,7 +80,7 @@ namespace PosPrinterSO
                                 // Width is counted in bytes of 8 dots. For example, Width 10 with
                                 // an increment of 4 gives 10*8+4 = 84 dots.
                                 width = ((BitmapStore)hsBitmap[bitmapKey]).Width * (8) + bitmapWidthIncrement;
-                                totalBitmapWidth = totalBitmapWidth + width;
+                                rowWidth = rowWidth + width;
 
                                 bitmapProcessingString = bitmapProcessingString.Substring(bmpEndIndex + 1);
                             }
@@ -98,29 +98,28 @@ namespace PosPrinterSO
                         {
                             string[] arrProcessingIndProp;
                             String printText;
-                            int printFontWidth;
-                            int printLineSpaces;
-                            int boldPrint;
+                            int horzScale;
+                            int lineFeed;
+                            int totalCharWidth;
 
                             arrProcessingIndProp = arrProcessingString[counter].Split(ctrlCharColSeparator);
                             printText = arrProcessingIndProp[0];
-                            printFontWidth = Convert.ToInt32(arrProcessingIndProp[1]);
-                            printLineSpaces = Convert.ToInt32(arrProcessingIndProp[3]);
-                            boldPrint = Convert.ToInt32(arrProcessingIndProp[9]);
+                            horzScale = Convert.ToInt32(arrProcessingIndProp[1]);
+                            lineFeed = Convert.ToInt32(arrProcessingIndProp[3]);
+                            totalCharWidth = Convert.ToInt32(arrProcessingIndProp[9]);
 
-                            // The measuring stops at the first text segment that has a line feed
-                            // or line spacing, because text after a line break is placed on a new
+                            // The measuring stops at the first text segment that has a unit feed
+                            // or a line feed, because text after a line break is placed on a new
                             // line and should not add to this row's width.
-                            if (Convert.ToInt32(arrProcessingIndProp[4]) > 0 || printLineSpaces > 0)
+                            if (Convert.ToInt32(arrProcessingIndProp[4]) > 0 || lineFeed > 0)
                             {
                                 counter = arrProcessingString.Length;
                             }
                             else
                             {
-                                // In this pass the text width is field 9 × field 1 × character
-                                // count. The print pass reads its fields at other indexes, so the
-                                // two layouts must stay in step.
-                                totalBitmapWidth = totalBitmapWidth + boldPrint * printFontWidth * printText.Length;
+                                // The text width is the character width × the horizontal scale ×
+                                // the character count, as the print pass measures it.
+                                rowWidth = rowWidth + totalCharWidth * horzScale * printText.Length;
                             }
                         }
                     }
@@ -141,14 +140,14 @@ namespace PosPrinterSO
                             // example, a span of 800 with content 200 gives 400 - 100 = 300. With
                             // normal rotation the value is clamped so it never starts left of the
                             // margin.
-                            centerXPosStart = (((rightXPosition + pgXPos) - leftXPosition) / 2) - (totalBitmapWidth / 2);
+                            centerXPosStart = (((rightXPosition + pgXPos) - leftXPosition) / 2) - (rowWidth / 2);
                             if (centerXPosStart < leftXPosition && txtRotation != "I")
                                 centerXPosStart = leftXPosition;
                             break;
                         case 3:
                             // The right start is the span end less the content width. For example,
                             // 800 - 200 = 600, with the same clamp.
-                            rightXPosStart = (rightXPosition + pgXPos - leftXPosition) - totalBitmapWidth;
+                            rightXPosStart = (rightXPosition + pgXPos - leftXPosition) - rowWidth;
                             if (rightXPosStart < leftXPosition && txtRotation != "I")
                                 rightXPosStart = leftXPosition;
                             break;
@@ -312,15 +311,14 @@ namespace PosPrinterSO
                                     }
                                 }
 
-                                int BitmapHeight = 0;
-                                BitmapHeight = bmp.Length + bitmapHeightIncrement;
+                                int bitmapHeight = bmp.Length + bitmapHeightIncrement;
 
                                 // A bitmap line always has a vertical scale of 1, so its whole
                                 // height goes into hugeLineHeight.
                                 if (yPOSIncreased)
                                 {
                                     yPOSIncreased = false;
-                                    hugeLineHeight = BitmapHeight;
+                                    hugeLineHeight = bitmapHeight;
                                     hugeVertScale = 1;
                                 }
                                 else
@@ -328,10 +326,10 @@ namespace PosPrinterSO
                                     // The line grows only when the bitmap is taller than the
                                     // current height × scale. The old height is passed to
                                     // ChangeCurrentY so it can adjust Y for the difference.
-                                    if (hugeLineHeight * hugeVertScale < BitmapHeight)
+                                    if (hugeLineHeight * hugeVertScale < bitmapHeight)
                                     {
                                         int holdCurY = hugeLineHeight * hugeVertScale;
-                                        hugeLineHeight = BitmapHeight;
+                                        hugeLineHeight = bitmapHeight;
                                         hugeVertScale = 1;
                                         ChangeCurrentY(holdCurY);
                                     }
@@ -349,37 +347,24 @@ namespace PosPrinterSO
                         else
                         {
                             string[] arrProcessingIndProp;
-                            string printText;
-                            int printCharHtReq;
-                            int printFontWidth;
-                            int printAlignLine;
-                            int printLineSpaces;
+                            int vertScale;
                             int holdCurY;
-                            int printFontHgt;
-                            int reqSpacing;
-                            int boldPrint;
+                            int lineHeight;
+                            int thickness;
 
                             arrProcessingIndProp = arrProcessingString[counter].Split(ctrlCharColSeparator);
-                            printText = arrProcessingIndProp[0];
-                            printFontWidth = Convert.ToInt32(arrProcessingIndProp[1]);
-                            printCharHtReq = Convert.ToInt32(arrProcessingIndProp[2]);
-                            printAlignLine = Convert.ToInt32(arrProcessingIndProp[3]);
-                            reqSpacing = Convert.ToInt32(arrProcessingIndProp[8]);
-                            // Text fields in this pass: 1 font width, 2 character-height
-                            // multiplier, 3 align line, 8 spacing, 9 line spaces, 10 font height,
-                            // 12 bold.
-                            printLineSpaces = Convert.ToInt32(arrProcessingIndProp[9]);
-                            printFontHgt = Convert.ToInt32(arrProcessingIndProp[10]);
-                            boldPrint = Convert.ToInt32(arrProcessingIndProp[12]);
+                            vertScale = Convert.ToInt32(arrProcessingIndProp[2]);
+                            lineHeight = Convert.ToInt32(arrProcessingIndProp[10]);
+                            thickness = Convert.ToInt32(arrProcessingIndProp[12]);
 
-                            // Bold text adds fontScale per bold unit to the font height. For
-                            // example, height 20 with bold 1 and fontScale 2 gives 22.
-                            printFontHgt += boldPrint * (fontScale);
+                            // The underline thickness adds fontScale per dot to the line height.
+                            // For example, height 20 with thickness 1 and fontScale 2 gives 22.
+                            lineHeight += thickness * fontScale;
                             if (yPOSIncreased)
                             { //First text in line only
                                 yPOSIncreased = false;
-                                hugeLineHeight = printFontHgt;
-                                hugeVertScale = printCharHtReq;
+                                hugeLineHeight = lineHeight;
+                                hugeVertScale = vertScale;
                             }
                             else
                             {
@@ -387,10 +372,10 @@ namespace PosPrinterSO
                                 // height can be larger than any single item's. For example, height
                                 // 30 × scale 1 and height 20 × scale 2 combine to 30 × 2 = 60.
                                 holdCurY = hugeLineHeight * hugeVertScale;
-                                if (hugeLineHeight < printFontHgt)
-                                    hugeLineHeight = printFontHgt;
-                                if (hugeVertScale < printCharHtReq)
-                                    hugeVertScale = printCharHtReq;
+                                if (hugeLineHeight < lineHeight)
+                                    hugeLineHeight = lineHeight;
+                                if (hugeVertScale < vertScale)
+                                    hugeVertScale = vertScale;
                                 ChangeCurrentY(holdCurY);
                             }
                         }
@@ -429,7 +414,7 @@ namespace PosPrinterSO
 
                                 // Bitmaps in one row are all drawn at the same curpos. curpos is
                                 // not advanced between them.
-                                this.WrapBitmap(Convert.ToInt32(bitmapKey), curpos, currentY);
+                                this.WrapBitmap(bitmapKey, curpos, currentY);
 
                                 bitmapProcessingString = bitmapProcessingString.Substring(bmpEndIndex + 1);
                                 switch (align)
@@ -452,39 +437,33 @@ namespace PosPrinterSO
                         {
                             string[] arrProcessingIndProp;
                             String printText;
-                            int printCharHtReq;
-                            int printFontWidth;
-                            int printAlignLine;
-                            int printFontHgt;
-                            int reqSpacing;
-                            int boldPrint;
-                            string prntUnderline;
-                            int printLineSpaces;
-                            int printLineFeed;
-                            string reverseColour;
-                            string printColour;
+                            int horzScale;
+                            int vertScale;
+                            int fontHeight;
+                            int thickness;
+                            string hasCut;
+                            int totalCharWidth;
+                            int unitFeed;
+                            string percentCut;
+                            string boldText;
 
                             arrProcessingIndProp = arrProcessingString[counter].Split(ctrlCharColSeparator);
                             printText = arrProcessingIndProp[0];
-                            // This pass reads fields 1 and 2 in the opposite order from pass 2.
-                            // Each variable name holds whatever its index gives.
-                            printCharHtReq = Convert.ToInt32(arrProcessingIndProp[1]);
-                            printFontWidth = Convert.ToInt32(arrProcessingIndProp[2]);
-                            printAlignLine = Convert.ToInt32(arrProcessingIndProp[3]);
-                            reqSpacing = Convert.ToInt32(arrProcessingIndProp[8]);
-                            printLineSpaces = Convert.ToInt32(arrProcessingIndProp[9]);
-                            printFontHgt = Convert.ToInt32(arrProcessingIndProp[10]);
-                            boldPrint = Convert.ToInt32(arrProcessingIndProp[12]);
-                            prntUnderline = arrProcessingIndProp[13];
-                            reverseColour = arrProcessingIndProp[14];
-                            printColour = arrProcessingIndProp[5];
-                            printLineFeed = Convert.ToInt32(arrProcessingIndProp[4]);
+                            horzScale = Convert.ToInt32(arrProcessingIndProp[1]);
+                            vertScale = Convert.ToInt32(arrProcessingIndProp[2]);
+                            fontHeight = Convert.ToInt32(arrProcessingIndProp[8]);
+                            totalCharWidth = Convert.ToInt32(arrProcessingIndProp[9]);
+                            thickness = Convert.ToInt32(arrProcessingIndProp[12]);
+                            hasCut = arrProcessingIndProp[13];
+                            percentCut = arrProcessingIndProp[14];
+                            boldText = arrProcessingIndProp[5];
+                            unitFeed = Convert.ToInt32(arrProcessingIndProp[4]);
 
-                            // A line feed inside the row moves Y down by one line when the segment
+                            // A unit feed inside the row moves Y down by one line when the segment
                             // has text, and moves it back up by one line for the first segment,
                             // before the feed amount is added. Under inverted rotation in page
                             // mode the feed is subtracted instead.
-                            if (printLineFeed > 0)
+                            if (unitFeed > 0)
                             {
                                 if (printText.Length > 0)
                                     currentY += hugeLineHeight * hugeVertScale;
@@ -495,21 +474,21 @@ namespace PosPrinterSO
                                 if (txtRotation == "I")
                                 {
                                     if(mode.ToUpper() == "PAGE")
-                                       currentY = currentY - (printLineFeed);
+                                       currentY = currentY - (unitFeed);
                                     else
-                                       currentY = currentY + (printLineFeed);
+                                       currentY = currentY + (unitFeed);
                                 }
                                 else
-                                    currentY = currentY + (printLineFeed);
+                                    currentY = currentY + (unitFeed);
                             }
-                            // After a line feed the following text starts a new line, so the
+                            // After a unit feed the following text starts a new line, so the
                             // alignment start is recomputed from this segment's width and
                             // yPOSIncreased is set.
-                            if (printLineFeed > 0)
+                            if (unitFeed > 0)
                             {
-                                // Width here is characters × line spaces × height multiplier. For
-                                // example, 10 × 2 × 1 = 20 dots.
-                                int textWidth = printText.Length * printLineSpaces * printCharHtReq;     //Alignment F(x) need width of text to check space in line
+                                // Width here is characters × character width × horizontal scale.
+                                // For example, 10 × 2 × 1 = 20 dots.
+                                int textWidth = printText.Length * totalCharWidth * horzScale;     //Alignment F(x) need width of text to check space in line
                                 switch (align)
                                 {
                                     case 1:
@@ -551,25 +530,24 @@ namespace PosPrinterSO
                                 yPOSIncreased = true;
                             }
 
-                            bool revConPrint;
-                            bool printHighlight;
-                            string fontTyp;
-                            int vertPrnSp;
-                            revConPrint = true;
+                            bool isBoldText;
+                            bool isUnderlineText;
+                            string fontFace;
+                            int fontWidth;
+                            isBoldText = true;
                             // Any value other than "FALSE", ignoring case, turns the option on,
                             // and that includes an empty value.
-                            if (printColour.ToUpper() == "FALSE")
-                                revConPrint = false;
-                            string colorPrint = arrProcessingIndProp[11];
-                            printHighlight = true;
-                            if (colorPrint.ToUpper() == "FALSE")
-                                printHighlight = false;
-                            string revColor = arrProcessingIndProp[11];
-                            fontTyp = arrProcessingIndProp[6];
-                            vertPrnSp = Convert.ToInt32(arrProcessingIndProp[7]);
+                            if (boldText.ToUpper() == "FALSE")
+                                isBoldText = false;
+                            string underlineText = arrProcessingIndProp[11];
+                            isUnderlineText = true;
+                            if (underlineText.ToUpper() == "FALSE")
+                                isUnderlineText = false;
+                            fontFace = arrProcessingIndProp[6];
+                            fontWidth = Convert.ToInt32(arrProcessingIndProp[7]);
 
-                            FormDataNew(printText, printCharHtReq, printFontWidth, fontTyp, reqSpacing, vertPrnSp, printLineSpaces,
-                                revConPrint, printHighlight, boldPrint, prntUnderline, reverseColour);
+                            FormDataNew(printText, horzScale, vertScale, fontFace, fontHeight, fontWidth, totalCharWidth,
+                                isBoldText, isUnderlineText, thickness, hasCut, percentCut);
                             // The end position of the left or centre column is recorded for the
                             // overlap checks on later groups. The right column's end is never
                             // read.
@@ -776,21 +754,20 @@ namespace PosPrinterSO
                                     throw new PosControlException("Bitmap Image too large", ErrorCode.Illegal);
                                 }
                             }
-                            int BitmapHeight = 0;
-                            BitmapHeight = bmp.Length + bitmapHeightIncrement;
+                            int bitmapHeight = bmp.Length + bitmapHeightIncrement;
 
                             if (yPOSIncreased)
                             {
                                 yPOSIncreased = false;
-                                hugeLineHeight = BitmapHeight;
+                                hugeLineHeight = bitmapHeight;
                                 hugeVertScale = 1;
                             }
                             else
                             {
-                                if (hugeLineHeight * hugeVertScale < BitmapHeight)
+                                if (hugeLineHeight * hugeVertScale < bitmapHeight)
                                 {
                                     int holdCurY = hugeLineHeight * hugeVertScale;
-                                    hugeLineHeight = BitmapHeight;
+                                    hugeLineHeight = bitmapHeight;
                                     hugeVertScale = 1;
                                     ChangeCurrentY(holdCurY);
                                 }
@@ -815,7 +792,7 @@ namespace PosPrinterSO
                             int bitmapKey = Convert.ToInt32(bitmapProcessingString.Substring(bmpStartIndex + 1, bmpEndIndex - bmpStartIndex - 1));
                             BitmapStore bmp = (BitmapStore)hsBitmap[bitmapKey];
 
-                            WrapBitmap(Convert.ToInt32(bitmapKey), curpos, currentY);
+                            WrapBitmap(bitmapKey, curpos, currentY);
 
                             bitmapProcessingString = bitmapProcessingString.Substring(bmpEndIndex + 1);
                         }

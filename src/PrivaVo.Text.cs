@@ -360,9 +360,9 @@ namespace PosPrinterSO
                     {
                         string[] arrProcessingIndProp = segment.Split(ctrlCharColSeparator);
                         // A unit feed moves on by its dots in the direction the lines go.
-                        int printLineFeed = Convert.ToInt32(arrProcessingIndProp[4]);
-                        if (printLineFeed > 0)
-                            curpos += (txtRotation == "B") ? printLineFeed : -printLineFeed;
+                        int unitFeed = Convert.ToInt32(arrProcessingIndProp[4]);
+                        if (unitFeed > 0)
+                            curpos += (txtRotation == "B") ? unitFeed : -unitFeed;
 
                         FormDataNew(arrProcessingIndProp[0], Convert.ToInt32(arrProcessingIndProp[1]), Convert.ToInt32(arrProcessingIndProp[2]),
                             arrProcessingIndProp[6], Convert.ToInt32(arrProcessingIndProp[8]), Convert.ToInt32(arrProcessingIndProp[7]),
