@@ -15,12 +15,12 @@ namespace PosPrinterSO
     public partial class PrivaVo : PosPrinterBase
     {
         /// <summary>
-        /// Splits formatted rows into pages that each fit pageWidth and returns them in a Hashtable
+        /// Splits formatted rows into pages that each fit wrapWidth and returns them in a Hashtable
         /// keyed 0, 1, 2 and so on. Each value holds text, its formatting tag and a row separator,
-        /// repeated. Width is measured as characters × character width × character height, so a
-        /// 10-character run at width 2 and height 3 uses 60 units.
+        /// repeated. Width is measured as characters × character width × horizontal scale, so a
+        /// 10-character run 3 dots wide at scale 2 uses 60 dots.
         /// </summary>
-        private Hashtable DoWrap(string[] dataArray, int pageWidth)
+        private Hashtable DoWrap(string[] dataArray, int wrapWidth)
         {
             try
             {
@@ -31,14 +31,14 @@ namespace PosPrinterSO
                 int availableLength = 0;
                 bool spaceFound = false;
                 // horPosition is the width still free on the current page. Every new page resets
-                // it to pageWidth.
-                horPosition = pageWidth;
+                // it to wrapWidth.
+                horPosition = wrapWidth;
                 Hashtable currentPageArr = new Hashtable();
                 // Page 0 must exist before the loop because every later write reads
                 // currentPageArr[pageCounter]. The last* variables carry pending text and its
                 // format from the previous row, so it can be merged with or wrapped against the
                 // next row.
-                currentPageArr.Add(pageCounter, string.Empty); string lastTextLine = string.Empty, tmptxt = string.Empty, lastFormattedLineContent = string.Empty; int lastLineWidth = 0, lastLineHeight = 0;
+                currentPageArr.Add(pageCounter, string.Empty); string lastTextLine = string.Empty, tmptxt = string.Empty, lastFormattedLineContent = string.Empty; int lastHorzScale = 0, lastCharWidth = 0;
                 // The first page starts with the paragraph indent pgHorPos. Every page opened
                 // later resets the indent to 0.
                 int paraIndent = pgHorPos;
@@ -55,29 +55,28 @@ namespace PosPrinterSO
                         // The bitmap prefix runs up to the last bitmap end marker, so several
                         // bitmaps at the start of a row are taken together.
                         spaceFound = false; string currentLine = dataArray[row].Substring(0, dataArray[row].LastIndexOf(ctrlCharBmpEndIdentifier) + 1);
-                        string tmpString = currentLine; int startIdx = 0, endIdx = 0, BitMapped = 0;
+                        string tmpString = currentLine; int startIdx = 0, endIdx = 0, bitMapNo = 0;
                         // Pending text from the previous row is flushed before the bitmaps, so it
                         // prints ahead of them.
                         if (lastTextLine.Length > 0)
                         {
                             currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + lastTextLine + lastFormattedLineContent + ctrlCharRowSeparator.ToString();
-                            horPosition = horPosition - paraIndent - (lastTextLine.Length * lastLineWidth * lastLineHeight);
-                            // Available length is in characters: free width divided by (width ×
-                            // height). For example, 120 free units at width 2 and height 3 give 20
-                            // characters.
-                            availableLength = ((horPosition - paraIndent) / (lastLineWidth * lastLineHeight));
+                            horPosition = horPosition - paraIndent - (lastTextLine.Length * lastHorzScale * lastCharWidth);
+                            // Available length is in characters: free width divided by (scale ×
+                            // character width). For example, 120 free dots at scale 2 and width 3
+                            // give 20 characters.
+                            availableLength = ((horPosition - paraIndent) / (lastHorzScale * lastCharWidth));
                             spaceFound = false;
                             lastTextLine = string.Empty;
                         }
                         while (tmpString.Length > 0)
                         {
-                            // endIdx holds the opening marker position and startIdx holds the
-                            // closing marker position. The digits between them are the key into
-                            // hsBitmap.
-                            endIdx = tmpString.IndexOf(ctrlCharBmpIdentifier);
-                            startIdx = tmpString.IndexOf(ctrlCharBmpEndIdentifier);
-                            BitMapped = System.Convert.ToInt32(tmpString.Substring(endIdx + 1, startIdx - endIdx - 1));
-                            BitmapStore bitmapStore = (BitmapStore)hsBitmap[BitMapped];
+                            // The digits between the opening and the closing marker are the key
+                            // into hsBitmap.
+                            startIdx = tmpString.IndexOf(ctrlCharBmpIdentifier);
+                            endIdx = tmpString.IndexOf(ctrlCharBmpEndIdentifier);
+                            bitMapNo = System.Convert.ToInt32(tmpString.Substring(startIdx + 1, endIdx - startIdx - 1));
+                            BitmapStore bitmapStore = (BitmapStore)hsBitmap[bitMapNo];
 
                             // The stored width is multiplied by 8 to get dots. A stored width of
                             // 20 gives 160 dots plus bitmapWidthIncrement.
@@ -87,7 +86,7 @@ namespace PosPrinterSO
                             // Continuous media checks width only.
                             if (!isContinuous)
                             {
-                                if (((pageWidth - xPosDefault) < ((bitmapStore.Width * 8) + bitmapWidthIncrement)) || ((bitmapStore.Length + bitmapHeightIncrement) > (labelLength - yPosDefault - nonContMediaGap)))
+                                if (((wrapWidth - xPosDefault) < ((bitmapStore.Width * 8) + bitmapWidthIncrement)) || ((bitmapStore.Length + bitmapHeightIncrement) > (labelLength - yPosDefault - nonContMediaGap)))
                                 {
                                     LogInfo("Exception:", "Bitmap Image too large" + ":" + ErrorCode.Illegal.ToString() + " Exception");
                                     throw new PosControlException("Bitmap Image too large", ErrorCode.Illegal);
@@ -95,7 +94,7 @@ namespace PosPrinterSO
                             }
                             else
                             {
-                                if ((pageWidth - xPosDefault) < ((bitmapStore.Width * 8) + bitmapWidthIncrement))
+                                if ((wrapWidth - xPosDefault) < ((bitmapStore.Width * 8) + bitmapWidthIncrement))
                                 {
                                     LogInfo("Exception:", "Bitmap Image too large" + ":" + ErrorCode.Illegal.ToString() + " Exception");
                                     throw new PosControlException("Bitmap Image too large", ErrorCode.Illegal);
@@ -104,7 +103,7 @@ namespace PosPrinterSO
                             // Takes the single bitmap token, including its end marker, before
                             // tmpString moves past it.
                             string tmpBitmap = tmpString.Substring(0, tmpString.IndexOf(ctrlCharBmpEndIdentifier) + 1);
-                            tmpString = tmpString.Substring(startIdx + 1);
+                            tmpString = tmpString.Substring(endIdx + 1);
                             // A bitmap that does not fit in the remaining width starts a new page,
                             // which has full width and no indent.
                             if (bitmapWidth > (horPosition - paraIndent))
@@ -112,7 +111,7 @@ namespace PosPrinterSO
                                 pageCounter++;
                                 paraIndent = 0;
                                 currentPageArr.Add(pageCounter, string.Empty);
-                                horPosition = pageWidth;
+                                horPosition = wrapWidth;
                             }
                             horPosition = horPosition - paraIndent - bitmapWidth;
                             currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + tmpBitmap;
@@ -136,14 +135,11 @@ namespace PosPrinterSO
                         // Get all the Col Section fields as Discrete fields
                         string[] discreteFields = dataArray[row].Split(ctrlCharColSeparator);
 
-                        // Get the Character Height
-                        int lineHeight = System.Convert.ToInt32(discreteFields[9]);
-
                         // Get the Character Width
-                        int lineWidth = System.Convert.ToInt32(discreteFields[1]);
+                        int charWidth = System.Convert.ToInt32(discreteFields[9]);
 
-                        // Get the Live Length
-                        int liveLength = System.Convert.ToInt32(discreteFields[2]);
+                        // Get the Horizontal Scale
+                        int horzScale = System.Convert.ToInt32(discreteFields[1]);
 
                         // Get the Line Feed
                         int lineFeed = System.Convert.ToInt32(discreteFields[3]);
@@ -169,8 +165,8 @@ namespace PosPrinterSO
                             if (lastTextLine.Length > 0)
                             {
                                 currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + lastTextLine + lastFormattedLineContent + ctrlCharRowSeparator.ToString();
-                                horPosition = horPosition - paraIndent - (lastTextLine.Length * lastLineWidth * lastLineHeight);
-                                availableLength = ((horPosition - paraIndent) / (lastLineWidth * lastLineHeight));
+                                horPosition = horPosition - paraIndent - (lastTextLine.Length * lastHorzScale * lastCharWidth);
+                                availableLength = ((horPosition - paraIndent) / (lastHorzScale * lastCharWidth));
                                 lastTextLine = string.Empty;
                             }
                             spaceFound = false;
@@ -183,7 +179,7 @@ namespace PosPrinterSO
                                     pageCounter++;
                                     paraIndent = 0;
                                     currentPageArr.Add(pageCounter, string.Empty);
-                                    horPosition = pageWidth;
+                                    horPosition = wrapWidth;
                                 }
                                 string formats = formattingTag;
                                 // The cut command goes into every feed entry except the last pass.
@@ -222,7 +218,7 @@ namespace PosPrinterSO
                                     {
                                         pageCounter++;
                                         paraIndent = 0;
-                                        horPosition = pageWidth;
+                                        horPosition = wrapWidth;
 
                                         // Any unit feed or cut for this row is folded into the
                                         // format tag once, at the page break, and then cleared so
@@ -238,26 +234,26 @@ namespace PosPrinterSO
                                             cutPaper = "N";
                                         }
                                         currentPageArr.Add(pageCounter, string.Empty);
-                                        horPosition = pageWidth;
+                                        horPosition = wrapWidth;
                                         lastTextLine = lastTextLine.TrimStart(' ');
                                         currentPageArr[pageCounter] = lastTextLine + lastFormattedLineContent + ctrlCharRowSeparator.ToString();
-                                        horPosition = horPosition - paraIndent - (lastTextLine.Length * lastLineWidth * lastLineHeight);
+                                        horPosition = horPosition - paraIndent - (lastTextLine.Length * lastHorzScale * lastCharWidth);
                                     }
                                     else
                                     {
-                                        len = lastTextLine.Length * lastLineWidth * lastLineHeight;
+                                        len = lastTextLine.Length * lastHorzScale * lastCharWidth;
                                         // CheckSpace decides whether the pending text plus the
                                         // upcoming data fits in the remaining width.
                                         if (CheckSpace(dataArray, row, (horPosition - paraIndent), len))
                                         {
                                             currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + lastTextLine + lastFormattedLineContent + ctrlCharRowSeparator.ToString();
-                                            horPosition = horPosition - paraIndent - (lastTextLine.Length * lastLineWidth * lastLineHeight);
+                                            horPosition = horPosition - paraIndent - (lastTextLine.Length * lastHorzScale * lastCharWidth);
                                         }
                                         else
                                         {
                                             pageCounter++;
                                             paraIndent = 0;
-                                            horPosition = pageWidth;
+                                            horPosition = wrapWidth;
                                             if (unitFeed > 0)
                                             {
                                                 formattingTag = CheckUnitFeed(formattingTag);
@@ -271,7 +267,7 @@ namespace PosPrinterSO
                                             currentPageArr.Add(pageCounter, string.Empty);
                                             lastTextLine = lastTextLine.TrimStart(' ');
                                             currentPageArr[pageCounter] = lastTextLine + lastFormattedLineContent + ctrlCharRowSeparator.ToString();
-                                            horPosition = horPosition - paraIndent - (lastTextLine.Length * lastLineWidth * lastLineHeight);
+                                            horPosition = horPosition - paraIndent - (lastTextLine.Length * lastHorzScale * lastCharWidth);
 
                                             // spaceFound stays set so the next word is still
                                             // tested as a break point.
@@ -281,7 +277,7 @@ namespace PosPrinterSO
                                 }
                                 else
                                 {
-                                    len = lastTextLine.Length * lastLineWidth * lastLineHeight;
+                                    len = lastTextLine.Length * lastHorzScale * lastCharWidth;
                                     if (CheckSpace(dataArray, row, (horPosition - paraIndent), len))
                                     {
                                         currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + lastTextLine + lastFormattedLineContent + ctrlCharRowSeparator.ToString();
@@ -290,7 +286,7 @@ namespace PosPrinterSO
                                     {
                                         pageCounter++;
                                         paraIndent = 0;
-                                        horPosition = pageWidth;
+                                        horPosition = wrapWidth;
                                         if (unitFeed > 0)
                                         {
                                             formattingTag = CheckUnitFeed(lastFormattedLineContent);
@@ -302,11 +298,11 @@ namespace PosPrinterSO
                                             cutPaper = "N";
                                         }
                                         currentPageArr.Add(pageCounter, string.Empty);
-                                        horPosition = pageWidth;
+                                        horPosition = wrapWidth;
                                         lastTextLine = lastTextLine.TrimStart(' ');
                                         currentPageArr[pageCounter] = lastTextLine + lastFormattedLineContent + ctrlCharRowSeparator.ToString();
                                     }
-                                    horPosition = horPosition - paraIndent - (lastTextLine.Length * lastLineWidth * lastLineHeight);
+                                    horPosition = horPosition - paraIndent - (lastTextLine.Length * lastHorzScale * lastCharWidth);
                                     spaceFound = false;
                                 }
                             }
@@ -318,20 +314,20 @@ namespace PosPrinterSO
                                 {
                                     spaceFound = true;
                                 }
-                                len = lastTextLine.Length * lastLineWidth * lastLineHeight;
+                                len = lastTextLine.Length * lastHorzScale * lastCharWidth;
                                 bool doesItFit = CheckSpace(dataArray, row, horPosition - paraIndent, len);
                                 if ((lastTextLine.Length > 0))
                                 {
                                     if (doesItFit)
                                     {
                                         currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + lastTextLine + lastFormattedLineContent + ctrlCharRowSeparator.ToString();
-                                        horPosition = horPosition - paraIndent - (lastTextLine.Length * lastLineWidth * lastLineHeight);
+                                        horPosition = horPosition - paraIndent - (lastTextLine.Length * lastHorzScale * lastCharWidth);
                                     }
                                     else
                                     {
                                         pageCounter++;
                                         paraIndent = 0;
-                                        horPosition = pageWidth;
+                                        horPosition = wrapWidth;
                                         if (unitFeed > 0)
                                         {
                                             formattingTag = CheckUnitFeed(lastFormattedLineContent);
@@ -343,12 +339,12 @@ namespace PosPrinterSO
                                             cutPaper = "N";
                                         }
                                         currentPageArr.Add(pageCounter, string.Empty);
-                                        horPosition = pageWidth;
+                                        horPosition = wrapWidth;
                                         lastTextLine = lastTextLine.TrimStart(' ');
                                         if (lastTextLine.Length > 0)
                                         {
                                             currentPageArr[pageCounter] = lastTextLine + lastFormattedLineContent + ctrlCharRowSeparator.ToString();
-                                            horPosition = horPosition - paraIndent - (lastTextLine.Length * lastLineWidth * lastLineHeight);
+                                            horPosition = horPosition - paraIndent - (lastTextLine.Length * lastHorzScale * lastCharWidth);
                                         }
                                         spaceFound = false;
                                     }
@@ -363,7 +359,7 @@ namespace PosPrinterSO
                                         {
                                             pageCounter++;
                                             paraIndent = 0;
-                                            horPosition = pageWidth;
+                                            horPosition = wrapWidth;
                                             if (unitFeed > 0)
                                             {
                                                 formattingTag = CheckUnitFeed(formattingTag);
@@ -375,7 +371,7 @@ namespace PosPrinterSO
                                                 cutPaper = "N";
                                             }
                                             currentPageArr.Add(pageCounter, string.Empty);
-                                            horPosition = pageWidth;
+                                            horPosition = wrapWidth;
                                             spaceFound = false;
                                         }
                                     }
@@ -388,7 +384,7 @@ namespace PosPrinterSO
                             // The current row's text becomes the pending text. From here it is
                             // placed using the current row's width and height.
                             lastTextLine = printString;
-                            availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                            availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                             // Takes the first word, keeping one leading space if the text had one.
                             // This checks whether even the first word fits on the remaining line.
                             string firstWord = lastTextLine.TrimStart(' ');
@@ -410,7 +406,7 @@ namespace PosPrinterSO
                                 {
                                     pageCounter++;
                                     paraIndent = 0;
-                                    horPosition = pageWidth;
+                                    horPosition = wrapWidth;
                                     if (unitFeed > 0)
                                     {
                                         formattingTag = CheckUnitFeed(formattingTag);
@@ -422,8 +418,8 @@ namespace PosPrinterSO
                                         cutPaper = "N";
                                     }
                                     currentPageArr.Add(pageCounter, string.Empty);
-                                    horPosition = pageWidth;
-                                    availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                    horPosition = wrapWidth;
+                                    availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                     lastTextLine = lastTextLine.TrimStart(' ');
                                 }
                             }
@@ -444,12 +440,12 @@ namespace PosPrinterSO
                                     // If the whole text still fits in width units, everything up
                                     // to and including the last space is placed, and the final
                                     // word stays pending.
-                                    if (horPosition - paraIndent - (tmptxt.Length * lineWidth * lineHeight) >= 0)
+                                    if (horPosition - paraIndent - (tmptxt.Length * horzScale * charWidth) >= 0)
                                     {
                                         tmpString = tmptxt.Substring(0, tmptxt.LastIndexOf(" ") + 1);
                                         currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + tmpString + formattingTag + ctrlCharRowSeparator.ToString();
-                                        horPosition = horPosition - paraIndent - (tmpString.Length * lineWidth * lineHeight);
-                                        availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                        horPosition = horPosition - paraIndent - (tmpString.Length * horzScale * charWidth);
+                                        availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                         lastTextLine = tmptxt.Substring(tmptxt.LastIndexOf(" ") + 1, tmptxt.Length - tmpString.Length) + lastTextLine;
                                         spaceFound = true;
                                     }
@@ -458,32 +454,32 @@ namespace PosPrinterSO
                                         // Otherwise the split is a hard cut at the remaining
                                         // character count. For example, 25 characters with 20
                                         // available places 20 and keeps 5 pending.
-                                        availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                        availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                         tmpString = tmptxt.Substring(0, availableLength);
                                         currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + tmpString + formattingTag + ctrlCharRowSeparator.ToString();
                                         lastTextLine = tmptxt.Substring(availableLength, tmptxt.Length - tmpString.Length) + lastTextLine;
-                                        horPosition = horPosition - paraIndent - (tmpString.Length * lineWidth * lineHeight);
-                                        availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                        horPosition = horPosition - paraIndent - (tmpString.Length * horzScale * charWidth);
+                                        availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                         spaceFound = true;
                                     }
                                 }
                                 else if (tmptxt.Length > 0)
                                 {
-                                    if (horPosition - paraIndent - (tmptxt.Length * lineWidth * lineHeight) >= 0)
+                                    if (horPosition - paraIndent - (tmptxt.Length * horzScale * charWidth) >= 0)
                                     {
                                         currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + tmptxt + formattingTag + ctrlCharRowSeparator.ToString();
-                                        horPosition = horPosition - paraIndent - (tmptxt.Length * lineWidth * lineHeight);
-                                        availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                        horPosition = horPosition - paraIndent - (tmptxt.Length * horzScale * charWidth);
+                                        availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                     }
                                     else
                                     {
                                         string tmpString = string.Empty;
-                                        availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                        availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                         tmpString = tmptxt.Substring(0, availableLength);
                                         currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + tmpString + formattingTag + ctrlCharRowSeparator.ToString();
                                         lastTextLine = tmptxt.Substring(availableLength, tmptxt.Length - tmpString.Length) + lastTextLine;
-                                        horPosition = horPosition - paraIndent - (tmpString.Length * lineWidth * lineHeight);
-                                        availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                        horPosition = horPosition - paraIndent - (tmpString.Length * horzScale * charWidth);
+                                        availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                         spaceFound = true;
                                     }
                                 }
@@ -499,7 +495,7 @@ namespace PosPrinterSO
                                             lastTextLine = String.Empty;
                                             pageCounter++;
                                             paraIndent = 0;
-                                            horPosition = pageWidth;
+                                            horPosition = wrapWidth;
                                             if (unitFeed > 0)
                                             {
                                                 formattingTag = CheckUnitFeed(formattingTag);
@@ -512,7 +508,7 @@ namespace PosPrinterSO
                                             }
                                             currentPageArr.Add(pageCounter, string.Empty);
                                             spaceFound = false;
-                                            availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                            availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                         }
                                         else
                                         {
@@ -526,8 +522,8 @@ namespace PosPrinterSO
                                                 tmpString = lastTextLine.Substring(0, lastTextLine.LastIndexOf(" "));
                                                 currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + tmpString + formattingTag + ctrlCharRowSeparator.ToString();
                                                 lastTextLine = lastTextLine.Substring(lastTextLine.LastIndexOf(" "));
-                                                horPosition = horPosition - paraIndent - (tmpString.Length * lineWidth * lineHeight);
-                                                availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                                horPosition = horPosition - paraIndent - (tmpString.Length * horzScale * charWidth);
+                                                availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                                 spaceFound = true;
 
                                                 // Zero characters left means the line is full, so a
@@ -536,7 +532,7 @@ namespace PosPrinterSO
                                                 {
                                                     pageCounter++;
                                                     paraIndent = 0;
-                                                    horPosition = pageWidth;
+                                                    horPosition = wrapWidth;
                                                     if (unitFeed > 0)
                                                     {
                                                         formattingTag = CheckUnitFeed(formattingTag);
@@ -549,7 +545,7 @@ namespace PosPrinterSO
                                                     }
                                                     currentPageArr.Add(pageCounter, string.Empty);
                                                     spaceFound = false;
-                                                    availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                                    availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                                 }
                                                 if (lastTextLine.Length > availableLength)
                                                 {
@@ -568,7 +564,7 @@ namespace PosPrinterSO
 
                                                 pageCounter++;
                                                 paraIndent = 0;
-                                                horPosition = pageWidth;
+                                                horPosition = wrapWidth;
                                                 if (unitFeed > 0)
                                                 {
                                                     formattingTag = CheckUnitFeed(formattingTag);
@@ -581,7 +577,7 @@ namespace PosPrinterSO
                                                 }
                                                 currentPageArr.Add(pageCounter, string.Empty);
                                                 spaceFound = false;
-                                                availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                                availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                                 if (lastTextLine.Length > availableLength)
                                                 {
                                                     tmptxt = lastTextLine.Substring(0, availableLength);
@@ -619,18 +615,18 @@ namespace PosPrinterSO
                                             formattingTag = CheckCutPaper(formattingTag);
                                             cutPaper = "N";
                                         }
-                                        horPosition = horPosition - paraIndent - (tmpString.Length * lineWidth * lineHeight);
+                                        horPosition = horPosition - paraIndent - (tmpString.Length * horzScale * charWidth);
                                         lastTextLine = tmptxt.Substring(tmptxt.LastIndexOf(" ") + 1) + lastTextLine;
-                                        availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                        availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                         spaceFound = true;
                                         // A lone space left over does not print; the page is
                                         // closed and the space is dropped.
                                         if (lastTextLine == " ")
                                         {
-                                            availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                            availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                             pageCounter++;
                                             paraIndent = 0;
-                                            horPosition = pageWidth;
+                                            horPosition = wrapWidth;
                                             if (unitFeed > 0)
                                             {
                                                 formattingTag = CheckUnitFeed(formattingTag);
@@ -669,8 +665,8 @@ namespace PosPrinterSO
                                         {
                                             pageCounter++;
                                             paraIndent = 0;
-                                            horPosition = pageWidth;
-                                            availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                            horPosition = wrapWidth;
+                                            availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                             if (unitFeed > 0)
                                             {
                                                 formattingTag = CheckUnitFeed(formattingTag);
@@ -690,8 +686,8 @@ namespace PosPrinterSO
                                         }
                                         else
                                         {
-                                            horPosition = horPosition - paraIndent - (tmptxt.Length * lineWidth * lineHeight);
-                                            availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                            horPosition = horPosition - paraIndent - (tmptxt.Length * horzScale * charWidth);
+                                            availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                         }
                                     }
                                 }
@@ -713,8 +709,8 @@ namespace PosPrinterSO
                                         formattingTag = CheckCutPaper(formattingTag);
                                         cutPaper = "N";
                                     }
-                                    horPosition = horPosition - paraIndent - (lastTextLine.Length * lineWidth * lineHeight);
-                                    availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                    horPosition = horPosition - paraIndent - (lastTextLine.Length * horzScale * charWidth);
+                                    availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                     if (lastTextLine.LastIndexOf(" ") == (lastTextLine.Length - 1) && lastTextLine.Length > 0)
                                     {
                                         spaceFound = true;
@@ -728,8 +724,8 @@ namespace PosPrinterSO
                                     // space, stays pending for the next row.
                                     if (lastTextLine.LastIndexOf(" ") > 0 && lastTextLine.LastIndexOf(" ") + 1 <= availableLength)
                                     {
-                                        string TempString = lastTextLine.Substring(0, lastTextLine.LastIndexOf(" "));
-                                        currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + TempString + formattingTag + ctrlCharRowSeparator.ToString();
+                                        string tmpString = lastTextLine.Substring(0, lastTextLine.LastIndexOf(" "));
+                                        currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + tmpString + formattingTag + ctrlCharRowSeparator.ToString();
                                         if (unitFeed > 0)
                                         {
                                             formattingTag = CheckUnitFeed(formattingTag);
@@ -741,8 +737,8 @@ namespace PosPrinterSO
                                             cutPaper = "N";
                                         }
                                         lastTextLine = lastTextLine.Substring(lastTextLine.LastIndexOf(" "));
-                                        horPosition = horPosition - paraIndent - (TempString.Length * lineWidth * lineHeight);
-                                        availableLength = (horPosition - paraIndent) / (lineWidth * lineHeight);
+                                        horPosition = horPosition - paraIndent - (tmpString.Length * horzScale * charWidth);
+                                        availableLength = (horPosition - paraIndent) / (horzScale * charWidth);
                                     }
                                 }
                             }
@@ -763,7 +759,7 @@ namespace PosPrinterSO
                             currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + string.Empty + formattingTag + ctrlCharRowSeparator.ToString();
                             // Saves this row's format and size, so pending text flushed while
                             // handling the next row is measured and tagged as this row.
-                            lastFormattedLineContent = formattingTag; lastLineWidth = lineWidth; lastLineHeight = lineHeight;
+                            lastFormattedLineContent = formattingTag; lastHorzScale = horzScale; lastCharWidth = charWidth;
                             row++;
                         }
                     }
@@ -797,46 +793,39 @@ namespace PosPrinterSO
                 int currentPageLength = 0;
                 int startIdx = 0;
                 int endIdx = 0;
-                int xPosition;
-                int yPositionPrint;
+                int lineLength;
+                int remainingLength;
                 int paraIndent;
                 if (mode == "PAGE")
                 {
-                    yPositionPrint = pgWidth;
-                    xPosition = pgWidth;
+                    remainingLength = pgWidth;
+                    lineLength = pgWidth;
                     paraIndent = 0;
                 }
                 else
                 {
-                    yPositionPrint = pageWidth;
-                    xPosition = pageWidth;
+                    remainingLength = pageWidth;
+                    lineLength = pageWidth;
                     paraIndent = this.xPosDefault;
                 }
                 // For rotated text ("B" or "R"), the available length is the page-mode height when
                 // pgWidth is set, otherwise the label length.
                 if ((txtRotation == "B") || (txtRotation == "R"))
                 {
-                    if (txtRotation == "B")
-                    {
-                        paraIndent = this.topMargin;
-                    }
-                    else
-                    {
-                        paraIndent = this.topMargin;
-                    }
+                    paraIndent = this.topMargin;
                     if (this.pgWidth > 0)
                     {
-                        yPositionPrint = pgHeight;
-                        xPosition = yPositionPrint;
+                        remainingLength = pgHeight;
+                        lineLength = remainingLength;
                         paraIndent = 0;// For rotated printing, "paraIndent" indent represents vertical position
                     }
                     else
                     {
-                        yPositionPrint = this.labelLength;
-                        xPosition = yPositionPrint;
+                        remainingLength = this.labelLength;
+                        lineLength = remainingLength;
                     }
                 }
-                int unitFeed = 0;
+                int startOffset = 0;
                 // Data with no row separator is treated as bitmaps only. These are aligned as one
                 // run instead of being wrapped as text.
                 if (data.IndexOf(this.ctrlCharRowSeparator.ToString()) < 0)
@@ -856,27 +845,27 @@ namespace PosPrinterSO
                     switch (align)
                     {
                         case 1: //pgLeft:
-                            unitFeed = paraIndent;
+                            startOffset = paraIndent;
                             break;
                         case 2: //pgCenter:
                             // Centering subtracts half the run width from half the usable width.
                             // For example, 800 usable dots and a 300-dot run give 400 − 150 = 250.
-                            unitFeed = ((xPosition - paraIndent) / 2) - (currentPageLength / 2);
+                            startOffset = ((lineLength - paraIndent) / 2) - (currentPageLength / 2);
                             break;
                         case 3: //pgRight:
-                            unitFeed = xPosition - paraIndent - currentPageLength;
+                            startOffset = lineLength - paraIndent - currentPageLength;
                             break;
                     }
                     // The offset never goes below the indent. This covers runs wider than the
                     // space and alignment values other than 1 to 3, which leave the offset at 0.
-                    if (unitFeed < paraIndent)
+                    if (startOffset < paraIndent)
                     {
-                        unitFeed = paraIndent;
+                        startOffset = paraIndent;
                     }
                     tmpString = data;
                     // Bitmaps are then packed into pages. A bitmap that does not fit in the
                     // remaining width starts a new page with full width.
-                    yPositionPrint = xPosition - paraIndent;
+                    remainingLength = lineLength - paraIndent;
                     while (tmpString.Length > 0)
                     {
                         startIdx = tmpString.IndexOf(this.ctrlCharBmpIdentifier);
@@ -884,15 +873,15 @@ namespace PosPrinterSO
                         int bitMapNo = System.Convert.ToInt32(tmpString.Substring(startIdx + 1, endIdx - startIdx - 1));
                         string tmpBitmap = tmpString.Substring(0, tmpString.IndexOf(this.ctrlCharBmpEndIdentifier) + 1);
                         BitmapStore bitmapStoreBMP = (BitmapStore)this.hsBitmap[bitMapNo];
-                        if ((yPositionPrint < ((bitmapStoreBMP.Width * 8) + this.bitmapWidthIncrement)))
+                        if ((remainingLength < ((bitmapStoreBMP.Width * 8) + this.bitmapWidthIncrement)))
                         {
                             pageCounter++;
                             currentPageArr.Add(pageCounter, "");
-                            yPositionPrint = xPosition - paraIndent;
+                            remainingLength = lineLength - paraIndent;
                         }
 
                         currentPageArr[pageCounter] = currentPageArr[pageCounter]?.ToString() + tmpBitmap;
-                        yPositionPrint = yPositionPrint - ((bitmapStoreBMP.Width * 8) + this.bitmapWidthIncrement);
+                        remainingLength = remainingLength - ((bitmapStoreBMP.Width * 8) + this.bitmapWidthIncrement);
 
                         tmpString = tmpString.Substring(tmpString.IndexOf(this.ctrlCharBmpEndIdentifier) + 1);
                     }
@@ -910,7 +899,7 @@ namespace PosPrinterSO
                 {
                     // Text data is wrapped to the usable width, which is the full width minus the
                     // indent.
-                    currentPageArr = DoWrap(dataArray, xPosition - paraIndent);
+                    currentPageArr = DoWrap(dataArray, lineLength - paraIndent);
 
                     if ((txtRotation == "B") || (txtRotation == "R"))
                     {
