@@ -86,8 +86,8 @@ namespace PosPrinterSO
                 }
 
                 // Any value other than ON, or no "mirrorimage" property at all, gives ^PMN.
-                string Prop2 = (GetConfigurationProperty("mirrorimage") ?? "").ToUpper();
-                switch (Prop2)
+                string mirrorImage = (GetConfigurationProperty("mirrorimage") ?? "").ToUpper();
+                switch (mirrorImage)
                 {
                     case "OFF":
                         command.Append("^PMN");
@@ -100,10 +100,10 @@ namespace PosPrinterSO
                         break;
                 }
 
-                string Prop1 = GetConfigurationProperty("printspeed");
+                string printSpeed = GetConfigurationProperty("printspeed");
                 // Speed "5" sends "^PR5,8", unlike the other cases, which repeat the same value.
                 // Speeds that are not listed, including null, fall back to "^PR2,2".
-                switch (Prop1)
+                switch (printSpeed)
                 {
                     case "2":
                         command.Append("^PR2,2");
@@ -187,27 +187,27 @@ namespace PosPrinterSO
                     // TIMED_OUT is the only status that is reported as Timeout. Every other listed
                     // fault is reported as Offline.
                     case "TIMED_OUT":
-                        LogInfo("Exception:", "Not Responding".ToString() + ":" + ErrorCode.Timeout.ToString() + " Exception");
+                        LogInfo("Exception:", "Not Responding" + ":" + ErrorCode.Timeout + " Exception");
                         throw new PosControlException("Not Responding", ErrorCode.Timeout);
                     case "PAUSE_ACTIVE":
-                        LogInfo("Exception:", "The Printer is Paused".ToString() + ":" + ErrorCode.Offline.ToString() + " Exception");
+                        LogInfo("Exception:", "The Printer is Paused" + ":" + ErrorCode.Offline + " Exception");
                         throw new PosControlException("The Printer is Paused", ErrorCode.Offline);
                     case "RIBBON_OUT":
-                        LogInfo("Exception:", "Ribbon Out".ToString() + ":" + ErrorCode.Offline.ToString() + " Exception");
+                        LogInfo("Exception:", "Ribbon Out" + ":" + ErrorCode.Offline + " Exception");
                         throw new PosControlException("Ribbon Out", ErrorCode.Offline);
                     case "HEAD_UP":
-                        LogInfo("Exception:", "Head In Up Posistion".ToString() + ":" + ErrorCode.Offline.ToString() + " Exception");
+                        LogInfo("Exception:", "Head In Up Posistion" + ":" + ErrorCode.Offline + " Exception");
                         throw new PosControlException("Head In Up Posistion", ErrorCode.Offline);
                     // The case labels keep the spelling "TEMPRATURE", so callers must pass that
                     // exact keyword to reach these branches.
                     case "UNDER_TEMPRATURE":
-                        LogInfo("Exception:", "Head Under Temperature".ToString() + ":" + ErrorCode.Offline.ToString() + " Exception");
+                        LogInfo("Exception:", "Head Under Temperature" + ":" + ErrorCode.Offline + " Exception");
                         throw new PosControlException("Head Under Temperature", ErrorCode.Offline);
                     case "OVER_TEMPRATURE":
-                        LogInfo("Exception:", "Head Over Temperature".ToString() + ":" + ErrorCode.Offline.ToString() + " Exception");
+                        LogInfo("Exception:", "Head Over Temperature" + ":" + ErrorCode.Offline + " Exception");
                         throw new PosControlException("Head Over Temperature", ErrorCode.Offline);
                     case "OFFLINE":
-                        LogInfo("Exception:", "Printer not connected".ToString() + ":" + ErrorCode.Offline.ToString() + " Exception");
+                        LogInfo("Exception:", "Printer not connected" + ":" + ErrorCode.Offline + " Exception");
                         throw new PosControlException("Printer not connected", ErrorCode.Offline);
                     default:
                         return string.Empty;
@@ -384,7 +384,7 @@ namespace PosPrinterSO
         /// -----------------------------------------------------------------------------
         /// Function	 : CheckHealthInteractive
         /// Parameter(s) : 
-        /// Return		 : isReady
+        /// Return		 : faultFlags
         /// Purpose	     : This method check the health of printer
         /// -----------------------------------------------------------------------------
         private bool[] CheckHealthInteractive()
@@ -396,10 +396,10 @@ namespace PosPrinterSO
             {
                 string result = string.Empty;
                 result = QueryPrinterStatus();
-                bool[] isReady = new bool[7];
+                bool[] faultFlags = new bool[7];
                 if (result.Length == 0)
                 {
-                    LogInfo("Exception:", "Printer not connected".ToString() + ":" + ErrorCode.Offline.ToString() + " Exception");
+                    LogInfo("Exception:", "Printer not connected" + ":" + ErrorCode.Offline + " Exception");
                     throw new PosControlException("Printer not connected", ErrorCode.Offline);
                 }
 
@@ -407,64 +407,64 @@ namespace PosPrinterSO
                 // least two characters, which the empty check above does not ensure.
                 if (result[0] == '\0' && result[1] == '\0')
                 {
-                    LogInfo("Exception:", "Not Responding".ToString() + ":" + ErrorCode.Timeout.ToString() + " Exception");
+                    LogInfo("Exception:", "Not Responding" + ":" + ErrorCode.Timeout + " Exception");
                     throw new PosControlException("Not Responding", ErrorCode.Timeout);
                 }
 
-                // The offsets 7, 5, 45, 53, 43, 30 and 32 fill isReady[0] through [6] in that
+                // The offsets 7, 5, 45, 53, 43, 30 and 32 fill faultFlags[0] through [6] in that
                 // order. Callers depend on each index keeping its meaning.
                 if (result.Substring(7, 1) == "1")
                 {
-                    isReady[0] = true;
+                    faultFlags[0] = true;
                 }
                 else
                 {
-                    isReady[0] = false;
+                    faultFlags[0] = false;
                 }
 
                 if (result.Substring(5, 1) == "1")
                 {
-                    isReady[1] = true;
+                    faultFlags[1] = true;
                 }
                 else
                 {
-                    isReady[1] = false;
+                    faultFlags[1] = false;
                 }
 
                 if (result.Substring(45, 1) == "1")
                 {
-                    isReady[2] = true;
+                    faultFlags[2] = true;
                 }
                 else
                 {
-                    isReady[2] = false;
+                    faultFlags[2] = false;
                 }
 
                 if (result.Substring(53, 1) == "1")
                 {
-                    isReady[3] = true;
+                    faultFlags[3] = true;
                 }
                 else
                 {
-                    isReady[3] = false;
+                    faultFlags[3] = false;
                 }
 
                 if (result.Substring(43, 1) == "1")
-                    isReady[4] = true;
+                    faultFlags[4] = true;
                 else
-                    isReady[4] = false;
+                    faultFlags[4] = false;
 
                 if (result.Substring(30, 1) == "1")
-                    isReady[5] = true;
+                    faultFlags[5] = true;
                 else
-                    isReady[5] = false;
+                    faultFlags[5] = false;
 
                 if (result.Substring(32, 1) == "1")
-                    isReady[6] = true;
+                    faultFlags[6] = true;
                 else
-                    isReady[6] = false;
+                    faultFlags[6] = false;
 
-                return isReady;
+                return faultFlags;
             }
             catch (Exception ex)
             {
@@ -472,22 +472,24 @@ namespace PosPrinterSO
             }
         }
 
-        //Parameter(s) : 
-        /// Return		 : isReady
+        /// -----------------------------------------------------------------------------
+        /// Function	 : KioskCheckHealthInteractive
+        /// Parameter(s) : 
+        /// Return		 : faultFlags
         /// Purpose	     : This method check the health of printer
         /// -----------------------------------------------------------------------------
         private bool[] KioskCheckHealthInteractive()
         {
             try
             {
-                bool[] isReady = new bool[7];
-                isReady[0] = false;
-                isReady[1] = false;
-                isReady[2] = false;
-                isReady[3] = false;
-                isReady[4] = false;
-                isReady[5] = false;
-                isReady[6] = false;
+                bool[] faultFlags = new bool[7];
+                faultFlags[0] = false;
+                faultFlags[1] = false;
+                faultFlags[2] = false;
+                faultFlags[3] = false;
+                faultFlags[4] = false;
+                faultFlags[5] = false;
+                faultFlags[6] = false;
 
 
 
@@ -499,28 +501,28 @@ namespace PosPrinterSO
                 result = QueryPrinterStatus();
                 if (result.Length == 0)
                 {
-                    LogInfo("Exception:", "Printer not connected".ToString() + ":" + ErrorCode.Offline.ToString() + " Exception");
+                    LogInfo("Exception:", "Printer not connected" + ":" + ErrorCode.Offline + " Exception");
                     throw new PosControlException("Printer not connected", ErrorCode.Offline);
                 }
 
                 string[] strResult = result.Replace("\r\n", '\u0001'.ToString()).Split('\u0001');
 
 
-                string temp = "";
+                string errorLine = "";
                 // If several lines contain "ERROR", the last one wins.
                 for (int iCount = 0; iCount < strResult.Length; iCount++)
                 {
                     if (strResult[iCount].Contains("ERROR"))
-                        temp = strResult[iCount].Trim();
+                        errorLine = strResult[iCount].Trim();
 
                 }
-                if (temp.StartsWith("ERRORS:")) //this has an error and can perform a deeper probe
+                if (errorLine.StartsWith("ERRORS:")) //this has an error and can perform a deeper probe
                 {
-                    temp = temp.Replace("ERRORS:", string.Empty);
-                    temp = temp.Trim();
+                    errorLine = errorLine.Replace("ERRORS:", string.Empty);
+                    errorLine = errorLine.Trim();
                     // The line is split on single spaces. Repeated spaces produce empty fields,
                     // which shift the positions checked below.
-                    string[] strErrorInfo = temp.Split(Convert.ToChar(" "));
+                    string[] strErrorInfo = errorLine.Split(Convert.ToChar(" "));
                     // When the first field is "1", the third field is read as the error code. It
                     // must be at least 8 characters long, or indexing code[7] throws.
                     if (strErrorInfo[0] == "1") //A code exists
@@ -531,56 +533,56 @@ namespace PosPrinterSO
                         switch (code[7].ToString())
                         {
                             case "1":
-                                isReady[1] = true;
+                                faultFlags[1] = true;
                                 break;
                             case "2":
-                                isReady[2] = true;
+                                faultFlags[2] = true;
                                 break;
                             case "3":
-                                isReady[1] = true;
-                                isReady[2] = true;
+                                faultFlags[1] = true;
+                                faultFlags[2] = true;
                                 break;
                             case "4":
-                                isReady[4] = true;
+                                faultFlags[4] = true;
                                 break;
                             case "5":
-                                isReady[1] = true;
-                                isReady[4] = true;
+                                faultFlags[1] = true;
+                                faultFlags[4] = true;
                                 break;
                             case "6":
-                                isReady[2] = true;
-                                isReady[4] = true;
+                                faultFlags[2] = true;
+                                faultFlags[4] = true;
                                 break;
                             case "7":
-                                isReady[1] = true;
-                                isReady[2] = true;
-                                isReady[4] = true;
+                                faultFlags[1] = true;
+                                faultFlags[2] = true;
+                                faultFlags[4] = true;
                                 break;
                             case "9":
-                                isReady[1] = true;
+                                faultFlags[1] = true;
                                 break;
                             case "A":
-                                isReady[2] = true;
+                                faultFlags[2] = true;
                                 break;
                             case "B":
-                                isReady[1] = true;
-                                isReady[2] = true;
+                                faultFlags[1] = true;
+                                faultFlags[2] = true;
                                 break;
                             case "C":
-                                isReady[4] = true;
+                                faultFlags[4] = true;
                                 break;
                             case "D":
-                                isReady[1] = true;
-                                isReady[4] = true;
+                                faultFlags[1] = true;
+                                faultFlags[4] = true;
                                 break;
                             case "E":
-                                isReady[2] = true;
-                                isReady[4] = true;
+                                faultFlags[2] = true;
+                                faultFlags[4] = true;
                                 break;
                             case "F":
-                                isReady[1] = true;
-                                isReady[2] = true;
-                                isReady[4] = true;
+                                faultFlags[1] = true;
+                                faultFlags[2] = true;
+                                faultFlags[4] = true;
                                 break;
                         }
                         // Character 6 is also read as a hex digit. Odd values set flag 6, except
@@ -588,28 +590,28 @@ namespace PosPrinterSO
                         switch (code[6].ToString())
                         {
                             case "1":
-                                isReady[6] = true;
+                                faultFlags[6] = true;
                                 break;
                             case "3":
-                                isReady[6] = true;
+                                faultFlags[6] = true;
                                 break;
                             case "5":
-                                isReady[6] = true;
+                                faultFlags[6] = true;
                                 break;
                             case "7":
-                                isReady[5] = true;
+                                faultFlags[5] = true;
                                 break;
                             case "9":
-                                isReady[6] = true;
+                                faultFlags[6] = true;
                                 break;
                             case "B":
-                                isReady[6] = true;
+                                faultFlags[6] = true;
                                 break;
                             case "D":
-                                isReady[6] = true;
+                                faultFlags[6] = true;
                                 break;
                             case "F":
-                                isReady[6] = true;
+                                faultFlags[6] = true;
                                 break;
 
                         }
@@ -619,28 +621,28 @@ namespace PosPrinterSO
                         switch (code[3].ToString())
                         {
                             case "1":
-                                isReady[0] = true;
+                                faultFlags[0] = true;
                                 break;
                             case "3":
-                                isReady[0] = true;
+                                faultFlags[0] = true;
                                 break;
                             case "5":
-                                isReady[0] = true;
+                                faultFlags[0] = true;
                                 break;
                             case "7":
-                                isReady[0] = true;
+                                faultFlags[0] = true;
                                 break;
                             case "9":
-                                isReady[0] = true;
+                                faultFlags[0] = true;
                                 break;
                             case "B":
-                                isReady[0] = true;
+                                faultFlags[0] = true;
                                 break;
                             case "D":
-                                isReady[0] = true;
+                                faultFlags[0] = true;
                                 break;
                             case "F":
-                                isReady[0] = true;
+                                faultFlags[0] = true;
                                 break;
 
                         }
@@ -648,7 +650,7 @@ namespace PosPrinterSO
                 }
 
 
-                return isReady;
+                return faultFlags;
 
             }
             catch (Exception ex)
@@ -941,7 +943,7 @@ namespace PosPrinterSO
             // Offline.
             if (PowerState != GetOnline())
             {
-                LogInfo("Exception:", "Printer not connected" + ":" + ErrorCode.Illegal.ToString() + " Exception");
+                LogInfo("Exception:", "Printer not connected" + ":" + ErrorCode.Illegal + " Exception");
                 throw new PosControlException("Printer not connected", ErrorCode.Illegal);
             }
         }
@@ -960,7 +962,7 @@ namespace PosPrinterSO
             {
                 if (PowerState != GetOnline())
                 {
-                    LogInfo("Exception:", "Printer not connected" + ":" + ErrorCode.Offline.ToString() + " Exception");
+                    LogInfo("Exception:", "Printer not connected" + ":" + ErrorCode.Offline + " Exception");
                     throw new PosControlException("Printer not connected", ErrorCode.Offline);
                 }
                 if (operationMode.ToUpper() == "KIOSK")
