@@ -198,11 +198,11 @@ namespace PosPrinterSO
                 // The split of the print path: "ESC|" and ESC '|' both become one ESC, and each
                 // piece after the first begins with an escape sequence.
                 string strData1 = data.Replace("ESC|", ((char)27).ToString());
-                string[] stringSeparators = strData1.Replace(((char)27).ToString() + "|", ((char)27).ToString()).Split((char)27);
-                for (int j = 1; j < stringSeparators.Length; j++)
+                string[] segments = strData1.Replace(((char)27).ToString() + "|", ((char)27).ToString()).Split((char)27);
+                for (int j = 1; j < segments.Length; j++)
                 {
-                    if (stringSeparators[j].Length > 0)
-                        UPOSParserValidate(stringSeparators[j]);
+                    if (segments[j].Length > 0)
+                        UPOSParserValidate(segments[j]);
                 }
             }
             catch (System.Exception ex)

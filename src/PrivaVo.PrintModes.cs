@@ -46,16 +46,16 @@ namespace PosPrinterSO
 
 					if (replyID == -1)
 					{
-						LogInfo("Exception:", "No printer available to print with this logical name".ToString() + ":" +
-								((ErrorCode)ErrorCode.Illegal).ToString() + " Exception");
+						LogInfo("Exception:", "No printer available to print with this logical name" + ":" +
+								ErrorCode.Illegal.ToString() + " Exception");
 
-						throw new PosControlException("No printer available to print with this logical name".ToString(),
+						throw new PosControlException("No printer available to print with this logical name",
 							ErrorCode.Illegal);
 					}
 					if (replyID == -2)
 					{
-						LogInfo("Exception:", "No Printer Connected With the Print Manager".ToString() + ":" +
-								((ErrorCode)ErrorCode.Illegal).ToString() + " Exception");
+						LogInfo("Exception:", "No Printer Connected With the Print Manager" + ":" +
+								ErrorCode.Illegal.ToString() + " Exception");
 
 						throw new PosControlException("No Printer Connected With the Print Manager", ErrorCode.Illegal);
 					}
@@ -202,19 +202,19 @@ namespace PosPrinterSO
 											barobject.TextPosition, "PAGE");
 							break;
 						case "PrintNormalOperation":
-							BaseServiceObjects.PrintNormalOperation printobject = (BaseServiceObjects.PrintNormalOperation)printObject;
-							pgWidth = printobject.State.PageModePrintArea.Width;
-							pgHeight = printobject.State.PageModePrintArea.Height;
-							pgXPos = printobject.State.PageModePrintArea.X;
-							pgYPos = printobject.State.PageModePrintArea.Y;
+							BaseServiceObjects.PrintNormalOperation normalObject = (BaseServiceObjects.PrintNormalOperation)printObject;
+							pgWidth = normalObject.State.PageModePrintArea.Width;
+							pgHeight = normalObject.State.PageModePrintArea.Height;
+							pgXPos = normalObject.State.PageModePrintArea.X;
+							pgYPos = normalObject.State.PageModePrintArea.Y;
 
-							switch (printobject.State.PageModePrintDirection)
+							switch (normalObject.State.PageModePrintDirection)
 							{
 								case Microsoft.PointOfService.PageModePrintDirection.Right90:
 									if (txtRotation != "B")
 									{
-										pgHorPos = printobject.State.PageModeHorizontalPosition;
-										pgVerPos = printobject.State.PageModeVerticalPosition;
+										pgHorPos = normalObject.State.PageModeHorizontalPosition;
+										pgVerPos = normalObject.State.PageModeVerticalPosition;
 										txtRotation = "B";
 										LogPageModeProperties();
 										curpos = pgXPos + pgVerPos;
@@ -224,8 +224,8 @@ namespace PosPrinterSO
 								case Microsoft.PointOfService.PageModePrintDirection.Left90:
 									if (txtRotation != "I")
 									{
-										pgHorPos = printobject.State.PageModeHorizontalPosition;
-										pgVerPos = printobject.State.PageModeVerticalPosition;
+										pgHorPos = normalObject.State.PageModeHorizontalPosition;
+										pgVerPos = normalObject.State.PageModeVerticalPosition;
 										txtRotation = "I";
 										LogPageModeProperties();
 										currentY = pgHeight + pgYPos - pgVerPos - topMargin;
@@ -234,8 +234,8 @@ namespace PosPrinterSO
 								case Microsoft.PointOfService.PageModePrintDirection.Rotate180:
 									if (txtRotation != "R")
 									{
-										pgHorPos = printobject.State.PageModeHorizontalPosition;
-										pgVerPos = printobject.State.PageModeVerticalPosition;
+										pgHorPos = normalObject.State.PageModeHorizontalPosition;
+										pgVerPos = normalObject.State.PageModeVerticalPosition;
 										txtRotation = "R";
 										LogPageModeProperties();
 										curpos = pgWidth + pgXPos - pgVerPos - xPosDefault;
@@ -246,15 +246,15 @@ namespace PosPrinterSO
 									if (isFirstMatter)
 									{
 										isFirstMatter = false;
-										pgHorPos = printobject.State.PageModeHorizontalPosition;
-										pgVerPos = printobject.State.PageModeVerticalPosition;
+										pgHorPos = normalObject.State.PageModeHorizontalPosition;
+										pgVerPos = normalObject.State.PageModeVerticalPosition;
 										LogPageModeProperties();
 										currentY = pgYPos + pgVerPos;
 										curpos = pgXPos;
 									}
 									break;
 							}
-							PageModePrintNormal(printobject.Data);
+							PageModePrintNormal(normalObject.Data);
 							// Scaling set by escape sequences inside this text applies only to
 							// this operation.
 							ResetScaling();
@@ -425,17 +425,15 @@ namespace PosPrinterSO
 					// "ESC|" text and a real ESC followed by '|' both become a single ESC, so the
 					// split gives plain text first and one escape command per later piece.
 					string strData1 = LfData[i].Replace("ESC|", ((char)27).ToString());
-					string strstringTobeReplaced = Convert.ToChar(27).ToString();
-					strstringTobeReplaced = strstringTobeReplaced + Convert.ToChar(124).ToString();
 
-					string[] stringSeparators = strData1.Replace(strstringTobeReplaced, ((char)27).ToString()).Split((char)27);
+					string[] segments = strData1.Replace(((char)27).ToString() + "|", ((char)27).ToString()).Split((char)27);
 
-					for (int j = 0; j < stringSeparators.Length; j++)
+					for (int j = 0; j < segments.Length; j++)
 					{
 						if (j == 0)
-							FormData(stringSeparators[j]);
+							FormData(segments[j]);
 						else
-							CheckMode(stringSeparators[j]);
+							CheckMode(segments[j]);
 					}
 
 					DoJustify("LINE");
@@ -478,17 +476,15 @@ namespace PosPrinterSO
 				for (int i = 0; i < LfData.Length; i++)
 				{
 					string strData1 = LfData[i].Replace("ESC|", ((char)27).ToString());
-					string strstringTobeReplaced = Convert.ToChar(27).ToString();
-					strstringTobeReplaced = strstringTobeReplaced + Convert.ToChar(124).ToString();
 
-					string[] stringSeparators = strData1.Replace(strstringTobeReplaced, ((char)27).ToString()).Split((char)27);
+					string[] segments = strData1.Replace(((char)27).ToString() + "|", ((char)27).ToString()).Split((char)27);
 
-					for (int j = 0; j < stringSeparators.Length; j++)
+					for (int j = 0; j < segments.Length; j++)
 					{
 						if (j == 0)
-							FormData(stringSeparators[j]);
+							FormData(segments[j]);
 						else
-							CheckMode(stringSeparators[j]);
+							CheckMode(segments[j]);
 					}
 
 					DoJustify("PAGE");
@@ -540,7 +536,7 @@ namespace PosPrinterSO
 				// The feed-one-line escape is turned into a newline so that it splits into lines
 				// like the others.
 				if (data.Contains("\u001B|1lF"))
-					data = data.Replace("\u001B|1lF", ((char)10).ToString());
+					data = data.Replace("\u001B|1lF", newLine.ToString());
 				data = data.Replace("\r\n", "\n");
 				data = data.Replace("\r", "\n");
 				data = data.Replace(@"\r", "\n");
@@ -554,9 +550,7 @@ namespace PosPrinterSO
 				for (int i = 0; i < LfData.Length; i++)
 				{
 					string strData1 = LfData[i].Replace("ESC|", ((char)27).ToString());
-					string strstringTobeReplaced = Convert.ToChar(27).ToString();
-					strstringTobeReplaced = strstringTobeReplaced + Convert.ToChar(124).ToString();
-					string[] stringSeparators = strData1.Replace(strstringTobeReplaced, ((char)27).ToString()).Split((char)27);
+					string[] segments = strData1.Replace(((char)27).ToString() + "|", ((char)27).ToString()).Split((char)27);
 
 					shouldGoToNextLine = false;
 					// Only lines before the last one advance Y, so the last line leaves Y on its
@@ -567,12 +561,12 @@ namespace PosPrinterSO
 							shouldGoToNextLine = true;
 					}
 
-					for (int j = 0; j < stringSeparators.Length; j++)
+					for (int j = 0; j < segments.Length; j++)
 					{
 						if (j == 0)
-							FormData(stringSeparators[j]);
+							FormData(segments[j]);
 						else
-							CheckMode(stringSeparators[j]);
+							CheckMode(segments[j]);
 					}
 
 					DoJustify("LINE");
@@ -651,10 +645,9 @@ namespace PosPrinterSO
 					}
 					else
 					{
-						int tempCurrentY = currentY;
 						// The label is ended when the object would run into the gap, e.g. length
 						// 800, gap 24, object 40, margin 3 ends it once Y passes 733.
-						if (((labelLength - nonContMediaGap - objectHeight) - topMargin) < tempCurrentY)
+						if (((labelLength - nonContMediaGap - objectHeight) - topMargin) < currentY)
 						{
 							if (formattedPrinterData.Length > 0)
 							{
@@ -678,9 +671,7 @@ namespace PosPrinterSO
 		{
 			try
 			{
-				int tempCurrentY = currentY;
-
-				if (((labelLength - nonContMediaGap - objectHeight) - topMargin) < tempCurrentY)
+				if (((labelLength - nonContMediaGap - objectHeight) - topMargin) < currentY)
 				{
 					if (formattedPrinterData.Length > 0)
 					{
