@@ -20,12 +20,12 @@ namespace PosPrinterSO
                 System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
                 string conversion = string.Empty;
                 Version ControlObjVersion;
-                string ServiceObjDescription = string.Empty;
+                string controlObjDescription = string.Empty;
 
                 ControlObjVersion = new Version();
                 // Conversion mode and the control-object description and version are read only
                 // when this object implements ILegacyControlObject. Otherwise the log shows
-                // "None". ServiceObjDescription and ControlObjVersion are collected here but never
+                // "None". controlObjDescription and ControlObjVersion are collected here but never
                 // appended to the log.
                 if (this is ILegacyControlObject)
                 {
@@ -36,7 +36,7 @@ namespace PosPrinterSO
                         default:
                             break;
                     }
-                    ServiceObjDescription = ((ILegacyControlObject)this).ControlObjectDescription;
+                    controlObjDescription = ((ILegacyControlObject)this).ControlObjectDescription;
                     ControlObjVersion = ((ILegacyControlObject)this).ControlObjectVersion;
                 }
                 else
@@ -239,7 +239,7 @@ namespace PosPrinterSO
                 stringBuilder.Append("CapRecPaperCut =").Append(base.CapRecPaperCut.ToString());
                 stringBuilder.Append("\r\n");
                 // The service object name is a fixed literal and is not read from a property.
-                stringBuilder.Append("BinaryConversion =").Append(conversion.ToString());
+                stringBuilder.Append("BinaryConversion =").Append(conversion);
                 stringBuilder.Append("\r\n");
                 stringBuilder.Append("ServiceObjectName =").Append("ZPLSO");
                 stringBuilder.Append("\r\n");
@@ -436,7 +436,6 @@ namespace PosPrinterSO
         {
             string retString = string.Empty;
             string healthText;
-            ErrorCode result;
 
 			try
 			{
@@ -474,15 +473,13 @@ namespace PosPrinterSO
 						else
 						{
 							healthText = KioskCheckHealthStatusCheck();
-							retString = healthText; //111 is the errorcode to indicate HealthCheck Failed
 							if (healthText.Length > 0)
 							{
 								throw new PosControlException(healthText, ErrorCode.Failure);
 							}
 							else
 							{
-								result = ErrorCode.Success;
-								retString = result.ToString();
+								retString = ErrorCode.Success.ToString();
 							}
 						}
 						break;
@@ -509,8 +506,7 @@ namespace PosPrinterSO
 								}
 							} while (frm.ShowDialog() == DialogResult.Retry);
 							frm.Dispose();
-							result = ErrorCode.Success;
-							retString = result.ToString();
+							retString = ErrorCode.Success.ToString();
 						}
 						break;
 					case "EXTERNAL":
@@ -526,15 +522,13 @@ namespace PosPrinterSO
 						else
 						{
 							healthText = KioskCheckHealthStatusCheck();
-							retString = healthText; //111 is the errorcode to indicate HealthCheck Failed
 							if (healthText.Length > 0)
 							{
 								throw new PosControlException(healthText, ErrorCode.Failure);
 							}
 							else
 							{
-								result = ErrorCode.Success;
-								retString = result.ToString();
+								retString = ErrorCode.Success.ToString();
 							}
 						}
 
@@ -568,8 +562,7 @@ namespace PosPrinterSO
 						}
 						stringBuilder.Append("^XZ");
 						PrintData(stringBuilder.ToString());
-						result = ErrorCode.Success;
-						retString = result.ToString();
+						retString = ErrorCode.Success.ToString();
 						break;
 					default:
 						break;
@@ -584,7 +577,7 @@ namespace PosPrinterSO
             return retString;
         }
         #endregion
-        #region main_function
+        #region Printer Settings
         /// <summary>
         /// This method builds the printer setup prefix from configuration: print mode, media type,
         /// mirroring, speed, darkness, sensing mode, width and label home. It also updates the top,
@@ -724,7 +717,7 @@ namespace PosPrinterSO
 
             return retString;
         }
-        #endregion // main_function
+        #endregion // Printer Settings
 
     }
 }

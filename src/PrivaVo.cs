@@ -256,7 +256,7 @@ namespace PosPrinterSO
                 // after the cut, so it applies after the label has been cut.
                 if (!isContinuous)
                 {
-                    PrintData(string.Concat("^XA" + rewindMode + "^XZ"), false);
+                    PrintData("^XA" + rewindMode + "^XZ", false);
                 }
                 // This resets the line-mode state so that the next print call starts a new label.
                 // That means no vertical offset, a new ^XA pending, left alignment (justify 1),
@@ -298,10 +298,7 @@ namespace PosPrinterSO
                 // result is returned, whether or not the remote server connects.
                 if (printManagerEnabled)
                 {
-                    if (ConnectRemoteServer())
-                    {
-                        string filepath = string.Concat("MRK", DateTime.Now.Minute.ToString(), DateTime.Now.Second.ToString(), DateTime.Now.Millisecond.ToString());
-                    }
+                    ConnectRemoteServer();
                     return result;
                 }
                 Log("Mark Feed Call...");
@@ -368,33 +365,32 @@ namespace PosPrinterSO
         {
             PrinterStation printerStation = collection.Station;
             PrintResults result = null;
-            // On the PM path, Success is always set to -2, so when the remote server connects and
+            // On the PM path, replyID is always set to -2, so when the remote server connects and
             // the XML is non-empty, the call always throws "No Printer Connected". When the
             // connection fails or the XML is empty, printing falls through to the local path.
             if ((PMEnabled == true))
             {
-                int Success = 0;
-                String PrintData = ConvertTransactionModeCollectionintoXML(collection);
-                if ((ConnectRemoteServer() && (PrintData.Length > 0)))
+                int replyID = 0;
+                String xmlContent = ConvertTransactionModeCollectionintoXML(collection);
+                if ((ConnectRemoteServer() && (xmlContent.Length > 0)))
                 {
                     result = new PrintResults();
-                    String FilePath = string.Concat("TRAN", DateTime.Now.Minute.ToString(), DateTime.Now.Second.ToString(), DateTime.Now.Millisecond.ToString());
                     if (sndToDefaultPrinter)
                     {
-                        Success = -2;
+                        replyID = -2;
                     }
                     else
                     {
-                        Success = -2;
+                        replyID = -2;
                     }
-                    if ((Success == -1))
+                    if ((replyID == -1))
                     {
-                        this.LogInfo("Exception:", "No printer available to print with this logical name".ToString()+ ":" + ErrorCode.Illegal + " Exception");
-                        throw new PosControlException("No printer available to print with this logical name".ToString(), ErrorCode.Illegal);
+                        this.LogInfo("Exception:", "No printer available to print with this logical name"+ ":" + ErrorCode.Illegal + " Exception");
+                        throw new PosControlException("No printer available to print with this logical name", ErrorCode.Illegal);
                     }
-                    if ((Success == -2))
+                    if ((replyID == -2))
                     {
-                        this.LogInfo("Exception:", "No Printer Connected With the Print Manager".ToString() + ":" + ErrorCode.Illegal + " Exception");
+                        this.LogInfo("Exception:", "No Printer Connected With the Print Manager" + ":" + ErrorCode.Illegal + " Exception");
                         throw new PosControlException("No Printer Connected With the Print Manager", ErrorCode.Illegal);
 
                     }
