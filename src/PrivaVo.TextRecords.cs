@@ -14,32 +14,32 @@ namespace PosPrinterSO
             try
             {
 
-                StringBuilder assignValues = new StringBuilder();
+                StringBuilder kioskCutCommand = new StringBuilder();
 
                     // A cut percentage of 100 or 0 sends cutPercentage as the first ^KV value. Any
                     // other value sends cutAmount instead.
                     if (percentCut.Equals("100") || percentCut.Equals("0"))
                     {
-                        assignValues.Append("^KV").Append(cutPercentage).Append(",");
+                        kioskCutCommand.Append("^KV").Append(cutPercentage).Append(",");
                     }
                     else
                     {
-                        assignValues.Append("^KV").Append(cutAmount).Append(",");
+                        kioskCutCommand.Append("^KV").Append(cutAmount).Append(",");
                     }
-                    assignValues.Append(cutMargin).Append(",");
-                    assignValues.Append(presentMethod).Append(",");
-                    assignValues.Append(retractTimeout).Append(",");
-                    assignValues.Append(presenterLoopLength);
+                    kioskCutCommand.Append(cutMargin).Append(",");
+                    kioskCutCommand.Append(presentMethod).Append(",");
+                    kioskCutCommand.Append(retractTimeout).Append(",");
+                    kioskCutCommand.Append(presenterLoopLength);
                     // presentClear "1" adds ^CP0 before the final ^XZ. Any other value leaves it
                     // out.
                     if (presentClear == "1")
                     {
-                        assignValues.Append("^CN0").Append("^PN").Append(presentLength).Append("^CP0").Append("^XZ");
+                        kioskCutCommand.Append("^CN0").Append("^PN").Append(presentLength).Append("^CP0").Append("^XZ");
                     }
                     else
                     {
 
-                        assignValues.Append("^CN0").Append("^PN").Append(presentLength).Append("^XZ");
+                        kioskCutCommand.Append("^CN0").Append("^PN").Append(presentLength).Append("^XZ");
                     }
 
                 // This branch handles a cut on non-continuous media. It flushes everything
@@ -87,8 +87,8 @@ namespace PosPrinterSO
                             }
                             // StringBuilder.Replace changes every ^XZ in the buffer, not just the
                             // last one. Each label already built gets the presenter settings from
-                            // assignValues, which end with their own ^XZ.
-                            formattedPrinterData.Replace("^XZ", assignValues.ToString());                           
+                            // kioskCutCommand, which end with their own ^XZ.
+                            formattedPrinterData.Replace("^XZ", kioskCutCommand.ToString());                           
                             // To insert header(^XA) and label length(^LL) tag after final zpl command insertion 
                             if (formattedPrinterData.ToString().LastIndexOf("^XZ") > 0)
                             {
@@ -146,7 +146,7 @@ namespace PosPrinterSO
                             {
                                 percentCut = "0";
                             }
-                            formattedPrinterData.Replace("^XZ", assignValues.ToString());
+                            formattedPrinterData.Replace("^XZ", kioskCutCommand.ToString());
                             if (formattedPrinterData.ToString().LastIndexOf("^XZ") > 0)
                             {
                                 formattedPrinterData.Insert(formattedPrinterData.ToString().LastIndexOf("^XZ") + 3, "^XA" + "^LL" + (currentY + (hugeLineHeight * hugeVertScale)).ToString());
@@ -227,7 +227,7 @@ namespace PosPrinterSO
                             percentCut = "0";
                         }
                         //To print a invisible character using TagFont to cut the label as the first tag of Zpl command
-                        formattedPrinterData.Replace("^XZ", assignValues.ToString());
+                        formattedPrinterData.Replace("^XZ", kioskCutCommand.ToString());
                         if (formattedPrinterData.ToString().LastIndexOf("^XZ") > 0)
                         {
                             formattedPrinterData.Insert(formattedPrinterData.ToString().LastIndexOf("^XZ") + 3, "^XA" + "^LL" + (currentY + (hugeLineHeight * hugeVertScale)).ToString());
@@ -256,8 +256,7 @@ namespace PosPrinterSO
                         .Append("^PN").Append(presentLength);
                         }
 
-                        // OPOS-134 Width RTL Fix Start
-                        int js = Convert.ToInt32(cutMargin) * 5;
+                        int cutMarginLength = Convert.ToInt32(cutMargin) * 5;
                         if (formattedPrinterData.Length > 0)
                         {
                             if (formattedPrinterData.ToString().LastIndexOf("^XZ") > 0)
@@ -266,11 +265,10 @@ namespace PosPrinterSO
                             }
                             else
                             {
-                                formattedPrinterData.Insert(0, "^XA" + "^LL" + (currentY + (hugeLineHeight * hugeVertScale + js)).ToString());
+                                formattedPrinterData.Insert(0, "^XA" + "^LL" + (currentY + (hugeLineHeight * hugeVertScale + cutMarginLength)).ToString());
                             }
                             formattedPrinterData.Append("^XZ");
                         }
-                        // OPOS-134 Width RTL Fix End
                     }
 
                     // A single space means there is nothing to print. The check at the end then
@@ -433,13 +431,12 @@ namespace PosPrinterSO
         }
         #endregion
 
-        #region Portrait Change OPOS-33(Widht of the print area when the width is changed)
+        #region Portrait Line Checks
         // To check the print area left over for the current font size to restrict the print data in current line, it move to next line 
         private bool CheckSpace(string[] dataArray, int currentIndex, int width, int dataLength)
         {
             try
             {
-                int textSpaceLeft = width; // Total width is set
                 int textLength = dataLength; // Data length from left and center so far printed
                 // The loop stops before the last element, which the shown code never reads.
                 for (int xIndex = currentIndex; xIndex < dataArray.Length - 1; xIndex++) // to get the number of data for the right side alignment
@@ -448,7 +445,7 @@ namespace PosPrinterSO
                     String[] formDataArray = formData.Split(ctrlCharColSeparator);//Seperate the string after split the char ':'
                     // Field 9 is the total char width and field 1 is the horizontal scale.
                     int totalCharWidth = Convert.ToInt32(formDataArray[9]); //Holds the font size and multiply it with number of char to check total width
-                    int fontWidth = Convert.ToInt32(formDataArray[1]); // To multiply it with the total length font size and number of char in a string
+                    int horzScale = Convert.ToInt32(formDataArray[1]); // To multiply it with the total length font size and number of char in a string
                     int lineFeedValue = Convert.ToInt32(formDataArray[3]); // To break the loop and check only the current line
                     int unitFeedValue = Convert.ToInt32(formDataArray[4]);  // To break the loop and check only the current line
                     string str = formDataArray[0]; // String value
@@ -460,16 +457,16 @@ namespace PosPrinterSO
                     // 60.
                     if (str.IndexOf(" ") >= 0)
                     {
-                        textLength += ((str.Substring(0, str.IndexOf(" ") + 1)).Length) * fontWidth * totalCharWidth;
+                        textLength += ((str.Substring(0, str.IndexOf(" ") + 1)).Length) * horzScale * totalCharWidth;
                         xIndex = dataArray.Length;
                     }
                     else
                     {
-                        textLength += (str.Length) * fontWidth * totalCharWidth;
+                        textLength += (str.Length) * horzScale * totalCharWidth;
                     }
                 }
                 // A total equal to the width still counts as fitting.
-                if (textLength > textSpaceLeft)
+                if (textLength > width)
                     return false;
                 else
                     return true;
@@ -485,20 +482,20 @@ namespace PosPrinterSO
         {
             try
             {
-                StringBuilder UnitFeed = new StringBuilder();
+                StringBuilder sbRecord = new StringBuilder();
                 // The first four fields (text, horizontal scale, vertical scale, line feed) are
                 // copied with their separators.
                 for (int i = 0; i < 4; i++)
                 {
                     int loc = fontInfo.IndexOf(ctrlCharColSeparator);
-                    UnitFeed.Append(fontInfo.Substring(0, loc + 1));
+                    sbRecord.Append(fontInfo.Substring(0, loc + 1));
                     fontInfo = fontInfo.Remove(0, loc + 1);
                 }
                 int loc1 = fontInfo.IndexOf(ctrlCharColSeparator);
                 // The fifth field, unit feed, is replaced with "0" and the rest is kept. The
                 // record must have at least five separators, or Substring throws.
-                UnitFeed.Append("0").Append(fontInfo.Substring(loc1));
-                return UnitFeed.ToString();
+                sbRecord.Append("0").Append(fontInfo.Substring(loc1));
+                return sbRecord.ToString();
             }
             catch (Exception e)
             {
