@@ -92,7 +92,7 @@ namespace PosPrinterSO
         private StringBuilder formattedPrinterData = new StringBuilder();
         private Hashtable hsBitmap = new Hashtable();
         private Hashtable hsFont = new Hashtable();
-        private Hashtable hsCurrFontCharaterSet = new Hashtable();
+        private Hashtable hsCurrFontCharacterSet = new Hashtable();
         private BitmapStore[] storedBitmap;
         private Mutex objMutex = new Mutex();
         private System.Threading.Timer objStatusTimer;

@@ -203,11 +203,11 @@ namespace PosPrinterSO
                 rightToLeft = objFontTypeFace.RightToLeft;
 
                 // CharacterSetNumber lists the font's character sets apart by commas.
-                hsCurrFontCharaterSet = new Hashtable();
+                hsCurrFontCharacterSet = new Hashtable();
                 string[] characterSets = objFontTypeFace.CharacterSetNumber.Split(',');
                 for (int i = 0; i < characterSets.Length; i++)
                 {
-                    hsCurrFontCharaterSet.Add(i, characterSets[i].Trim());
+                    hsCurrFontCharacterSet.Add(i, characterSets[i].Trim());
                 }
             }
             catch (Exception ex)

@@ -51,7 +51,7 @@ namespace PosPrinterSO
 
         #region Private Methods
 
-        //Reviewer desc:check Barcode text position
+        //check Barcode text position
         private void CheckTextPosition(string value)
         {
 
@@ -94,7 +94,7 @@ namespace PosPrinterSO
                 throw ex;
             }
         }
-        //Reviewer desc:Buffering up Bitmap data to a string variable
+        //Adds a stored bitmap's marker to the left, center or right buffer
         private void FormBitmapWrap(int bitmapNumber, BitmapStore objBitmapInfo)
         {
             try
@@ -120,7 +120,7 @@ namespace PosPrinterSO
             }
 
         }
-        //Reviewer desc:Increasing the variable value
+        //Moves the position on when a line grows taller than the line height given
         private void ChangeCurrentY(int lineHeight)	
 		{
 		    try 
@@ -151,7 +151,7 @@ namespace PosPrinterSO
 		    }
             	
         }
-        //Reviewer desc:Wrap Bitmap data to printer specific command
+        //Wrap Bitmap data to printer specific command
         private void WrapBitmap(int bitmapNumber, int bmpXPos, int bmpYPos)
         {
             try
@@ -172,20 +172,18 @@ namespace PosPrinterSO
                         bitmapNumber += 2;
                         break;
                 }
-                //'Variables 
 		        string strBitmap;
 		        // The cast throws when no entry exists for the adjusted number, or when the entry
 		        // is not a BitmapStore; the catch below rethrows it.
-		        var bitmapData = ((BitmapStore)(hsBitmap[(object)bitmapNumber]));
-		        int Width = Convert.ToInt32(bitmapData.Width);
-		        int Length = Convert.ToInt32(bitmapData.Length);
-		        int alignment = Convert.ToInt32(bitmapData.Alignment);
+		        var bitmapData = ((BitmapStore)(hsBitmap[bitmapNumber]));
+		        int Width = bitmapData.Width;
+		        int Length = bitmapData.Length;
+		        int alignment = bitmapData.Alignment;
 		        // Defaults for the usable area are the page width less the default X offset and
 		        // the label length less the top margin. They are replaced whenever pgWidth is
 		        // positive.
 		        int pgWid = pageWidth - xPosDefault;
 		        int pgHei = labelLength - topMargin;
-                int temp1;
 
 		
 		        if (pgWidth>0) {
@@ -231,14 +229,11 @@ namespace PosPrinterSO
 			            }
 			            break;
 		        }
-                // The Y coordinate is captured after the pre-placement move, so for "I" and "B"
-                // the field origin is the already-advanced position.
-                temp1 = currentY;
-
-                // Builds a field origin at curpos and temp1, recalls the stored graphic by file
+                // The field origin is taken after the pre-placement move, so for "I" and "B" it is
+                // the already-advanced position. It is built at curpos and currentY, recalls the stored graphic by file
                 // name at scale 1,1, and closes the field. FileName is inserted unchecked, so a
                 // null name yields "^XGR:,1,1".
-                strBitmap = "^FO" + curpos.ToString() + "," + temp1.ToString() + "^XGR:" + bitmapData.FileName + ",1,1" + "^FS";
+                strBitmap = "^FO" + curpos.ToString() + "," + currentY.ToString() + "^XGR:" + bitmapData.FileName + ",1,1" + "^FS";
 		
 		        formattedPrinterData.Append(strBitmap);	
 		
@@ -440,9 +435,9 @@ namespace PosPrinterSO
                 {
                     // The value is checked against the current font's supported character-set
                     // numbers, which are stored as strings.
-                    if (hsCurrFontCharaterSet.ContainsValue(value.ToString()) == false)
+                    if (hsCurrFontCharacterSet.ContainsValue(value.ToString()) == false)
                     {
-                        LogInfo("Exception:", "Selected Font doesn't support the Character Set".ToString() + " " + value.ToString() + ":" + ErrorCode.Illegal.ToString() + " Exception");
+                        LogInfo("Exception:", "Selected Font doesn't support the Character Set" + " " + value.ToString() + ":" + ErrorCode.Illegal.ToString() + " Exception");
                         throw new PosControlException("Selected Font doesn't support the Character Set" + " " + value.ToString(), ErrorCode.Illegal);
                     }
                     else
@@ -456,11 +451,11 @@ namespace PosPrinterSO
                             case "129":
                             case "130":
                                 base.Properties.CapCharacterSet = CharacterSetCapability.Unicode;
-                                base.Properties.CharacterSet = Convert.ToInt32(value);
+                                base.Properties.CharacterSet = value;
                                 break;
                             default:
                                 base.Properties.CapCharacterSet = CharacterSetCapability.Ascii;
-                                base.Properties.CharacterSet = Convert.ToInt32(value);    
+                                base.Properties.CharacterSet = value;    
                                 break;
                         }
                     }
@@ -948,7 +943,7 @@ namespace PosPrinterSO
         {
             get
             {
-                return this.ChkPrnterIsReady();
+                return this.ChkPrinterIsReady();
             }
             set
             {

@@ -249,7 +249,7 @@ namespace PosPrinterSO
         /// Checks for printer status for HealthCheck property
         /// </summary>
         /// <returns>0 if the printer is ready, 1 on a printer error, 2 if the printer is offline</returns> 
-        private int ChkPrnterIsReady()
+        private int ChkPrinterIsReady()
         {
             try
             {
