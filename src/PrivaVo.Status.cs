@@ -138,8 +138,8 @@ namespace PosPrinterSO
                 {
                     if (string.Compare(GetConfigurationProperty("orientation"), "OFF", true) != 0)
                     {
-                        PosControlException objException = new PosControlException("Rotate 180 supported only in Page mode print".ToString(), ErrorCode.Illegal);
-                        LogInfo("Exception:", "Rotate 180 supported only in Page mode print".ToString() + ":" + ErrorCode.Illegal.ToString() + " Exception");
+                        PosControlException objException = new PosControlException("Rotate 180 supported only in Page mode print", ErrorCode.Illegal);
+                        LogInfo("Exception:", "Rotate 180 supported only in Page mode print" + ":" + ErrorCode.Illegal + " Exception");
                         throw objException;
                     }
                 }
@@ -162,8 +162,8 @@ namespace PosPrinterSO
                 {
                     if (GetConfigurationProperty("devicetype") == "virtual")
                     {
-                        PosControlException objException = new PosControlException("Line mode operation not supported in case of Print Manager".ToString(), ErrorCode.Illegal);
-                        LogInfo("Exception:", "Line mode operation not supported in case of Print Manager".ToString() + ":" + ErrorCode.Illegal.ToString() + " Exception");
+                        PosControlException objException = new PosControlException("Line mode operation not supported in case of Print Manager", ErrorCode.Illegal);
+                        LogInfo("Exception:", "Line mode operation not supported in case of Print Manager" + ":" + ErrorCode.Illegal + " Exception");
                         throw objException;
                     }
                 }
@@ -445,7 +445,7 @@ namespace PosPrinterSO
                     // positions.
                     if (tokens[0] == "1") //If the first digit is 0, error code is not valid.
                     {
-                        char[] resultString = tokens[2].ToCharArray();
+                        char[] hexDigits = tokens[2].ToCharArray();
 
                         //If ELS is 1 or 9 or 0xB then " Error 5 Paper Out/ Presenter paper jam."
                         //If ELS is 2 or A or 0xE then " Error 6 Ribbon Out/ Retract Not Ready"
@@ -457,7 +457,7 @@ namespace PosPrinterSO
                         //If ELS is 9 or B then " Error 5 Paper Out/ Presenter paper jam. / Error 8 Cutter Fault."
                         //If ELS is A or E then " Error 6 Ribbon Out / retract not ready / Error 8 Cutter Fault."
                         //If ELS is B or F then " Error 5 Paper Out/ Presenter paper jam. / Error 6 Ribbon Out / retract not ready / Error 8 Cutter Fault."
-                        string strELS = resultString[7].ToString(); //ELS first hex digit
+                        string strELS = hexDigits[7].ToString(); //ELS first hex digit
                         // The cases match only upper-case hex digits. Lower-case "a" to "f" fall
                         // to the default branch and are treated like zero.
                         switch (strELS)
@@ -657,7 +657,7 @@ namespace PosPrinterSO
                         //If HEAD2 is F then "Error 3 Print Head Over Temperature. / Error 2 Motor Head Over Temperature. / Error 1 Bad Print Head Element. / Error 0 Print Head Selection Error."
 
 
-                        string strHEAD2 = resultString[6].ToString(); //HEAD1 last hex of the second HEAD byte
+                        string strHEAD2 = hexDigits[6].ToString(); //HEAD2 last hex of the second HEAD byte
                         // HEAD2 has no default branch, so "0" and unknown digits add nothing.
                         switch (strHEAD2)
                         {
@@ -778,7 +778,7 @@ namespace PosPrinterSO
                         //If MEM is 2 or 6 or A or E then " Error 10 Printhead Thermistor Open."
                         //If MEM is 3 or 7 or B or F then "Error 9 Invalid Firmware Config. / Error 10 Printhead Thermistor Open."
 
-                        string strMEM = resultString[5].ToString(); //MEM last hex digit
+                        string strMEM = hexDigits[5].ToString(); //MEM last hex digit
                         // MEM uses only its two low bits. The values 4, 8 and C set neither bit,
                         // so they have no case.
                         switch (strMEM)
@@ -882,7 +882,7 @@ namespace PosPrinterSO
                         //If OP is F then "Error 11 Paper Jam during Retract. / 12 Presenter Not Running. / Error 13 Paper Feed Error. / Error 14 Clear Paper Path Failed."/not a overflow
 
 
-                        string strOP = resultString[4].ToString(); //OP fourth hex digit
+                        string strOP = hexDigits[4].ToString(); //OP fourth hex digit
                         switch (strOP)
                         {
                             case "1":
@@ -1006,7 +1006,7 @@ namespace PosPrinterSO
                         //If LABEL is 8 or 9 or A or B then "Error 18 Black Mark not Found."/not a overflow
                         //If LABEL is C or D or E or F then "Error 17 Black Mark Calibrate Error. / Error 18 Black Mark not Found."	/not a overflow
 
-                        string strLABEL = resultString[3].ToString(); //LABEL third hex digit
+                        string strLABEL = hexDigits[3].ToString(); //LABEL third hex digit
                         switch (strLABEL)
                         {
                             case "1":
@@ -1170,11 +1170,11 @@ namespace PosPrinterSO
 
                     if (tokens[0] == "1") //If the first digit is 0, error code is not valid.
                     {
-                        char[] resultString = tokens[2].ToCharArray();
+                        char[] hexDigits = tokens[2].ToCharArray();
 
                         //if ELS is 8 or A or D or F then " Warning 3 Paper Near End Sensor.
 
-                        string strELS = resultString[7].ToString(); //ELS first hex digit
+                        string strELS = hexDigits[7].ToString(); //ELS first hex digit
                         // The cases here are 8, A, D and F, not simply every value with bit 8 set.
                         // So 9, B, C and E do not report near-end.
                         switch (strELS)
@@ -1211,8 +1211,8 @@ namespace PosPrinterSO
                         //if ELS is 2 or 6 or A or E then " Warning 7 Sensor 6 (Retract Ready)
 
 
-                        string strLABEL = resultString[5].ToString(); //LABEL third hex digit
-                        switch (strLABEL)
+                        string strSensor = hexDigits[5].ToString(); //sensor flags, sixth hex digit
+                        switch (strSensor)
                         {
                             case "1":
                                 {
@@ -1411,37 +1411,37 @@ namespace PosPrinterSO
                                         // name in that group is the one that is kept.
                                         case "Clear Paper Path Failed":
                                             {
-                                                base.Properties.ErrorString = "Clear Paper Path Failed".ToString();
+                                                base.Properties.ErrorString = "Clear Paper Path Failed";
                                                 break;
                                             }
                                         case "Cutter Fault":
                                             {
-                                                base.Properties.ErrorString = "Cutter Fault".ToString();
+                                                base.Properties.ErrorString = "Cutter Fault";
                                                 break;
                                             }
                                         case "Paper Jam during Retract":
                                             {
-                                                base.Properties.ErrorString = "Paper Jam during Retract".ToString();
+                                                base.Properties.ErrorString = "Paper Jam during Retract";
                                                 break;
                                             }
                                         case "Motor Head Over Temperature":
                                             {
-                                                base.Properties.ErrorString = "Motor Head Over Temperature".ToString();
+                                                base.Properties.ErrorString = "Motor Head Over Temperature";
                                                 break;
                                             }
                                         case "Printer Paused":
                                             {
-                                                base.Properties.ErrorString = "Printer Paused".ToString();
+                                                base.Properties.ErrorString = "Printer Paused";
                                                 break;
                                             }
                                         case "Retract Function Timed out":
                                             {
-                                                base.Properties.ErrorString = "Retract Function Timed out".ToString();
+                                                base.Properties.ErrorString = "Retract Function Timed out";
                                                 break;
                                             }
                                         case "Paper Feed Error":
                                             {
-                                                base.Properties.ErrorString = "Paper Feed Error".ToString();
+                                                base.Properties.ErrorString = "Paper Feed Error";
                                                 break;
                                             }
 
@@ -1480,7 +1480,7 @@ namespace PosPrinterSO
                                             }
                                         case "Sensor 5(Presenter)":
                                             {
-                                                base.Properties.ErrorString = "Sensor 5(Presenter)".ToString();
+                                                base.Properties.ErrorString = "Sensor 5(Presenter)";
                                                 break;
                                             }
 
@@ -1519,28 +1519,27 @@ namespace PosPrinterSO
         private void SendCommand(string commData)
         {
             LogStatus("TX:" + commData);
-            int commResult;
             try
             {
                 if (interfaceType == "USB")
                 {
-                    commResult = objUSBInterface.SendDataToPrinter(commData);
+                    objUSBInterface.SendDataToPrinter(commData);
                 }
                 if (interfaceType == "ETHERNET")
                 {
-                    commResult = objEthernetInterface.SendDataToPrinter(commData);
+                    objEthernetInterface.SendDataToPrinter(commData);
                 }
                 if (interfaceType == "SERIAL")
                 {
-                    commResult = objSerialInterface.SendDataToPrinter(commData);
+                    objSerialInterface.SendDataToPrinter(commData);
                 }
                 if (interfaceType == "PARALLEL")
                 {
-                    commResult = objParallelInterface.SendDataToPrinter(commData);
+                    objParallelInterface.SendDataToPrinter(commData);
                 }
                 if (interfaceType == "BLUETOOTH")
                 {
-                    commResult = objBTInterface.SendDataToPrinter(commData);
+                    objBTInterface.SendDataToPrinter(commData);
                 }
 
             }
