@@ -129,8 +129,8 @@ namespace PosPrinterSO
                     string[] returnErrorVal = GetErrorStatus(errorString).Split(';');
                     if (returnErrorVal.Length > 1)
                     {
-                        LogInfo("Check Health Exception:", returnErrorVal[0].ToString());
-                        return returnErrorVal[0].ToString();
+                        LogInfo("Check Health Exception:", returnErrorVal[0]);
+                        return returnErrorVal[0];
                     }
                 }
 
@@ -264,11 +264,11 @@ namespace PosPrinterSO
                 string[] errVal = GetErrorStatus(errorString).Split(';');
                 if (errVal.Length > 1)
                 {
-                    LogInfo("Exception:", errVal[0].ToString());
+                    LogInfo("Exception:", errVal[0]);
                     // The errors are matched by exact text from GetErrorStatus. Media Out maps to
                     // extended code 203 and Print Head Open maps to 201. Any other error becomes
                     // Failure.
-                    if (errVal[0].ToString().Equals("Media Out"))
+                    if (errVal[0].Equals("Media Out"))
                     {
                         printResults = new PrintResults();
                         printResults.ErrorCode = ErrorCode.Extended;
@@ -276,15 +276,15 @@ namespace PosPrinterSO
                         printResults.ErrorString = "Media Out";
                         // The filled printResults is never returned, because the exception is what
                         // reaches the caller.
-                        throw new PosControlException(errVal[0].ToString(), ErrorCode.Extended, 203);                       
+                        throw new PosControlException(errVal[0], ErrorCode.Extended, 203);                       
                     }
-                    else if (errVal[0].ToString().Equals("Print Head Open"))
+                    else if (errVal[0].Equals("Print Head Open"))
                     {
                         printResults = new PrintResults();
                         printResults.ErrorCode = ErrorCode.Extended;
                         printResults.ErrorCodeExtended = 201;
                         printResults.ErrorString = "Print Head Open";
-                        throw new PosControlException(errVal[0].ToString(), ErrorCode.Extended, 201);                        
+                        throw new PosControlException(errVal[0], ErrorCode.Extended, 201);                        
                     }
                     else {
                         printResults = new PrintResults();
@@ -294,14 +294,14 @@ namespace PosPrinterSO
                         // Printer is Paused" is kept. Either way the object is discarded by the
                         // throw.
                         printResults.ErrorString = "The Printer is Paused";
-                        throw new PosControlException(errVal[0].ToString(), ErrorCode.Failure);
+                        throw new PosControlException(errVal[0], ErrorCode.Failure);
                     }                    
                 }
                 //retireving the main warning section to verify the warning
                 string[] warnVal = GetWarningStatus(warningString).Split(';');
                 if (warnVal.Length > 1)
                 {
-                    LogInfo("Warning:", warnVal[0].ToString());
+                    LogInfo("Warning:", warnVal[0]);
                 }
                 return printResults;
             }
@@ -386,7 +386,7 @@ namespace PosPrinterSO
                             objStatusTimer.Dispose();
                             objStatusTimer = new Timer(objStatusTimerCallback, null, dueTimeInterval, dueTimeInterval);
                             Properties.RecEmpty = true;
-                            LogStatus("Media Empty:" + statusQueryCount.ToString() + " Error Code " + ((int)0x0018).ToString());
+                            LogStatus("Media Empty:" + statusQueryCount.ToString() + " Error Code " + 0x0018.ToString());
                         }
                     }
                     else if (printerStatus.Substring(5, 1) == "0")
@@ -398,7 +398,7 @@ namespace PosPrinterSO
                             // transitions use dueTimeInterval as the first delay.
                             objStatusTimer = new Timer(objStatusTimerCallback, null, periodInterval, periodInterval);
                             Properties.RecEmpty = false;
-                            LogStatus("Media Ready:" + statusQueryCount.ToString() + " Error Code " + ((int)0x001A).ToString());
+                            LogStatus("Media Ready:" + statusQueryCount.ToString() + " Error Code " + 0x001A.ToString());
                             // Recovery is signalled by throwing, so the cover and pause checks
                             // below are skipped on this poll and run again on the next one.
                             throw new PosControlException("Media Ready", ErrorCode.Extended, 0x001A);
@@ -413,7 +413,7 @@ namespace PosPrinterSO
                             objStatusTimer.Dispose();
                             objStatusTimer = new Timer(objStatusTimerCallback, null, dueTimeInterval, dueTimeInterval);
                             Properties.CoverOpen = true;
-                            LogStatus("Cover Open:" + statusQueryCount.ToString() + " Error Code " + ((int)0x003E).ToString());
+                            LogStatus("Cover Open:" + statusQueryCount.ToString() + " Error Code " + 0x003E.ToString());
                         }
                     }
                     else if (printerStatus.Substring(43, 1) == "0")
@@ -423,7 +423,7 @@ namespace PosPrinterSO
                             objStatusTimer.Dispose();
                             objStatusTimer = new Timer(objStatusTimerCallback, null, periodInterval, periodInterval);
                             Properties.CoverOpen = false;
-                            LogStatus("Cover Closed:" + statusQueryCount.ToString() + " Error Code " + ((int)0x003F).ToString());
+                            LogStatus("Cover Closed:" + statusQueryCount.ToString() + " Error Code " + 0x003F.ToString());
                             // Cover-closed recovery also throws, so the pause check is skipped on
                             // this poll.
                             throw new PosControlException("Print Head Closed", ErrorCode.Extended, 0x003F);
@@ -531,12 +531,6 @@ namespace PosPrinterSO
         /// </summary>
         private PrintResults TriggerStatusUpdateEvent(PrinterStation station, bool StatusUpdate)
         {
-            // These fixed flags choose the GetExtendedErrorCode branch. "true" flags select media
-            // or error, and "OFF" flags clear them.
-            bool outCoverOpenFlg = true;
-            bool outCoverFlgOFF = false;
-            bool outRecEmptyFlg = true;
-            bool outRecEmptyFlgOFF = false;
             // The result starts as success. Later checks overwrite it in order, so the last
             // matching condition decides ErrorCode and ErrorCodeExtended.
             PrintResults printResult = new PrintResults();
@@ -614,7 +608,7 @@ namespace PosPrinterSO
                         printResult.ErrorCode = ErrorCode.Extended;
                         // Passing (true, true) selects the media-empty code, which is 0x0018 for
                         // Receipt.
-                        printResult.ErrorCodeExtended = GetExtendedErrorCode(station, outRecEmptyFlg, outCoverOpenFlg);
+                        printResult.ErrorCodeExtended = GetExtendedErrorCode(station, media: true, error: true);
                         printResult.ErrorString = "Media Out";
                         LogStatus("Media Empty:" + statusQueryCount.ToString() + " Error Code " + printResult.ErrorCodeExtended.ToString() + " " + printResult.ErrorString);
                     }
@@ -624,7 +618,7 @@ namespace PosPrinterSO
                         {
                             Properties.RecEmpty = false;
                             printResult.ErrorCode = ErrorCode.Extended;
-                            printResult.ErrorCodeExtended = GetExtendedErrorCode(station, outRecEmptyFlg, outRecEmptyFlgOFF);
+                            printResult.ErrorCodeExtended = GetExtendedErrorCode(station, media: true, error: false);
                             printResult.ErrorString = "Media Ready";
                             LogStatus("Media Ready:" + statusQueryCount.ToString() + " Error Code " + printResult.ErrorCodeExtended.ToString() + " " + printResult.ErrorString);
                         }
@@ -637,7 +631,7 @@ namespace PosPrinterSO
                         printResult.ErrorCode = ErrorCode.Extended;
                         // Passing (false, true) selects the cover-open code, 0x003E for Receipt.
                         // CoverOpen is set as RecEmpty is above, so the closing is reported below.
-                        printResult.ErrorCodeExtended = GetExtendedErrorCode(station, outCoverFlgOFF, outCoverOpenFlg);
+                        printResult.ErrorCodeExtended = GetExtendedErrorCode(station, media: false, error: true);
                         if (printResult.ErrorString == "Printer OK")
                         {
                             printResult.ErrorString = "Print Head Open";
@@ -654,7 +648,7 @@ namespace PosPrinterSO
                         {
                             Properties.CoverOpen = false;
                             printResult.ErrorCode = ErrorCode.Extended;
-                            printResult.ErrorCodeExtended = GetExtendedErrorCode(station, outCoverFlgOFF, outRecEmptyFlgOFF);
+                            printResult.ErrorCodeExtended = GetExtendedErrorCode(station, media: false, error: false);
                             printResult.ErrorString = "Print Head Closed";
                             LogStatus("Cover Closed:" + statusQueryCount.ToString() + " Error Code " + printResult.ErrorCodeExtended.ToString() + " " + printResult.ErrorString);
                         }
@@ -813,9 +807,9 @@ namespace PosPrinterSO
             {
                 string escSeq = string.Empty;
                 string character = string.Empty;
-                string intValueN = string.Empty;
+                string digits = string.Empty;
                 int index = 0;
-                bool flag = true;
+                bool isInvalid = true;
                 int lowCaseCount = 0;
 
                 // This scans from the start until the first uppercase letter, which ends the
@@ -829,13 +823,13 @@ namespace PosPrinterSO
                     character = data.Substring(index, 1);
                     if (Char.IsLower(character, 0))
                     {
-                        flag = false;
+                        isInvalid = false;
                         lowCaseCount++;
                         // A third lowercase letter rejects the sequence as invalid.
                         if (lowCaseCount > 2)
                         {
-                            flag = true;
-                            CheckEscapeCommand(data, index, escSeq, valueN, flag);
+                            isInvalid = true;
+                            CheckEscapeCommand(data, index, escSeq, valueN, isInvalid);
                             return;
                         }
                         else
@@ -845,7 +839,7 @@ namespace PosPrinterSO
                     }
                     else if (Char.IsNumber(character, 0))
                     {
-                        intValueN = intValueN + character;
+                        digits = digits + character;
                     }
                     else
                     {
@@ -855,27 +849,27 @@ namespace PosPrinterSO
                     // Reaching the end with no uppercase letter rejects the sequence as invalid.
                     if (index == data.Length)
                     {
-                        flag = true;
-                        CheckEscapeCommand(data, index, escSeq, valueN, flag);
+                        isInvalid = true;
+                        CheckEscapeCommand(data, index, escSeq, valueN, isInvalid);
                         return;
                     }
                 }
-                flag = false;
+                isInvalid = false;
                 character = data.Substring(index, 1);
                 escSeq = escSeq + character;
                 // valueN and flagChk are instance fields that are reset on each parse. flagChk
                 // records whether any digit was present.
                 valueN = 0;
                 flagChk = false;
-                if (intValueN.Length > 0)
+                if (digits.Length > 0)
                 {
                     flagChk = true;
                     // Convert.ToInt32 throws OverflowException when the digit run is longer than
                     // int range.
-                    valueN = Convert.ToInt32(intValueN);
+                    valueN = Convert.ToInt32(digits);
                 }
 
-                CheckEscapeCommand(data, index, escSeq, valueN, flag);
+                CheckEscapeCommand(data, index, escSeq, valueN, isInvalid);
 
             }
             catch (Exception err)
@@ -884,15 +878,15 @@ namespace PosPrinterSO
             }
         }
 
-        private void CheckEscapeCommand(string data, int index, string escSeq, int valueN, bool flag)
+        private void CheckEscapeCommand(string data, int index, string escSeq, int valueN, bool isInvalid)
         {
             try
             {
                 string inlineData = string.Empty;
 
-                // flag=false means the parse reached a terminating uppercase letter. true means it
-                // was rejected.
-                if (flag == false)
+                // false means the parse reached a terminating uppercase letter; true means it was
+                // rejected.
+                if (isInvalid == false)
                 {
                     CheckValidateDataException(escSeq, valueN);
 
