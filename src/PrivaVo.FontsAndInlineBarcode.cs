@@ -49,7 +49,7 @@ namespace PosPrinterSO
 
                 DataRow dtRow;
                 PageModePrintOperation objPageModeOpn;
-                PrintBarCodeOperation objBarCOde;
+                PrintBarCodeOperation objBarCode;
                 PrintNormalOperation objNormalOpn;
                 PrintBitmapOperation objBMPOpn;
                 for (int i = 0; i < collection.Count; i++)
@@ -73,16 +73,16 @@ namespace PosPrinterSO
                             break;
 
                         case "PrintBarCodeOperation":
-                            objBarCOde = (PrintBarCodeOperation)objOpn;
+                            objBarCode = (PrintBarCodeOperation)objOpn;
                             dtRow = dtCollection.NewRow();
                             dtRow[0] = "BARCODE";
-                            dtRow[1] = objBarCOde.Station.ToString();
-                            dtRow[2] = objBarCOde.Data.ToString();
-                            dtRow[3] = objBarCOde.Symbology.ToString();
-                            dtRow[4] = objBarCOde.Height.ToString();
-                            dtRow[5] = objBarCOde.Width.ToString();
-                            dtRow[6] = objBarCOde.Alignment.ToString();
-                            dtRow[7] = objBarCOde.TextPosition.ToString();
+                            dtRow[1] = objBarCode.Station.ToString();
+                            dtRow[2] = objBarCode.Data.ToString();
+                            dtRow[3] = objBarCode.Symbology.ToString();
+                            dtRow[4] = objBarCode.Height.ToString();
+                            dtRow[5] = objBarCode.Width.ToString();
+                            dtRow[6] = objBarCode.Alignment.ToString();
+                            dtRow[7] = objBarCode.TextPosition.ToString();
 
                             dtCollection.Rows.Add(dtRow);
 
@@ -139,15 +139,15 @@ namespace PosPrinterSO
 
         private string LoadBitmap(string fileName)
         {
-            FileStream fsCltions = null;
-            StreamReader srCollections = null;
+            FileStream fsBitmap = null;
+            StreamReader srBitmap = null;
             try
             {
                 // A name that does not exist throws FileNotFoundException. Latin-1 makes one
                 // character of each byte, so a binary bitmap comes through whole.
-                fsCltions = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-                srCollections = new StreamReader(fsCltions, Encoding.GetEncoding(28591), false);
-                return srCollections.ReadToEnd();
+                fsBitmap = new FileStream(fileName, FileMode.Open, FileAccess.Read);
+                srBitmap = new StreamReader(fsBitmap, Encoding.GetEncoding(28591), false);
+                return srBitmap.ReadToEnd();
             }
             catch (Exception ex)
             {
@@ -155,10 +155,10 @@ namespace PosPrinterSO
             }
             finally
             {
-                if (srCollections != null)
-                    srCollections.Close();
-                if (fsCltions != null)
-                    fsCltions.Close();
+                if (srBitmap != null)
+                    srBitmap.Close();
+                if (fsBitmap != null)
+                    fsBitmap.Close();
             }
         }
 
@@ -286,7 +286,7 @@ namespace PosPrinterSO
                 //Here checking any font not supported by the printer.
                 if (strNotSupported.Length > 0)
                 {
-                    LogInfo("Warning:", strNotSupported + " Font(s) " + "not available in the printer".ToString() + ":Warning");
+                    LogInfo("Warning:", strNotSupported + " Font(s) " + "not available in the printer" + ":Warning");
                     MessageBox.Show(strNotSupported + " Font(s) not available in the printer", "Zebra OPOS", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
 
@@ -300,45 +300,45 @@ namespace PosPrinterSO
 
         private string GetFontInfoFromPrinter()
         {
-            string strZPLCmd, strResponse, strResult;
+            string strResponse, strZPLCmd, strResult;
             try
             {
-                strZPLCmd = string.Empty;
+                strResponse = string.Empty;
                 // ZPL command sent to the printer; the reply is returned unchanged.
-                strResponse = "^XA^HWE:*.*^XZ";
+                strZPLCmd = "^XA^HWE:*.*^XZ";
                 // An interface type not listed below sends nothing and returns an empty string.
                 strResult = interfaceType;
                 switch (strResult)
                 {
                     case "USB":
-                        objUSBInterface.SendDataToPrinter(strResponse);
-                        objUSBInterface.RecvDataFromPrinter(ref strZPLCmd);
+                        objUSBInterface.SendDataToPrinter(strZPLCmd);
+                        objUSBInterface.RecvDataFromPrinter(ref strResponse);
                         break;
 
                     case "ETHERNET":
-                        objEthernetInterface.SendDataToPrinter(strResponse);
+                        objEthernetInterface.SendDataToPrinter(strZPLCmd);
                         // The Ethernet reply is read only after a one-second wait.
                         Thread.Sleep(1000);
-                        objEthernetInterface.RecvDataFromPrinter(ref strZPLCmd);
+                        objEthernetInterface.RecvDataFromPrinter(ref strResponse);
                         break;
 
                     case "SERIAL":
-                        objSerialInterface.SendDataToPrinter(strResponse);
-                        objSerialInterface.RecvDataFromPrinter(ref strZPLCmd);
+                        objSerialInterface.SendDataToPrinter(strZPLCmd);
+                        objSerialInterface.RecvDataFromPrinter(ref strResponse);
                         break;
 
                     case "BLUETOOTH":
-                        objBTInterface.SendDataToPrinter(strResponse);
-                        objBTInterface.RecvDataFromPrinter(ref strZPLCmd);
+                        objBTInterface.SendDataToPrinter(strZPLCmd);
+                        objBTInterface.RecvDataFromPrinter(ref strResponse);
                         break;
                     case "PARALLEL":
-                        objParallelInterface.SendDataToPrinter(strResponse);
-                        objParallelInterface.RecvDataFromPrinter(ref strZPLCmd);
+                        objParallelInterface.SendDataToPrinter(strZPLCmd);
+                        objParallelInterface.RecvDataFromPrinter(ref strResponse);
                         break;
 
                 }
 
-                strResult = strZPLCmd;
+                strResult = strResponse;
 
             }
             catch (Exception ex)
@@ -527,10 +527,10 @@ namespace PosPrinterSO
         {
             try
             {
-                string strQ = string.Empty;
-                string eventStatus = string.Empty;
-                string partA = string.Empty;
-                string partB = string.Empty;
+                string currentTag = string.Empty;
+                string lastTag = string.Empty;
+                string currentChar = string.Empty;
+                string tagValue = string.Empty;
                 BarcodeInfo objBarcodeInfo;
                 // "-" marks a field the sequence never set; InlineBarcodePrintValidate treats it
                 // as an invalid sequence.
@@ -542,143 +542,143 @@ namespace PosPrinterSO
                 objBarcodeInfo.BarcodeData = "-";
                 // The last character must be 'e' for any sequence to parse; the check sits inside
                 // the loop, so an empty sequence skips it and returns every field still "-".
-                int value = sequence.Length;
-                // Grammar, in the order enforced by eventStatus: s<digits> h<digits> w<digits>
+                int length = sequence.Length;
+                // Grammar, in the order enforced by lastTag: s<digits> h<digits> w<digits>
                 // a<digits> t<digits> d<data> e. Example: "s110h50w2a-2t-13d12345e" gives
                 // symbology 110, height 50, width 2, alignment -2, text position -13, data 12345.
-                for (int i = 0; i < value; i++)
+                for (int i = 0; i < length; i++)
                 {
-                    if (sequence.Substring(value - 1, 1) != "e")
+                    if (sequence.Substring(length - 1, 1) != "e")
                     {
                         string strErr = "Invalid inline barcode escape sequence";
-                        LogInfo("Exception:", "Invalid inline barcode escape sequence".ToString() + ":" + ErrorCode.Failure.ToString() + " Exception");
+                        LogInfo("Exception:", "Invalid inline barcode escape sequence" + ":" + ErrorCode.Failure + " Exception");
                         throw new PosControlException(strErr, ErrorCode.Failure);
                     }
-                    partA = sequence.Substring(i, 1);
+                    currentChar = sequence.Substring(i, 1);
                     // Once the 'd' tag is seen, every character up to the next 'e' becomes barcode
                     // data, so data may hold any character except 'e'; this branch is tested
                     // before the lower-case check for that reason.
-                    if (strQ == "d")
+                    if (currentTag == "d")
                     {
                         // The final 'e' is guaranteed by the check above, so this scan stops
                         // inside the string; the outer loop then moves past the 'e' that ends it.
-                        while (partA != "e")
+                        while (currentChar != "e")
                         {
-                            partB = partB + partA;
+                            tagValue = tagValue + currentChar;
                             i++;
-                            partA = sequence.Substring(i, 1);
+                            currentChar = sequence.Substring(i, 1);
                         }
                         // Data is accepted only right after the text position and must be
                         // non-empty; anything else, including a repeated 'd', fails.
-                        if (partB.Length > 0 && eventStatus == "t")
+                        if (tagValue.Length > 0 && lastTag == "t")
                         {
-                            objBarcodeInfo.BarcodeData = partB.ToString();
-                            eventStatus = "d";
+                            objBarcodeInfo.BarcodeData = tagValue;
+                            lastTag = "d";
                         }
                         else
                         {
                             string strErr = "Invalid inline barcode escape sequence";
-                            LogInfo("Exception:", "Invalid inline barcode escape sequence".ToString() + ":" + ErrorCode.Failure.ToString() + " Exception");
+                            LogInfo("Exception:", "Invalid inline barcode escape sequence" + ":" + ErrorCode.Failure + " Exception");
                             throw new PosControlException(strErr, ErrorCode.Failure);
                         }
                     }
-                    else if (char.IsLower(partA, 0))
+                    else if (char.IsLower(currentChar, 0))
                     {
-                        switch (strQ)
+                        switch (currentTag)
                         {
                             case "s":
                                 // Each tag is accepted only when the one before it in the fixed
-                                // order has been stored and its value is non-empty, so fields that
+                                // order has been stored and its length is non-empty, so fields that
                                 // are out of order, repeated or empty fail.
-                                if (partB.Length > 0 && eventStatus.Length == 0)
+                                if (tagValue.Length > 0 && lastTag.Length == 0)
                                 {
-                                    objBarcodeInfo.Symbology = partB.ToString();
-                                    eventStatus = "s";
+                                    objBarcodeInfo.Symbology = tagValue;
+                                    lastTag = "s";
                                 }
 
                                 else
                                 {
                                     string strErr = "Invalid inline barcode escape sequence";
-                                    LogInfo("Exception:", "Invalid inline barcode escape sequence".ToString() + ":" + ErrorCode.Failure.ToString() + " Exception");
+                                    LogInfo("Exception:", "Invalid inline barcode escape sequence" + ":" + ErrorCode.Failure + " Exception");
                                     throw new PosControlException(strErr, ErrorCode.Failure);
                                 }
 
                                 break;
                             case "h":
-                                if (partB.Length > 0 && eventStatus == "s")
+                                if (tagValue.Length > 0 && lastTag == "s")
                                 {
-                                    objBarcodeInfo.Height = partB.ToString();
-                                    eventStatus = "h";
+                                    objBarcodeInfo.Height = tagValue;
+                                    lastTag = "h";
                                 }
                                 else
                                 {
                                     string strErr = "Invalid inline barcode escape sequence";
-                                    LogInfo("Exception:", "Invalid inline barcode escape sequence".ToString() + ":" + ErrorCode.Failure.ToString() + " Exception");
+                                    LogInfo("Exception:", "Invalid inline barcode escape sequence" + ":" + ErrorCode.Failure + " Exception");
                                     throw new PosControlException(strErr, ErrorCode.Failure);
                                 }
                                 break;
                             case "w":
-                                if (partB.Length > 0 && eventStatus == "h")
+                                if (tagValue.Length > 0 && lastTag == "h")
                                 {
-                                    objBarcodeInfo.Width = partB.ToString();
-                                    eventStatus = "w";
+                                    objBarcodeInfo.Width = tagValue;
+                                    lastTag = "w";
                                 }
                                 else
                                 {
                                     string strErr = "Invalid inline barcode escape sequence";
-                                    LogInfo("Exception:", "Invalid inline barcode escape sequence".ToString() + ":" + ErrorCode.Failure.ToString() + " Exception");
+                                    LogInfo("Exception:", "Invalid inline barcode escape sequence" + ":" + ErrorCode.Failure + " Exception");
                                     throw new PosControlException(strErr, ErrorCode.Failure);
                                 }
 
                                 break;
                             case "a":
-                                if (partB.Length > 0 && eventStatus == "w")
+                                if (tagValue.Length > 0 && lastTag == "w")
                                 {
-                                    objBarcodeInfo.Alignment = partB.ToString();
-                                    eventStatus = "a";
+                                    objBarcodeInfo.Alignment = tagValue;
+                                    lastTag = "a";
                                 }
                                 else
                                 {
                                     string strErr = "Invalid inline barcode escape sequence";
-                                    LogInfo("Exception:", "Invalid inline barcode escape sequence".ToString() + ":" + ErrorCode.Failure.ToString() + " Exception");
+                                    LogInfo("Exception:", "Invalid inline barcode escape sequence" + ":" + ErrorCode.Failure + " Exception");
                                     throw new PosControlException(strErr, ErrorCode.Failure);
                                 }
                                 break;
                             case "t":
-                                if (partB.Length > 0 && eventStatus == "a")
+                                if (tagValue.Length > 0 && lastTag == "a")
                                 {
-                                    objBarcodeInfo.TextPosition = partB.ToString();
-                                    eventStatus = "t";
+                                    objBarcodeInfo.TextPosition = tagValue;
+                                    lastTag = "t";
                                 }
                                 else
                                 {
                                     string strErr = "Invalid inline barcode escape sequence";
-                                    LogInfo("Exception:", "Invalid inline barcode escape sequence".ToString() + ":" + ErrorCode.Failure.ToString() + " Exception");
+                                    LogInfo("Exception:", "Invalid inline barcode escape sequence" + ":" + ErrorCode.Failure + " Exception");
                                     throw new PosControlException(strErr, ErrorCode.Failure);
                                 }
 
 
                                 break;
                         }
-                        // Start gathering the value that belongs to the letter just read.
-                        partB = string.Empty;
+                        // Start gathering the length that belongs to the letter just read.
+                        tagValue = string.Empty;
                         // Letters outside s, h, w, a, t, d fall through the switch above and still
-                        // become the current tag, so their value is dropped at the next letter.
-                        strQ = sequence.Substring(i, 1);
+                        // become the current tag, so their length is dropped at the next letter.
+                        currentTag = sequence.Substring(i, 1);
 
                     }
-                    else if (char.IsNumber(partA, 0))
+                    else if (char.IsNumber(currentChar, 0))
                     {
-                        partB = partB + partA;
+                        tagValue = tagValue + currentChar;
                     }
-                    else if (partA == "-")
+                    else if (currentChar == "-")
                     {
-                        partB = partB + partA;
+                        tagValue = tagValue + currentChar;
                     }
                     else
                     {
                         PosControlException posException = new PosControlException("Invalid inline barcode escape sequence", Microsoft.PointOfService.ErrorCode.Failure);
-                        LogInfo("Exception:", "Invalid inline barcode escape sequence".ToString() + ":" + ErrorCode.Failure.ToString() + " Exception");
+                        LogInfo("Exception:", "Invalid inline barcode escape sequence" + ":" + ErrorCode.Failure + " Exception");
                         throw posException;
                     }
                 }
@@ -914,7 +914,7 @@ namespace PosPrinterSO
 
 
 
-        private void InlineBarcodePrintValidate(string sequence, int value)
+        private void InlineBarcodePrintValidate(string sequence, int expectedLength)
         {
             try
             {
@@ -922,20 +922,19 @@ namespace PosPrinterSO
                 // before the length and terminator checks below.
                 BarcodeInfo objBarcodeInfo = GetInlineBarcodeInfo(sequence);
                 string err = string.Empty;
-                // value is the expected length of the sequence; a shorter string fails before the
-                // last-character test.
-                if (sequence.Length < value)
+                // A sequence shorter than expectedLength fails before the last-character test.
+                if (sequence.Length < expectedLength)
                 {
                     err = "Invalid inline barcode escape sequence";
-                    LogInfo("Exception:", "Invalid inline barcode escape sequence".ToString() + ":" + ErrorCode.Failure.ToString() + " Exception");
+                    LogInfo("Exception:", "Invalid inline barcode escape sequence" + ":" + ErrorCode.Failure + " Exception");
                     throw new PosControlException(err, ErrorCode.Failure);
                 }
-                // Substring(value - 1) takes everything from that index to the end, so it equals
-                // "e" only when the sequence is exactly value characters long.
-                if (sequence.Substring(value - 1) != "e")
+                // Substring(expectedLength - 1) takes everything from that index to the end, so it
+                // equals "e" only when the sequence is exactly expectedLength characters long.
+                if (sequence.Substring(expectedLength - 1) != "e")
                 {
                     err = "Invalid inline barcode escape sequence";
-                    LogInfo("Exception:", "Invalid inline barcode escape sequence".ToString() + ":" + ErrorCode.Failure.ToString() + " Exception");
+                    LogInfo("Exception:", "Invalid inline barcode escape sequence" + ":" + ErrorCode.Failure + " Exception");
                     throw new PosControlException(err, ErrorCode.Failure);
                 }
                 // Symbology and alignment are checked before text position; each throws on its
@@ -985,14 +984,14 @@ namespace PosPrinterSO
             }
         }
 
-        private void CheckBarcodeSymbology(string constType)
+        private void CheckBarcodeSymbology(string symbology)
         {
             try
             {
                 string err = string.Empty;
                 // The accepted codes must match the ones GetBarcodeSymbology maps; a code accepted
                 // here but missing there would print with the default symbology.
-                switch (constType)
+                switch (symbology)
                 {
 
                     case "":
