@@ -21,7 +21,7 @@ namespace PosPrinterSO
         /// <param name="mode">Page or roll mode used for printing</param>
         public void BarcodePrint(string data, BarCodeSymbology symbology, int height, int width, int alignment, BarCodeTextPosition textPosition, string mode)
         {
-            int setTempHeight = 0;
+            int moduleSize = 0;
             byWidth = width;
 
             //Barcode subset switching
@@ -123,8 +123,8 @@ namespace PosPrinterSO
                 {
                     // MaxiCode has a fixed physical size, so its box is taken from the printer
                     // resolution, with 10 dots of extra width, whatever size was requested.
-                    width = Convert.ToInt32(dpi) + 10;
-                    height = Convert.ToInt32(dpi);
+                    width = dpi + 10;
+                    height = dpi;
                     barcodeActualHeight = height;
                 }
 
@@ -160,12 +160,12 @@ namespace PosPrinterSO
                     barcodeActualHeight = truePageWidth;
                 }
 
-                // For DataMatrix and QRCode the requested height is kept in setTempHeight because
-                // it is the module size passed to ComposeBarcode. width and height are then
+                // For DataMatrix and QRCode the requested height is kept in moduleSize, as it is
+                // the module size passed to ComposeBarcode. width and height are then
                 // replaced by the bounding box the printer reports for ^HB.
                 if (symbology == BarCodeSymbology.DataMatrix || symbology == BarCodeSymbology.QRCode)
                 {
-                    setTempHeight = height;
+                    moduleSize = height;
 
                     /* 2D Barcode width and height calculation using ^HB command */
                     string returnedData = getActualWidthHeightViaHBCmd(data, height, symbology);
@@ -188,14 +188,14 @@ namespace PosPrinterSO
                         // CRLF is turned into a single separator character so that Split divides
                         // the reply into lines; only the first line holds the box.
                         returnedData = returnedData.Replace("\r\n", Convert.ToChar(1).ToString());
-                        string[] splitReturnedData = returnedData.Split(new char[] { Convert.ToChar(1) });
-                        byte[] auxByteData = System.Text.Encoding.UTF8.GetBytes(splitReturnedData[0]);
+                        string[] replyLines = returnedData.Split(new char[] { Convert.ToChar(1) });
+                        byte[] firstLineBytes = System.Text.Encoding.UTF8.GetBytes(replyLines[0]);
 
                         // The first line must be framed by STX (0x02) and ETX (0x03) and be at
                         // least 8 bytes long. Anything else is reported as a failure before the
                         // comma fields are read.
-                        if (auxByteData.Length < 8 ||
-                          (!(auxByteData[0].Equals(0x02) && auxByteData[auxByteData.Length - 1].Equals(0x03))))
+                        if (firstLineBytes.Length < 8 ||
+                          (!(firstLineBytes[0].Equals(0x02) && firstLineBytes[firstLineBytes.Length - 1].Equals(0x03))))
                         {
                             throw new PosControlException("Failed to receive data from printer" + " for " + symbology, ErrorCode.Failure);
                         }
@@ -203,11 +203,11 @@ namespace PosPrinterSO
                         // The frame characters are removed and the body is read as four comma
                         // fields x1,y1,x2,y2. For example "10,20,210,180" gives width 200+10=210
                         // and height 160+5=165; the 10 and 5 dots add a margin around the box.
-                        string[] splitAuxByteData = splitReturnedData[0].Substring(1, splitReturnedData[0].Length - 2).Split(new char[] { ',' });
+                        string[] boxFields = replyLines[0].Substring(1, replyLines[0].Length - 2).Split(new char[] { ',' });
 
-                        int actualHeight = (Convert.ToInt32(splitAuxByteData[3]) - Convert.ToInt32(splitAuxByteData[1]));
+                        int actualHeight = (Convert.ToInt32(boxFields[3]) - Convert.ToInt32(boxFields[1]));
 
-                        width = (Convert.ToInt32(splitAuxByteData[2]) - Convert.ToInt32(splitAuxByteData[0]) + 10);
+                        width = (Convert.ToInt32(boxFields[2]) - Convert.ToInt32(boxFields[0]) + 10);
                         height = (actualHeight + 5);
                         barcodeActualHeight = height;
                         barcodeActualWidth = width;
@@ -592,7 +592,7 @@ namespace PosPrinterSO
                 // takes as the module size. The ^HB box only drove placement and the bound checks.
                 if (symbology == BarCodeSymbology.QRCode || symbology == BarCodeSymbology.DataMatrix)
                 {
-                    commandOutput = ComposeBarcode(symbology, setTempHeight, textPosition);
+                    commandOutput = ComposeBarcode(symbology, moduleSize, textPosition);
                 }
                 else
                 {
@@ -919,16 +919,16 @@ namespace PosPrinterSO
             // row walk below reads raw bytes and expects one bit per pixel.
             VerifyBitmapFormat(baseImage);
 
-            if (VerifyRGBValue(baseImage))
+            if (IsPaletteInverted(baseImage))
             {
                 InvertZPLBitmap(baseImage);
             }
 
-            // widthBytes rounds a row up to whole bytes and lastByteCount counts only the full
-            // bytes. Example: width 10 gives widthBytes 2, lastByteCount 1 and one partial byte
+            // widthBytes rounds a row up to whole bytes and fullByteCount counts only the full
+            // bytes. Example: width 10 gives widthBytes 2, fullByteCount 1 and one partial byte
             // per row. totalBytes is the size value ~DG requires.
             int widthBytes = ((baseImage.Width + 7) / 8);
-            int lastByteCount = (baseImage.Width / 8);
+            int fullByteCount = (baseImage.Width / 8);
             int totalBytes = widthBytes * baseImage.Height;
 
             grfCommand = "~DGR:" + name + ".GRF," + totalBytes.ToString() + "," + widthBytes.ToString() + ",";
@@ -968,7 +968,7 @@ namespace PosPrinterSO
                 int j;
                 int firstHex, secondHex;
 
-                for (j = 0; j < lastByteCount; ++j)
+                for (j = 0; j < fullByteCount; ++j)
                 {
                     firstHex = ((rowPointer[j] & 0xF0) >> 4);
                     secondHex = (rowPointer[j] & 0x0F);
@@ -979,7 +979,7 @@ namespace PosPrinterSO
                     grfCommand += hexChars[secondHex].ToString();
                 }
 
-                if (lastByteCount != widthBytes)
+                if (fullByteCount != widthBytes)
                 {
                     int edgeMaskIndex = (baseImage.Width % 8);
                     firstHex = ((rowPointer[j] & 0xF0) >> 4) | edgeMaskFirstHalf[edgeMaskIndex];
@@ -1034,13 +1034,13 @@ namespace PosPrinterSO
 
             VerifyBitmapFormat(baseImage);
 
-            if (VerifyRGBValue(baseImage))
+            if (IsPaletteInverted(baseImage))
             {
                 InvertZPLBitmap(baseImage);
             }
 
             int widthBytes = ((baseImage.Width + 7) / 8);
-            int lastByteCount = (baseImage.Width / 8);
+            int fullByteCount = (baseImage.Width / 8);
             int totalBytes = widthBytes * baseImage.Height;
 
             grfCommand = "~DGR:" + name + ".GRF," + totalBytes.ToString() + "," + widthBytes.ToString() + ",";
@@ -1059,7 +1059,7 @@ namespace PosPrinterSO
                 int j;
                 int firstHex, secondHex;
 
-                for (j = 0; j < lastByteCount; ++j)
+                for (j = 0; j < fullByteCount; ++j)
                 {
                     firstHex = ((rowPointer[j] & 0xF0) >> 4);
                     secondHex = (rowPointer[j] & 0x0F);
@@ -1068,7 +1068,7 @@ namespace PosPrinterSO
                     grfCommand += hexChars[secondHex].ToString();
                 }
 
-                if (lastByteCount != widthBytes)
+                if (fullByteCount != widthBytes)
                 {
                     int edgeMaskIndex = (baseImage.Width % 8);
                     firstHex = ((rowPointer[j] & 0xF0) >> 4) | edgeMaskFirstHalf[edgeMaskIndex];

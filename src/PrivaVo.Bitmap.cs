@@ -17,22 +17,18 @@ namespace PosPrinterSO
     {
         /// <summary>
         /// Measures a barcode with the given settings and stores its narrow width and real width
-        /// and height in fields for the caller, and sets topTextSpace per symbology. Height and
-        /// width are passed to the factory swapped.
+        /// and height in fields for the caller, and sets topTextSpace per symbology.
         /// </summary>
         private void BarcodeDetails(string barcodeData,BarCodeSymbology objBarCodeSymbology, int height, int width, BarCodeTextPosition textPosition)
         {
             try
             {
-                int height1 = width;
-                int width1 = height;
                 int horzAlign = 0;
                 string orientation = string.Empty;
                 int module = 1;
                 int ratio = 1;
                 int type = 1;
 
-                string barcodeData1 = barcodeData;
                 BarCodeSymbology objBarCodeSymbology1=objBarCodeSymbology;
 
                 // The enum name is matched as upper-case text; two-dimensional codes and GS1
@@ -156,7 +152,7 @@ namespace PosPrinterSO
                         break;
                 }
 
-                BarCodeDetails.IBarCodeItem objBarCode = BarCodeDetails.BarCodeFactory.createBarCode(objBarCodeSymbology1, height1, width1, barcodeData1, horzAlign, ratio, module, orientation, type);
+                BarCodeDetails.IBarCodeItem objBarCode = BarCodeDetails.BarCodeFactory.createBarCode(objBarCodeSymbology1, width, height, barcodeData, horzAlign, ratio, module, orientation, type);
 
                 barcodeNarrowWidth = objBarCode.getNarrowWidth();
                 barcodeActualWidth = objBarCode.getActualBarCodeWidth();
@@ -211,7 +207,7 @@ namespace PosPrinterSO
         /// Returns true only when palette entry 0 has no zero channel and entry 1 has no 255
         /// channel. Images with fewer than two palette entries throw IndexOutOfRangeException.
         /// </summary>
-        private static bool VerifyRGBValue(Bitmap baseImage)
+        private static bool IsPaletteInverted(Bitmap baseImage)
         {
             if ((baseImage.Palette.Entries[0].R != 0) && (baseImage.Palette.Entries[0].B != 0) && (baseImage.Palette.Entries[0].G != 0)
                    && (baseImage.Palette.Entries[1].R != 255) && (baseImage.Palette.Entries[1].B != 255) && (baseImage.Palette.Entries[1].G != 255))
@@ -272,7 +268,6 @@ namespace PosPrinterSO
                 int bitmapHeight;
                 int bitmapWidth;
                 string orgDesc;
-                string tempDesc = string.Empty;
                 printerData = printerData.Trim('\r', ',', '\n');
                 printerData = printerData.Trim();
 
@@ -516,20 +511,20 @@ namespace PosPrinterSO
         /// Records the GRF header fields and hex data in the stored-bitmap slot for later reuse,
         /// then sends the graphic. bitmapNumber must be a valid index into storedBitmap.
         /// </summary>
-        private void SendImageToPrinter(string filestr, int bitmapNumber, int alignment)
+        private void SendImageToPrinter(string grfData, int bitmapNumber, int alignment)
         {
             try
             {
-                filestr = filestr.Trim('\r', ',', '\n');
-                filestr = filestr.Trim();
-                if (filestr.Substring(0, 3) != "~DG" || filestr.Substring(4, 1) != ":")
+                grfData = grfData.Trim('\r', ',', '\n');
+                grfData = grfData.Trim();
+                if (grfData.Substring(0, 3) != "~DG" || grfData.Substring(4, 1) != ":")
                 {
                     LogInfo("Exception:", "Invalid GRF File Format:" + ErrorCode.Illegal.ToString() + " Exception");
                     throw new PosControlException("Invalid GRF File Format", ErrorCode.Illegal);
                 }
 
 
-                string[] parsedString = filestr.Split(',', ':');
+                string[] parsedString = grfData.Split(',', ':');
                 int rowBytes = Convert.ToInt32(parsedString[3]);
                 int bitmapHeight = Convert.ToInt32(parsedString[2]) / rowBytes;
                 string orgDesc = parsedString[1];
@@ -541,7 +536,7 @@ namespace PosPrinterSO
                 storedBitmap[bitmapNumber].FileName = orgDesc;
                 storedBitmap[bitmapNumber].GraphicData = HexData;
                 hsBitmap[bitmapNumber] = storedBitmap[bitmapNumber];
-                SendBitmapToPrinter(filestr);
+                SendBitmapToPrinter(grfData);
             }
             catch (Exception ex)
             {
