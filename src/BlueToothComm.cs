@@ -45,7 +45,7 @@ namespace PosPrinterSO
 		// For Locking the Object..
 		object lockThis=new object();
 		// Open the Printer
-		public int OpenPrinter(string devicePath,bool asYnchronous)
+		public int OpenPrinter(string devicePath,bool asynchronous)
 		{
 			//  Check whether the Printer handle is opened or not.
 			//  If Opened then return the -2 which specifies that the
@@ -85,7 +85,7 @@ namespace PosPrinterSO
 				
 				// The mode chosen here is stored in asyncFlag, and all later reads and writes take
 				// their blocking or overlapped branch from it.
-				if(asYnchronous==false)
+				if(asynchronous==false)
 				{
 					asyncFlag=false;
 					handlePrinter= NativeMethods.CreateFile(
@@ -119,7 +119,7 @@ namespace PosPrinterSO
 			}
 			catch(Exception e)
 			{
-				Console.WriteLine("Exception Occurred while CreateFile function" + e.Message.ToString());
+				Console.WriteLine("Exception Occurred while CreateFile function" + e.Message);
 				
 				return (int)POSPrinterException.E_FAILURE;
 			}
@@ -214,7 +214,7 @@ namespace PosPrinterSO
 			}
 			catch(Exception ex)
 			{
-				Console.Write("\n Problem in InitSettings " + ex.Message.ToString());
+				Console.Write("\n Problem in InitSettings " + ex.Message);
 				
 			}
 			return (int)POSPrinterException.E_SUCCESS;
@@ -260,7 +260,7 @@ namespace PosPrinterSO
 					}
 					catch(Exception e)
 					{
-						Console.WriteLine("Exception Occurred while BT-COM SendDataToPrinter Asynchronous = false" + e.Message.ToString());
+						Console.WriteLine("Exception Occurred while BT-COM SendDataToPrinter Asynchronous = false" + e.Message);
 					}
 				}
 				else
@@ -294,7 +294,7 @@ namespace PosPrinterSO
 							{
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
 								
-								pending=errorCode==997 || errorCode==996;
+								pending=errorCode==NativeMethods.ERROR_IO_PENDING || errorCode==NativeMethods.ERROR_IO_INCOMPLETE;
 								if(pending)
 								{
 									// Wait for the same write another Timeout Period.
@@ -327,7 +327,7 @@ namespace PosPrinterSO
 					}
 					catch(Exception e)
 					{
-						Console.WriteLine("Exception Occurred while BT-COM SendDataToPrinter Asynchronous = true" + e.Message.ToString());
+						Console.WriteLine("Exception Occurred while BT-COM SendDataToPrinter Asynchronous = true" + e.Message);
 						return (int)POSPrinterException.E_TIMEOUT;
 					}
 					finally
@@ -405,7 +405,7 @@ namespace PosPrinterSO
 								// anything else is a timeout.
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
 								
-								pending=errorCode==997 || errorCode==996;
+								pending=errorCode==NativeMethods.ERROR_IO_PENDING || errorCode==NativeMethods.ERROR_IO_INCOMPLETE;
 								if(pending)
 								{
 									// Wait for the same write another Timeout Period.
@@ -493,7 +493,7 @@ namespace PosPrinterSO
 					}
 					catch(Exception e)
 					{
-						Console.WriteLine("Exception Occurred while BT-COM RecvDataFromPrinter Asynchronous = false" + e.Message.ToString());
+						Console.WriteLine("Exception Occurred while BT-COM RecvDataFromPrinter Asynchronous = false" + e.Message);
 						return -4;
 					}
 				}
@@ -534,7 +534,7 @@ namespace PosPrinterSO
 							{
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
 								
-								pending=errorCode==997 || errorCode==996;
+								pending=errorCode==NativeMethods.ERROR_IO_PENDING || errorCode==NativeMethods.ERROR_IO_INCOMPLETE;
 								if(pending)
 								{
 									// Wait for the same read another Timeout Period.
@@ -572,7 +572,7 @@ namespace PosPrinterSO
 					}// End of Try
 					catch(Exception e)
 					{
-						Console.WriteLine("Exception Occurred while BT-COM RecvDataFromPrinter Asynchronous = true" + e.Message.ToString());
+						Console.WriteLine("Exception Occurred while BT-COM RecvDataFromPrinter Asynchronous = true" + e.Message);
 						return -4;
 					}
 					finally
@@ -668,7 +668,7 @@ namespace PosPrinterSO
 							{
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
 								
-								pending=errorCode==997 || errorCode==996;
+								pending=errorCode==NativeMethods.ERROR_IO_PENDING || errorCode==NativeMethods.ERROR_IO_INCOMPLETE;
 								if(pending)
 								{
 									// Wait for the same read another Timeout Period.
@@ -732,7 +732,7 @@ namespace PosPrinterSO
 			}
 			catch(Exception e)
 			{
-				Console.Write("\n Error in Closing the printer " + e.Message.ToString());
+				Console.Write("\n Error in Closing the printer " + e.Message);
 			}
 			// The flag clears even if CloseHandle failed, so OpenPrinter can be called again.
 			printerOpened=false;

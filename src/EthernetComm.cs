@@ -23,8 +23,8 @@ namespace PosPrinterSO
 			portNumber=port;
 		}
 
-		// Open the Printer; the connection is always blocking, asYnchronous is not used.
-		public int OpenPrinter(string devicePath,bool asYnchronous)
+		// Open the Printer; the connection is always blocking, asynchronous is not used.
+		public int OpenPrinter(string devicePath,bool asynchronous)
 		{
 			if(printerOpened)
 				return (int)POSPrinterException.E_ALREADYOPEN;
@@ -35,7 +35,7 @@ namespace PosPrinterSO
 			}
 			catch(Exception e)
 			{
-				Console.WriteLine("Exception Occurred while Connect function" + e.Message.ToString());
+				Console.WriteLine("Exception Occurred while Connect function" + e.Message);
 				socketPrinter.Close();
 				return (int)POSPrinterException.E_FAILURE;
 			}
@@ -61,7 +61,7 @@ namespace PosPrinterSO
 				}
 				catch(Exception e)
 				{
-					Console.WriteLine("Exception Occurred while Ethernet SendDataToPrinter" + e.Message.ToString());
+					Console.WriteLine("Exception Occurred while Ethernet SendDataToPrinter" + e.Message);
 					return (int)POSPrinterException.E_TIMEOUT;
 				}
 			}
@@ -97,7 +97,7 @@ namespace PosPrinterSO
 				}
 				catch(Exception e)
 				{
-					Console.WriteLine("Exception Occurred while Ethernet RecvDataFromPrinter" + e.Message.ToString());
+					Console.WriteLine("Exception Occurred while Ethernet RecvDataFromPrinter" + e.Message);
 					return -4;
 				}
 				if(printerData.Length==0)

@@ -55,12 +55,12 @@ namespace PosPrinterSO
 		/// szDevicePath goes straight to CreateFile; the registry scan before it only reads keys
 		/// and does not change the path used.
 		/// </summary>
-		public int OpenPrinter(string szDevicePath,bool Asynchronous)
+		public int OpenPrinter(string szDevicePath,bool asynchronous)
 		{
 			string[] subEntries;
 			
 			//This is the path where all the parallel ports enumerates....
-			string registeryPath="SYSTEM\\CurrentControlSet\\Enum\\LPTENUM\\MicrosoftRawPort";
+			string registryPath="SYSTEM\\CurrentControlSet\\Enum\\LPTENUM\\MicrosoftRawPort";
 			
 			string deviceFriendlyName=string.Empty;
 			string HardWareIDForPrinter;
@@ -72,7 +72,7 @@ namespace PosPrinterSO
 			
 			// Check the Registry for how many devices are Connected on LPTENUM...
 			
-			RegistryKey LPTENUMRegistryKey = Registry.LocalMachine.OpenSubKey(registeryPath,false);
+			RegistryKey LPTENUMRegistryKey = Registry.LocalMachine.OpenSubKey(registryPath,false);
 			
 			// A missing LPTENUM key skips the scan, and the open still goes ahead.
 			if(LPTENUMRegistryKey != null)
@@ -84,16 +84,16 @@ namespace PosPrinterSO
 				for(int portCounter=0;portCounter<subEntries.Length;portCounter++)
 				{
 					
-					string finalPath = registeryPath + "\\" + subEntries[portCounter].ToString();
+					string finalPath = registryPath + "\\" + subEntries[portCounter].ToString();
 					
 					RegistryKey finalKey = Registry.LocalMachine.OpenSubKey(finalPath,false);
 					
-					string secondLastPath =finalPath + "\\Device Parameters";
+					string parametersPath =finalPath + "\\Device Parameters";
 					
 					// Throws if a subkey has no Device Parameters key or PortName value; this line
 					// is outside the try, so the exception reaches the caller. Each key opened is
 					// closed once read.
-					RegistryKey parametersKey = Registry.LocalMachine.OpenSubKey(secondLastPath,false);
+					RegistryKey parametersKey = Registry.LocalMachine.OpenSubKey(parametersPath,false);
 					string portName = parametersKey.GetValue("PortName").ToString();
 					parametersKey.Close();
 					if(portName==szDevicePath)
@@ -126,7 +126,7 @@ namespace PosPrinterSO
 			try
 			{
 				
-				if(Asynchronous==false)
+				if(asynchronous==false)
 				{
 					asyncFlag=false;
 					handlePrinter= NativeMethods.CreateFile(
@@ -163,7 +163,7 @@ namespace PosPrinterSO
 			}
 			catch(Exception e)
 			{
-				Console.WriteLine("Exception Occurred while CreateFile function" + e.Message.ToString());
+				Console.WriteLine("Exception Occurred while CreateFile function" + e.Message);
 				
 				return (int)POSPrinterException.E_FAILURE;
 			}
@@ -273,7 +273,7 @@ namespace PosPrinterSO
 			}
 			catch(Exception ex)
 			{
-				Console.Write("\n Problem in InitSettings " + ex.Message.ToString());
+				Console.Write("\n Problem in InitSettings " + ex.Message);
 				
 			}
 			return (int) POSPrinterException.E_SUCCESS;
@@ -309,7 +309,7 @@ namespace PosPrinterSO
 					}
 					catch(Exception e)
 					{
-						Console.WriteLine("Exception Occurred while USBCOM SendDataToPrinter Asynchronous = false" + e.Message.ToString());
+						Console.WriteLine("Exception Occurred while USBCOM SendDataToPrinter Asynchronous = false" + e.Message);
 					}
 				}
 				else
@@ -347,7 +347,7 @@ namespace PosPrinterSO
 							{
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
 								
-								pending=errorCode==997 || errorCode==996;
+								pending=errorCode==NativeMethods.ERROR_IO_PENDING || errorCode==NativeMethods.ERROR_IO_INCOMPLETE;
 								if(pending)
 								{
 									// Wait for the same write another Timeout Period.
@@ -379,7 +379,7 @@ namespace PosPrinterSO
 					}
 					catch(Exception e)
 					{
-						Console.WriteLine("Exception Occurred while USBCOM SendDataToPrinter Asynchronous = true" + e.Message.ToString());
+						Console.WriteLine("Exception Occurred while USBCOM SendDataToPrinter Asynchronous = true" + e.Message);
 						return (int)POSPrinterException.E_TIMEOUT;
 					}
 					finally
@@ -450,7 +450,7 @@ namespace PosPrinterSO
 							{
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
 								
-								pending=errorCode==997 || errorCode==996;
+								pending=errorCode==NativeMethods.ERROR_IO_PENDING || errorCode==NativeMethods.ERROR_IO_INCOMPLETE;
 								if(pending)
 								{
 									// Wait for the same write another Timeout Period.
@@ -533,7 +533,7 @@ namespace PosPrinterSO
 					}
 					catch(Exception e)
 					{
-						Console.WriteLine("Exception Occurred while USBCOM RecvDataFromPrinter Asynchronous = false" + e.Message.ToString());
+						Console.WriteLine("Exception Occurred while USBCOM RecvDataFromPrinter Asynchronous = false" + e.Message);
 						return -4;
 					}
 				}
@@ -573,7 +573,7 @@ namespace PosPrinterSO
 							if(!NativeMethods.GetOverlappedResult(handlePrinter,ref overlapped,out numberOfBytesTransferred,false))
 							{
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
-								pending=errorCode==997 || errorCode==996;
+								pending=errorCode==NativeMethods.ERROR_IO_PENDING || errorCode==NativeMethods.ERROR_IO_INCOMPLETE;
 								if(pending)
 								{
 									// Wait for the same read another Timeout Period.
@@ -610,7 +610,7 @@ namespace PosPrinterSO
 					}// End of Try
 					catch(Exception e)
 					{
-						Console.WriteLine("Exception Occurred while USBCOM RecvDataFromPrinter Asynchronous = true" + e.Message.ToString());
+						Console.WriteLine("Exception Occurred while USBCOM RecvDataFromPrinter Asynchronous = true" + e.Message);
 						return -4;
 					}
 					finally
@@ -705,7 +705,7 @@ namespace PosPrinterSO
 							{
 								UInt32 errorCode=Convert.ToUInt32(Marshal.GetLastWin32Error()); // 997
 								
-								pending=errorCode==997 || errorCode==996;
+								pending=errorCode==NativeMethods.ERROR_IO_PENDING || errorCode==NativeMethods.ERROR_IO_INCOMPLETE;
 								if(pending)
 								{
 									// Wait for the same read another Timeout Period.
@@ -769,7 +769,7 @@ namespace PosPrinterSO
 			}
 			catch(Exception e)
 			{
-				Console.Write("\n Error in Closing the printer " + e.Message.ToString());
+				Console.Write("\n Error in Closing the printer " + e.Message);
 			}
 			// Clears even if CloseHandle threw.
 			printerOpened=false;

@@ -36,7 +36,7 @@ namespace PosPrinterSO
         private int portStatus;
         private bool usbasynchronous;
         private bool asyncFlag;
-        private bool last;
+        private bool lastWriteOk;
         private bool printerOpened;
 
         private Object lockThis = new Object();
@@ -107,7 +107,7 @@ namespace PosPrinterSO
                 // path and mode.
                 if(printerOpened)
                 {
-                    return -2;
+                    return (int)POSPrinterException.E_ALREADYOPEN;
                 }
                 usbdevicePath = devicePath;
                 usbasynchronous = asynchronous;
@@ -124,7 +124,7 @@ namespace PosPrinterSO
                         handlePrinter = NativeMethods.CreateFile(
                                                     devicePath, NativeMethods.GENERIC_WRITE | NativeMethods.GENERIC_READ,
                                                     NativeMethods.FILE_SHARE_READ | NativeMethods.FILE_SHARE_WRITE,
-                                                    (IntPtr)null, NativeMethods.OPEN_EXISTING, 0, (IntPtr)null);
+                                                    IntPtr.Zero, NativeMethods.OPEN_EXISTING, 0, IntPtr.Zero);
 
                         NativeMethods.COMMTIMEOUTS timeouts = new NativeMethods.COMMTIMEOUTS();
                         // Both multiplier fields stay 0, so each read or write may take 3000 ms in
@@ -146,21 +146,21 @@ namespace PosPrinterSO
                         handlePrinter = NativeMethods.CreateFile(
                                                     devicePath, NativeMethods.GENERIC_WRITE | NativeMethods.GENERIC_READ,
                                                     NativeMethods.FILE_SHARE_READ | NativeMethods.FILE_SHARE_WRITE,
-                                                    (IntPtr)null, NativeMethods.OPEN_EXISTING, NativeMethods.FILE_FLAG_OVERLAPPED, (IntPtr)null);
+                                                    IntPtr.Zero, NativeMethods.OPEN_EXISTING, NativeMethods.FILE_FLAG_OVERLAPPED, IntPtr.Zero);
 
                     }
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine("Exception Occurred while CreateFile function" + e.Message.ToString());
-                    return -1;    // Invalid Handle
+                    Console.WriteLine("Exception Occurred while CreateFile function" + e.Message);
+                    return (int)POSPrinterException.E_FAILURE;    // Invalid Handle
                 }
 
                 //CreateFile failed
                 if (handlePrinter.ToInt32() == NativeMethods.INVALID_HANDLE_VALUE)
                 {
                     Console.WriteLine("OpenPrinter is failed returing Invalid Handle Value");
-                    return -1;    // Invalid Handle
+                    return (int)POSPrinterException.E_FAILURE;    // Invalid Handle
                 }
 
                 //get the status of the device handle.
@@ -171,7 +171,7 @@ namespace PosPrinterSO
                 printerOpened = true;
                 
             }
-            return 0;       //success
+            return (int)POSPrinterException.E_SUCCESS;       //success
         }
         /**
          * Method        :  SendDataToPrinter 
@@ -184,13 +184,13 @@ namespace PosPrinterSO
 
         public int SendDataToPrinter(string printerData)
         {
-            int numBytesToWrite;
+            int numBytesWritten;
 
             lock (lockThis)
             {
                 if (!printerOpened)
                 {
-                    return -1;
+                    return (int)POSPrinterException.E_FAILURE;
                 }
                 char[] buf = printerData.ToCharArray(0, printerData.Length);
 
@@ -202,7 +202,7 @@ namespace PosPrinterSO
                     try
                     {
                         NativeMethods.OVERLAPPED overlap = new NativeMethods.OVERLAPPED();
-                        if (!NativeMethods.WriteFile(handlePrinter, buf, buf.Length, out numBytesToWrite, ref overlap))
+                        if (!NativeMethods.WriteFile(handlePrinter, buf, buf.Length, out numBytesWritten, ref overlap))
                         {
                             GetStatus();
                             return -3;
@@ -210,7 +210,7 @@ namespace PosPrinterSO
                     }
                     catch (Exception e)
                     {
-                        Console.WriteLine("Exception Occurred while USBCOM SendDataToPrinter Asynchronous = false" + e.Message.ToString());
+                        Console.WriteLine("Exception Occurred while USBCOM SendDataToPrinter Asynchronous = false" + e.Message);
                     }
                 }
                 else
@@ -232,9 +232,9 @@ namespace PosPrinterSO
                         {
                             // GetOverlappedResult is called with bWait false, so it only reports
                             // the state reached after the timed wait.
-                            int num_bytes_to_write = 0;
+                            int num_bytes_written = 0;
                             if (!pending)
-                                NativeMethods.WriteFile(handlePrinter, bytes, bytes.Length, out num_bytes_to_write, ref overlap);
+                                NativeMethods.WriteFile(handlePrinter, bytes, bytes.Length, out num_bytes_written, ref overlap);
                             // Waits at most timeOut milliseconds (256 by default) for this
                             // attempt.
                             NativeMethods.WaitForSingleObject(overlap.hEvent, timeOut);
@@ -269,13 +269,13 @@ namespace PosPrinterSO
                         if (pending)
                         {
                             NativeMethods.CancelIo(handlePrinter);
-                            NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out numBytesToWrite, true);
+                            NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out numBytesWritten, true);
                             return -3;
                         }
                     }
                     catch (Exception e)
                     {
-                        Console.WriteLine("Exception Occurred while USBCOM SendDataToPrinter Asynchronous = true" + e.Message.ToString());
+                        Console.WriteLine("Exception Occurred while USBCOM SendDataToPrinter Asynchronous = true" + e.Message);
                         return -3;
                     }
                     finally
@@ -286,17 +286,17 @@ namespace PosPrinterSO
                 }
             }
 
-            return 0;
+            return (int)POSPrinterException.E_SUCCESS;
         }
 
         public int SendByteDataToPrinter(byte[] printData)
         {
-            int numBytesToWrite;
+            int numBytesWritten;
             lock (lockThis)
             {
                 if (!printerOpened)
                 {
-                    return -1;
+                    return (int)POSPrinterException.E_FAILURE;
                 }
 
                 if (!asyncFlag)
@@ -305,11 +305,11 @@ namespace PosPrinterSO
                     try
                     {
                         
-                        // last is true only after a successful blocking byte write. When it is
+                        // lastWriteOk is true only after a successful blocking byte write. When it is
                         // false (the first call, or the call after a failure), the handle held is
                         // closed, the device is opened again from the path and mode stored by
                         // OpenPrinter, and handlePrinter is replaced before writing.
-                        if (!last)
+                        if (!lastWriteOk)
                         {
                             NativeMethods.CloseHandle(handlePrinter);
                             if (!usbasynchronous)
@@ -318,7 +318,7 @@ namespace PosPrinterSO
                                 handlePrinter = NativeMethods.CreateFile(
                                                             usbdevicePath, NativeMethods.GENERIC_WRITE | NativeMethods.GENERIC_READ,
                                                             NativeMethods.FILE_SHARE_READ | NativeMethods.FILE_SHARE_WRITE,
-                                                            (IntPtr)null, NativeMethods.OPEN_EXISTING, 0, (IntPtr)null);
+                                                            IntPtr.Zero, NativeMethods.OPEN_EXISTING, 0, IntPtr.Zero);
 
                                 // These are the same 3000 ms totals that OpenPrinter sets for a
                                 // blocking handle.
@@ -336,21 +336,21 @@ namespace PosPrinterSO
                                 handlePrinter = NativeMethods.CreateFile(
                                                             usbdevicePath, NativeMethods.GENERIC_WRITE | NativeMethods.GENERIC_READ,
                                                             NativeMethods.FILE_SHARE_READ | NativeMethods.FILE_SHARE_WRITE,
-                                                            (IntPtr)null, NativeMethods.OPEN_EXISTING, NativeMethods.FILE_FLAG_OVERLAPPED, (IntPtr)null);
+                                                            IntPtr.Zero, NativeMethods.OPEN_EXISTING, NativeMethods.FILE_FLAG_OVERLAPPED, IntPtr.Zero);
 
                             }
                         }
                         NativeMethods.OVERLAPPED overlap = new NativeMethods.OVERLAPPED();
-                        if (!NativeMethods.WriteFile(handlePrinter, printData, printData.Length, out numBytesToWrite, ref overlap))
+                        if (!NativeMethods.WriteFile(handlePrinter, printData, printData.Length, out numBytesWritten, ref overlap))
                         {
-                            // Clearing last makes the next call open the device again before it
+                            // Clearing lastWriteOk makes the next call open the device again before it
                             // writes.
-                            last = false;
+                            lastWriteOk = false;
                             GetStatus();
                             return -3;
                         }
-                        // While last stays true, later calls reuse the current handle.
-                        last = true;
+                        // While lastWriteOk stays true, later calls reuse the current handle.
+                        lastWriteOk = true;
                     }
                     catch (Exception e)
                     {
@@ -370,9 +370,9 @@ namespace PosPrinterSO
                         // This path uses Retries as the number of attempts.
                         for (int i = 0; i < retries; i++)
                         {
-                            int num_bytes_to_write = 0;
+                            int num_bytes_written = 0;
                             if (!pending)
-                                NativeMethods.WriteFile(handlePrinter, printData, printData.Length, out num_bytes_to_write, ref overlap);
+                                NativeMethods.WriteFile(handlePrinter, printData, printData.Length, out num_bytes_written, ref overlap);
                             NativeMethods.WaitForSingleObject(overlap.hEvent, timeOut);
                             int bytes_written=0;
 
@@ -399,7 +399,7 @@ namespace PosPrinterSO
                         if (pending)
                         {
                             NativeMethods.CancelIo(handlePrinter);
-                            NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out numBytesToWrite, true);
+                            NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out numBytesWritten, true);
                             return -3;
                         }
 
@@ -417,7 +417,7 @@ namespace PosPrinterSO
                 }
             }
 
-            return 0;
+            return (int)POSPrinterException.E_SUCCESS;
         }
 
         /**
@@ -435,7 +435,7 @@ namespace PosPrinterSO
             {
                 if (!printerOpened)
                 {
-                    return -1;
+                    return (int)POSPrinterException.E_FAILURE;
                 }
 
                 if (!asyncFlag)
@@ -470,7 +470,7 @@ namespace PosPrinterSO
                     }
                     catch (Exception e)
                     {
-                        Console.WriteLine("Exception Occurred while USBCOM RecvDataFromPrinter Asynchronous = false" + e.Message.ToString());
+                        Console.WriteLine("Exception Occurred while USBCOM RecvDataFromPrinter Asynchronous = false" + e.Message);
                         return -4;
                     }
                 }
@@ -491,10 +491,10 @@ namespace PosPrinterSO
                             if (!pending)
                                 NativeMethods.ReadFile(handlePrinter, buff, buff.Length, out bytes_read, ref overlap);
                             NativeMethods.WaitForSingleObject(overlap.hEvent, timeOut);
-                            int bytes_written=0;
+                            int bytesTransferred=0;
                        
 
-                            if (!NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out bytes_written, false))
+                            if (!NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out bytesTransferred, false))
                             {
                                 uint error = Convert.ToUInt32(System.Runtime.InteropServices.Marshal.GetLastWin32Error());
                                 pending = error == NativeMethods.ERROR_IO_PENDING || error == NativeMethods.ERROR_IO_INCOMPLETE;
@@ -517,7 +517,7 @@ namespace PosPrinterSO
                                 }
                             }
                             // Only the bytes transferred are decoded.
-                            printerData = System.Text.Encoding.ASCII.GetString(buff, 0, bytes_written);
+                            printerData = System.Text.Encoding.ASCII.GetString(buff, 0, bytesTransferred);
                             pending = false;
                             received = true;
                             i = retries;
@@ -533,7 +533,7 @@ namespace PosPrinterSO
                     }
                     catch (Exception e)
                     {
-                            Console.WriteLine("Exception Occurred while USBCOM RecvDataFromPrinter Asynchronous = true" + e.Message.ToString());
+                            Console.WriteLine("Exception Occurred while USBCOM RecvDataFromPrinter Asynchronous = true" + e.Message);
 
                         return -4;
                     }
@@ -544,7 +544,7 @@ namespace PosPrinterSO
                     }
                 }
             }
-            return 0;
+            return (int)POSPrinterException.E_SUCCESS;
         }
         public int RecvByteDataFromPrinter(ref byte[] byteArray)
         {
@@ -552,7 +552,7 @@ namespace PosPrinterSO
             {
                 if (!printerOpened)
                 {
-                    return -1;
+                    return (int)POSPrinterException.E_FAILURE;
                 }
 
                 if (!asyncFlag)
@@ -600,10 +600,10 @@ namespace PosPrinterSO
                             if (!pending)
                                 NativeMethods.ReadFile(handlePrinter, buff, buff.Length, out bytes_read, ref overlap);
                             NativeMethods.WaitForSingleObject(overlap.hEvent, timeOut);
-                            int bytes_written = 0;
+                            int bytesTransferred = 0;
 
 
-                            if (!NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out bytes_written, false))
+                            if (!NativeMethods.GetOverlappedResult(handlePrinter, ref overlap, out bytesTransferred, false))
                             {
                                 uint error = Convert.ToUInt32(System.Runtime.InteropServices.Marshal.GetLastWin32Error());
                                 pending = error == NativeMethods.ERROR_IO_PENDING || error == NativeMethods.ERROR_IO_INCOMPLETE;
@@ -646,7 +646,7 @@ namespace PosPrinterSO
                     }
                 }
             }
-            return 0;
+            return (int)POSPrinterException.E_SUCCESS;
         }
         /**
          * Method        :  ClosePrinter 
@@ -662,7 +662,7 @@ namespace PosPrinterSO
             {
                 if (!printerOpened)
                 {
-                    return -1;
+                    return (int)POSPrinterException.E_FAILURE;
                 }
                 try
                 {
@@ -672,13 +672,13 @@ namespace PosPrinterSO
                 }
                 catch (Exception e)
                 {
-                    Console.Write("\n Error in Closing the printer " + e.Message.ToString());
+                    Console.Write("\n Error in Closing the printer " + e.Message);
                     return -5;
                 }
                 // After this, OpenPrinter can be called again for the same or another path.
                 printerOpened = false;
             }
-            return 0;
+            return (int)POSPrinterException.E_SUCCESS;
         }
 
         /**
@@ -726,7 +726,6 @@ namespace PosPrinterSO
             const int BYTES_RETURNED_SIZE = 1024;
 
             int bytesTransferred;
-            int inputbuffer = STATUS_SIZE;
 
             IntPtr buff = default(IntPtr);
             byte[] sdata = new byte[STATUS_SIZE];
@@ -736,7 +735,7 @@ namespace PosPrinterSO
             buff = System.Runtime.InteropServices.Marshal.AllocHGlobal(BYTES_RETURNED_SIZE);
 
             // Query the port status of the USB printer (IOCTL_USBPRINT_GET_LPT_STATUS)
-            if (!(NativeMethods.DeviceIoControl(handlePrinter, 0x220030, IntPtr.Zero, 0, buff, inputbuffer, out bytesTransferred, IntPtr.Zero)))
+            if (!(NativeMethods.DeviceIoControl(handlePrinter, 0x220030, IntPtr.Zero, 0, buff, STATUS_SIZE, out bytesTransferred, IntPtr.Zero)))
             {
                 System.Runtime.InteropServices.Marshal.FreeHGlobal(buff);
                 return -1;
