@@ -199,7 +199,7 @@ namespace PosPrinterSO
                 // becomes "Font.xmlFont.xml".
                 strFileName = strFileName + "Font.xml";
 
-                DataSet dsManufac = new DataSet();
+                DataSet dsFonts = new DataSet();
 
                 // The default table is written first when the file is missing, so ReadXml below
                 // always has a file to read.
@@ -208,14 +208,14 @@ namespace PosPrinterSO
                     CreateFontXMLFile(strFileName);
                 }
 
-                dsManufac.ReadXml(strFileName);
+                dsFonts.ReadXml(strFileName);
                 
                 DataTable dt = new DataTable();
-                for (int i = 0; i < dsManufac.Tables.Count; i++)
+                for (int i = 0; i < dsFonts.Tables.Count; i++)
                 {
-                    if (dsManufac.Tables[i].TableName.ToString() == "ZPL")
+                    if (dsFonts.Tables[i].TableName == "ZPL")
                     {
-                        dt = dsManufac.Tables[i];
+                        dt = dsFonts.Tables[i];
                         break;
                     }
                 }
@@ -226,14 +226,14 @@ namespace PosPrinterSO
                 {
                     CreateFontXMLFile(strFileName);
 
-                    dsManufac.ReadXml(strFileName);
+                    dsFonts.ReadXml(strFileName);
 
 
-                    for (int i = 0; i < dsManufac.Tables.Count; i++)
+                    for (int i = 0; i < dsFonts.Tables.Count; i++)
                     {
-                        if (dsManufac.Tables[i].TableName.ToString() == "ZPL")
+                        if (dsFonts.Tables[i].TableName == "ZPL")
                         {
-                            dt = dsManufac.Tables[i];
+                            dt = dsFonts.Tables[i];
                             break;
                         }
                     }
@@ -267,7 +267,7 @@ namespace PosPrinterSO
 
                         // Both branches store the font the same way, so every face is kept; a face
                         // that is not built in is looked up in the printer's file list, if it gave one.
-                        if (objFontTypeFace.FontFace.ToUpper().ToString() == "D" || objFontTypeFace.FontFace.ToUpper().ToString() == "F" || objFontTypeFace.FontFace.ToUpper().ToString() == "A")
+                        if (objFontTypeFace.FontFace.ToUpper() == "D" || objFontTypeFace.FontFace.ToUpper() == "F" || objFontTypeFace.FontFace.ToUpper() == "A")
                         {
                             hsFont.Add(fontIndex, objFontTypeFace);
                             strFontList[i] = dr["Font_Face"].ToString().Trim();
@@ -495,7 +495,7 @@ namespace PosPrinterSO
                 // GetXml leaves out the XML declaration, so it is added here before writing UTF-8
                 // bytes.
                 strXml = "<?xml version=\"1.0\"?>" + strXml;
-                byte[] byData = Encoding.UTF8.GetBytes(strXml.ToString());
+                byte[] byData = Encoding.UTF8.GetBytes(strXml);
 
 
                 // FileMode.Create replaces an existing file, which is how the empty-table case in
