@@ -29,130 +29,130 @@ namespace PosPrinterSO
                 int ratio = 1;
                 int type = 1;
 
-                BarCodeSymbology objBarCodeSymbology1=objBarCodeSymbology;
+                BarCodeSymbology symbology=objBarCodeSymbology;
 
                 // The enum name is matched as upper-case text; two-dimensional codes and GS1
                 // DataBar leave topTextSpace at its previous value, and unmatched names fall back
                 // to Code39.
-                switch (objBarCodeSymbology1.ToString().ToUpper())
+                switch (symbology.ToString().ToUpper())
                 {
                     case "CODABAR":
-                        objBarCodeSymbology1 = BarCodeSymbology.Codabar;
+                        symbology = BarCodeSymbology.Codabar;
                         topTextSpace = 25;
                         break;
                     case "CODE128":
-                        objBarCodeSymbology1 = BarCodeSymbology.Code128;
+                        symbology = BarCodeSymbology.Code128;
                         topTextSpace = 45;
                         break;
                     case "CODE128PARSED":
-                        objBarCodeSymbology1 = BarCodeSymbology.Code128Parsed;
+                        symbology = BarCodeSymbology.Code128Parsed;
                         topTextSpace = 45;
                         break;
                     case "CODE39":
-                        objBarCodeSymbology1 = BarCodeSymbology.Code39;
+                        symbology = BarCodeSymbology.Code39;
                         topTextSpace = 25;
                         break;
                     case "CODE93":
-                        objBarCodeSymbology1 = BarCodeSymbology.Code93;
+                        symbology = BarCodeSymbology.Code93;
                         topTextSpace = 45;
                         break;
                     case "EAN128":
-                        objBarCodeSymbology1 = BarCodeSymbology.Ean128;
+                        symbology = BarCodeSymbology.Ean128;
                         topTextSpace = 30;
                         break;
                     case "EAN13S":
-                        objBarCodeSymbology1 = BarCodeSymbology.Ean13S;
+                        symbology = BarCodeSymbology.Ean13S;
                         topTextSpace = 45;
                         break;
                     case "EAN8S":
-                        objBarCodeSymbology1 = BarCodeSymbology.Ean8S;
+                        symbology = BarCodeSymbology.Ean8S;
                         topTextSpace = 45;
                         break;
                     case "EANJAN8":
-                        objBarCodeSymbology1 = BarCodeSymbology.EanJan8;
+                        symbology = BarCodeSymbology.EanJan8;
                         topTextSpace = 45;
                         break;
                     case "EANJAN13":
-                        objBarCodeSymbology1 = BarCodeSymbology.EanJan13;
+                        symbology = BarCodeSymbology.EanJan13;
                         topTextSpace = 45;
                         break;
                     case "ITF":
-                        objBarCodeSymbology1 = BarCodeSymbology.Itf;
+                        symbology = BarCodeSymbology.Itf;
                         topTextSpace = 45;
                         break;
                     case "MAXICODE":
-                        objBarCodeSymbology1 = BarCodeSymbology.MaxiCode;
+                        symbology = BarCodeSymbology.MaxiCode;
                         break;
                     case "GS1DATABAR":
-                        objBarCodeSymbology1 = BarCodeSymbology.Gs1DataBar;
+                        symbology = BarCodeSymbology.Gs1DataBar;
                         break;
                     case "PDF417":
-                        objBarCodeSymbology1 = BarCodeSymbology.Pdf417;
+                        symbology = BarCodeSymbology.Pdf417;
                         break;
                     case "GS1DATABAREXPANDED":
-                        objBarCodeSymbology1 = BarCodeSymbology.Gs1DataBarExpanded;
+                        symbology = BarCodeSymbology.Gs1DataBarExpanded;
                         break;
                     case "TF":
-                        objBarCodeSymbology1 = BarCodeSymbology.TF;
+                        symbology = BarCodeSymbology.TF;
                         topTextSpace = 45;
                         break;
                     case "UPCA":
-                        objBarCodeSymbology1 = BarCodeSymbology.Upca;
+                        symbology = BarCodeSymbology.Upca;
                         topTextSpace = 25;
                         break;
                     case "UPCAS":
-                        objBarCodeSymbology1 = BarCodeSymbology.Upcas;
+                        symbology = BarCodeSymbology.Upcas;
                         topTextSpace = 30;
                         break;
                     case "UPCD1":
-                        objBarCodeSymbology1 = BarCodeSymbology.Upcd1;
+                        symbology = BarCodeSymbology.Upcd1;
                         topTextSpace = 30;
                         break;
                     case "UPCD2":
-                        objBarCodeSymbology1 = BarCodeSymbology.Upcd2;
+                        symbology = BarCodeSymbology.Upcd2;
                         topTextSpace = 30;
                         break;
                     case "UPCD3":
-                        objBarCodeSymbology1 = BarCodeSymbology.Upcd3;
+                        symbology = BarCodeSymbology.Upcd3;
                         topTextSpace = 25;
                         break;
                     case "UPCD4":
-                        objBarCodeSymbology1 = BarCodeSymbology.Upcd4;
+                        symbology = BarCodeSymbology.Upcd4;
                         topTextSpace = 30;
                         break;
                     case "UPCD5":
-                        objBarCodeSymbology1 = BarCodeSymbology.Upcd5;
+                        symbology = BarCodeSymbology.Upcd5;
                         topTextSpace = 30;
                         break;
                     case "OCRA":
-                        objBarCodeSymbology1 = BarCodeSymbology.Ocra;
+                        symbology = BarCodeSymbology.Ocra;
                         topTextSpace = 0;
                         break;
                     case "OCRB":
-                        objBarCodeSymbology1 = BarCodeSymbology.Ocrb;
+                        symbology = BarCodeSymbology.Ocrb;
                         topTextSpace = 0;
                         break;
                     case "UPCE":
-                        objBarCodeSymbology1 = BarCodeSymbology.Upce;
+                        symbology = BarCodeSymbology.Upce;
                         topTextSpace = 45;
                         break;
                     case "UPCES":
-                        objBarCodeSymbology1 = BarCodeSymbology.Upces;
+                        symbology = BarCodeSymbology.Upces;
                         topTextSpace = 30;
                         break;
                     case "QRCODE":
-                        objBarCodeSymbology1 = BarCodeSymbology.QRCode;
+                        symbology = BarCodeSymbology.QRCode;
                         break;
                     case "DATAMATRIX":
-                        objBarCodeSymbology1 = BarCodeSymbology.DataMatrix;
+                        symbology = BarCodeSymbology.DataMatrix;
                         break;
                     default:
-                        objBarCodeSymbology1 = BarCodeSymbology.Code39;
+                        symbology = BarCodeSymbology.Code39;
                         topTextSpace = 45;
                         break;
                 }
 
-                BarCodeDetails.IBarCodeItem objBarCode = BarCodeDetails.BarCodeFactory.createBarCode(objBarCodeSymbology1, width, height, barcodeData, horzAlign, ratio, module, orientation, type);
+                BarCodeDetails.IBarCodeItem objBarCode = BarCodeDetails.BarCodeFactory.createBarCode(symbology, width, height, barcodeData, horzAlign, ratio, module, orientation, type);
 
                 barcodeNarrowWidth = objBarCode.getNarrowWidth();
                 barcodeActualWidth = objBarCode.getActualBarCodeWidth();

@@ -585,7 +585,7 @@ namespace PosPrinterSO
         /// </summary>
         private string LoadPrinterSettings_NonContinuous()
         {
-            System.Text.StringBuilder lobjPrinterSettingBlock1;
+            System.Text.StringBuilder strPrinterData;
 
 
             string retString;
@@ -618,24 +618,24 @@ namespace PosPrinterSO
                     top = 40;
                 }
 
-				lobjPrinterSettingBlock1 = new System.Text.StringBuilder();
+				strPrinterData = new System.Text.StringBuilder();
                 // The setup block always starts with ^XA plus fixed commands that run before any
                 // configurable setting. Later commands in the same format are applied after these.
-                lobjPrinterSettingBlock1.Append("^XA~JSN^LT0^POI");
+                strPrinterData.Append("^XA~JSN^LT0^POI");
 
                 // An operationMode that matches none of these cases appends no ^MM command. It
                 // also leaves rewindMode holding whatever an earlier call stored.
                 switch (operationMode.ToUpper())
                 {
-                    case "TEAR OFF": lobjPrinterSettingBlock1.Append("^MMT"); rewindMode = string.Empty; break;
-                    case "APPLICATOR": lobjPrinterSettingBlock1.Append("^MMA"); rewindMode = string.Empty; break;
-                    case "PEEL OFF": lobjPrinterSettingBlock1.Append("^MMP"); rewindMode = string.Empty; break;
-                    case "REWIND": lobjPrinterSettingBlock1.Append("^MMR"); rewindMode = string.Empty; break;
+                    case "TEAR OFF": strPrinterData.Append("^MMT"); rewindMode = string.Empty; break;
+                    case "APPLICATOR": strPrinterData.Append("^MMA"); rewindMode = string.Empty; break;
+                    case "PEEL OFF": strPrinterData.Append("^MMP"); rewindMode = string.Empty; break;
+                    case "REWIND": strPrinterData.Append("^MMR"); rewindMode = string.Empty; break;
                     // CUTTER sends the same ^MM command as REWIND, but it is the only mode that
                     // stores that command in rewindMode. CheckHealth splices rewindMode into the
                     // EXTERNAL test label. That way the test print uses the cutter's mode only
                     // when CUTTER is configured. Every other mode clears it to an empty string.
-                    case "CUTTER": lobjPrinterSettingBlock1.Append("^MMR"); rewindMode = "^MMR"; break;
+                    case "CUTTER": strPrinterData.Append("^MMR"); rewindMode = "^MMR"; break;
                 }
                 // When mediatype is not configured, no ^MT command is sent. Any value other than
                 // DIRECT, in any letter case, selects ^MTT.
@@ -643,11 +643,11 @@ namespace PosPrinterSO
                 {
                     if (GetConfigurationProperty("mediatype").ToUpper() == "DIRECT")
                     {
-                        lobjPrinterSettingBlock1.Append("^MTD");
+                        strPrinterData.Append("^MTD");
                     }
                     else
                     {
-                        lobjPrinterSettingBlock1.Append("^MTT");
+                        strPrinterData.Append("^MTT");
                     }
                 }
 
@@ -656,59 +656,59 @@ namespace PosPrinterSO
 
                 switch ((GetConfigurationProperty("mirrorimage") ?? "").ToUpper())
                 {
-                    case "OFF": lobjPrinterSettingBlock1.Append("^PMN"); break;
-                    case "ON": lobjPrinterSettingBlock1.Append("^PMY"); break;
-                    default: lobjPrinterSettingBlock1.Append("^PMN"); break;
+                    case "OFF": strPrinterData.Append("^PMN"); break;
+                    case "ON": strPrinterData.Append("^PMY"); break;
+                    default: strPrinterData.Append("^PMN"); break;
                 }
 
                 //speed
                 switch (GetConfigurationProperty("printspeed"))
                 {
-                    case "2": lobjPrinterSettingBlock1.Append("^PR2,2"); break;
-                    case "3": lobjPrinterSettingBlock1.Append("^PR3,3"); break;
-                    case "4": lobjPrinterSettingBlock1.Append("^PR4,4"); break;
+                    case "2": strPrinterData.Append("^PR2,2"); break;
+                    case "3": strPrinterData.Append("^PR3,3"); break;
+                    case "4": strPrinterData.Append("^PR4,4"); break;
                     // This case differs from its neighbours: setting 5 sends a second parameter of
                     // 8, not 5. Every other case repeats the same number. Unknown or missing
                     // speeds fall back to 2,2.
-                    case "5": lobjPrinterSettingBlock1.Append("^PR5,8"); break;
-                    case "6": lobjPrinterSettingBlock1.Append("^PR6,6"); break;
-                    case "8": lobjPrinterSettingBlock1.Append("^PR8,8"); break;
-                    default: lobjPrinterSettingBlock1.Append("^PR2,2"); break;
+                    case "5": strPrinterData.Append("^PR5,8"); break;
+                    case "6": strPrinterData.Append("^PR6,6"); break;
+                    case "8": strPrinterData.Append("^PR8,8"); break;
+                    default: strPrinterData.Append("^PR2,2"); break;
                 }
 
                 // darkness
-                lobjPrinterSettingBlock1.Append("^MD");
+                strPrinterData.Append("^MD");
                 // The darkness value is appended exactly as configured, with no range check or
                 // default. An empty value produces a bare ^MD.
-                lobjPrinterSettingBlock1.Append(GetConfigurationProperty("darkness"));
+                strPrinterData.Append(GetConfigurationProperty("darkness"));
 
                 //tracking mode: when not configured, the default ^MNN.
                 switch ((GetConfigurationProperty("trackingmode") ?? "").ToUpper())
                 {
-                    case "CONTINUOUS": lobjPrinterSettingBlock1.Append("^MNN"); break;
+                    case "CONTINUOUS": strPrinterData.Append("^MNN"); break;
                     // VARIABLE CONTINUOUS is sent to the printer as the same ^MNN as CONTINUOUS.
                     // For the top position, though, it counts as neither mode, so it goes through
                     // the topMargin path.
-                    case "VARIABLE CONTINUOUS": lobjPrinterSettingBlock1.Append("^MNN"); break;
-                    case "NON CONTINUOUS": lobjPrinterSettingBlock1.Append("^MNY"); break;
-                    case "NON CONTINUOUS MARK SENSING": lobjPrinterSettingBlock1.Append("^MNM"); break;
-                    default: lobjPrinterSettingBlock1.Append("^MNN"); break;
+                    case "VARIABLE CONTINUOUS": strPrinterData.Append("^MNN"); break;
+                    case "NON CONTINUOUS": strPrinterData.Append("^MNY"); break;
+                    case "NON CONTINUOUS MARK SENSING": strPrinterData.Append("^MNM"); break;
+                    default: strPrinterData.Append("^MNN"); break;
                 }
                 //print width
-				lobjPrinterSettingBlock1.Append("^PW");
-                lobjPrinterSettingBlock1.Append(pageWidth.ToString());
+				strPrinterData.Append("^PW");
+                strPrinterData.Append(pageWidth.ToString());
 
                 //label left margin
-                lobjPrinterSettingBlock1.Append("^LH");
-                lobjPrinterSettingBlock1.Append(labelLeftMargin.ToString());
+                strPrinterData.Append("^LH");
+                strPrinterData.Append(labelLeftMargin.ToString());
                 // ^LH takes the left margin and then the top position worked out above. For
                 // example, a left margin of 10 with top 40 gives ^LH10,40.
-                lobjPrinterSettingBlock1.Append(",").Append(top.ToString());
+                strPrinterData.Append(",").Append(top.ToString());
                 // This runs after the whole block has been built, so resetting non-continuous
                 // state cannot change the commands already appended. The block is returned without
                 // ^XZ, so the caller must close the format.
                 ResetNonContinuousMode();
-                retString = lobjPrinterSettingBlock1.ToString();
+                retString = strPrinterData.ToString();
             }
             catch (Exception ex)
             {
