@@ -45,34 +45,34 @@ namespace PosPrinterSO
                 // continuous media.
                 if (isContinuous)
                 {
-                    StringBuilder sbLogic = new StringBuilder();
+                    StringBuilder sbCutCommand = new StringBuilder();
                     // In kiosk mode the ^KV parameters must stay in this fixed comma-separated
                     // order: cut amount, margin, present method, retract timeout, loop length.
                     // Reordering these appends shifts every value into the wrong field.
                     if (operationMode.ToUpper() == "KIOSK")
                     {
-                        sbLogic.Append("^XA");
+                        sbCutCommand.Append("^XA");
                         if (percentage == 100)
                         {
-                            sbLogic.Append("^KV").Append(strPercentage).Append(",");
+                            sbCutCommand.Append("^KV").Append(strPercentage).Append(",");
                         }
                         else
                         {
-                            sbLogic.Append("^KV").Append(cutAmount).Append(",");
+                            sbCutCommand.Append("^KV").Append(cutAmount).Append(",");
                         }
-                        sbLogic.Append(cutMargin).Append(",");
-                        sbLogic.Append(presentMethod).Append(",");
-                        sbLogic.Append(retractTimeout).Append(",");
-                        sbLogic.Append(presenterLoopLength);
+                        sbCutCommand.Append(cutMargin).Append(",");
+                        sbCutCommand.Append(presentMethod).Append(",");
+                        sbCutCommand.Append(retractTimeout).Append(",");
+                        sbCutCommand.Append(presenterLoopLength);
                         // When presentClear is "1", ^CP0 is appended after the present length. Any
                         // other value, including null, omits it.
                         if (presentClear == "1")
                         {
-                            sbLogic.Append("^CN0^PN").Append(presentLength).Append("^CP0").Append("^XZ");
+                            sbCutCommand.Append("^CN0^PN").Append(presentLength).Append("^CP0").Append("^XZ");
                         }
                         else
                         {
-                            sbLogic.Append("^CN0^PN").Append(presentLength).Append("^XZ");
+                            sbCutCommand.Append("^CN0^PN").Append(presentLength).Append("^XZ");
                         }
                     }
                     else
@@ -80,9 +80,9 @@ namespace PosPrinterSO
                         // Outside kiosk mode a 20-dot label is sent, holding a single blank field,
                         // with ^MMC selecting cutter mode. This gives the printer a format to cut
                         // after.
-                        sbLogic.Append("^XA^LL20").Append("^MMC").Append("^FO0,0^AFN,26,13^FD ^FS").Append("^XZ");
+                        sbCutCommand.Append("^XA^LL20").Append("^MMC").Append("^FO0,0^AFN,26,13^FD ^FS").Append("^XZ");
                     }
-                    PrintData(sbLogic.ToString(), false);
+                    PrintData(sbCutCommand.ToString(), false);
                     if (additionalStatusCheck)
                     {
                         result = PrinterStatusCheck(PrinterStation.Receipt);
@@ -98,23 +98,23 @@ namespace PosPrinterSO
                     {
                         if (operationMode.ToUpper() == "KIOSK")
                         {
-                            // sbLogic collects the same ^KV/^PN sequence plus a closing ^XZ. It
+                            // sbCutCommand collects the same ^KV/^PN sequence plus a closing ^XZ. It
                             // becomes the replacement text for every ^XZ already in the buffer,
                             // while the same sequence is also appended to the end of the buffer.
-                            StringBuilder sbLogic = new StringBuilder();
+                            StringBuilder sbCutCommand = new StringBuilder();
 
                             if (percentage == 100)
                             {
-                                sbLogic.Append("^KV").Append(strPercentage).Append(",");
+                                sbCutCommand.Append("^KV").Append(strPercentage).Append(",");
                             }
                             else
                             {
-                                sbLogic.Append("^KV").Append(cutAmount).Append(",");
+                                sbCutCommand.Append("^KV").Append(cutAmount).Append(",");
                             }
-                            sbLogic.Append(cutMargin).Append(",");
-                            sbLogic.Append(presentMethod).Append(",");
-                            sbLogic.Append(retractTimeout).Append(",");
-                            sbLogic.Append(presenterLoopLength);
+                            sbCutCommand.Append(cutMargin).Append(",");
+                            sbCutCommand.Append(presentMethod).Append(",");
+                            sbCutCommand.Append(retractTimeout).Append(",");
+                            sbCutCommand.Append(presenterLoopLength);
 
                             if (percentage == 100)
                             {
@@ -131,20 +131,20 @@ namespace PosPrinterSO
 
                             if (presentClear == "1")
                             {
-                                sbLogic.Append("^CN0^PN").Append(presentLength).Append("^CP0");
+                                sbCutCommand.Append("^CN0^PN").Append(presentLength).Append("^CP0");
                                 formattedPrinterData.Append("^CN0^PN").Append(presentLength).Append("^CP0");
                             }
                             else
                             {
-                                sbLogic.Append("^CN0^PN").Append(presentLength);
+                                sbCutCommand.Append("^CN0^PN").Append(presentLength);
                                 formattedPrinterData.Append("^CN0^PN").Append(presentLength);
                             }
-                            sbLogic.Append("^XZ");
+                            sbCutCommand.Append("^XZ");
 
                             // Every ^XZ in the buffer is replaced, not just the last one. If the
                             // buffer already holds several closed formats, each one gets the kiosk
                             // settings inserted before its terminator.
-                            formattedPrinterData.Replace("^XZ", sbLogic.ToString());
+                            formattedPrinterData.Replace("^XZ", sbCutCommand.ToString());
                         }
                         else
                         {
@@ -171,7 +171,7 @@ namespace PosPrinterSO
                     }
                     else
                     {
-                        StringBuilder sbLogic = new StringBuilder();
+                        StringBuilder sbCutCommand = new StringBuilder();
 
                         // With an empty buffer in immediate mode a format is already open on the
                         // printer. That is why the kiosk sequence starts with ^XZ^XA, closing the
@@ -183,33 +183,33 @@ namespace PosPrinterSO
                             {
                                 if (percentage == 100)
                                 {
-                                    sbLogic.Append("^XZ^XA")
+                                    sbCutCommand.Append("^XZ^XA")
                                         .Append("^KV").Append(strPercentage).Append(",");
                                 }
                                 else
                                 {
-                                    sbLogic.Append("^XZ^XA")
+                                    sbCutCommand.Append("^XZ^XA")
                                         .Append("^KV").Append(cutAmount).Append(",");
                                 }
-                                sbLogic.Append(cutMargin).Append(",");
-                                sbLogic.Append(presentMethod).Append(",");
-                                sbLogic.Append(retractTimeout).Append(",");
-                                sbLogic.Append(presenterLoopLength);
+                                sbCutCommand.Append(cutMargin).Append(",");
+                                sbCutCommand.Append(presentMethod).Append(",");
+                                sbCutCommand.Append(retractTimeout).Append(",");
+                                sbCutCommand.Append(presenterLoopLength);
 
                                 if (presentClear == "1")
                                 {
-                                    sbLogic.Append("^CN0^PN").Append(presentLength).Append("^CP0").Append("^XZ");
+                                    sbCutCommand.Append("^CN0^PN").Append(presentLength).Append("^CP0").Append("^XZ");
                                 }
                                 else
                                 {
-                                    sbLogic.Append("^CN0^PN").Append(presentLength).Append("^XZ");
+                                    sbCutCommand.Append("^CN0^PN").Append(presentLength).Append("^XZ");
                                 }
                             }
                             else
                             {
-                                sbLogic.Append("^FO0,0^AFN,26,13^FD ^FS").Append("^MMC^XZ");
+                                sbCutCommand.Append("^FO0,0^AFN,26,13^FD ^FS").Append("^MMC^XZ");
                             }
-                            PrintData(sbLogic.ToString());
+                            PrintData(sbCutCommand.ToString());
                             ResetNonContinuousMode();
                         }
                         else
@@ -221,34 +221,34 @@ namespace PosPrinterSO
                             {
                                 if (percentage == 100)
                                 {
-                                    sbLogic.Append("^XA^FO0,0^AFN,26,13^FD ^FS")
+                                    sbCutCommand.Append("^XA^FO0,0^AFN,26,13^FD ^FS")
                                         .Append("^KV").Append(strPercentage).Append(",");
                                 }
                                 else
                                 {
-                                    sbLogic.Append("^XA^FO0,0^AFN,26,13^FD ^FS")
+                                    sbCutCommand.Append("^XA^FO0,0^AFN,26,13^FD ^FS")
                                         .Append("^KV").Append(cutAmount).Append(",");
                                 }
-                                sbLogic.Append(cutMargin).Append(",");
-                                sbLogic.Append(presentMethod).Append(",");
-                                sbLogic.Append(retractTimeout).Append(",");
-                                sbLogic.Append(presenterLoopLength);
+                                sbCutCommand.Append(cutMargin).Append(",");
+                                sbCutCommand.Append(presentMethod).Append(",");
+                                sbCutCommand.Append(retractTimeout).Append(",");
+                                sbCutCommand.Append(presenterLoopLength);
 
                                 if (presentClear == "1")
                                 {
-                                    sbLogic.Append("^CN0^PN").Append(presentLength).Append("^CP0").Append("^XZ");
+                                    sbCutCommand.Append("^CN0^PN").Append(presentLength).Append("^CP0").Append("^XZ");
                                 }
                                 else
                                 {
-                                    sbLogic.Append("^CN0^PN").Append(presentLength).Append("^XZ");
+                                    sbCutCommand.Append("^CN0^PN").Append(presentLength).Append("^XZ");
                                 }
                             }
                             else
                             {
-                                sbLogic.Append("^XA").Append("^LL20").Append("^FO0,0^AFN,26,13^FD ^FS")
+                                sbCutCommand.Append("^XA").Append("^LL20").Append("^FO0,0^AFN,26,13^FD ^FS")
                                     .Append("^MMC^XZ");
                             }
-                            PrintData(sbLogic.ToString());
+                            PrintData(sbCutCommand.ToString());
                         }
                     }
                 }
