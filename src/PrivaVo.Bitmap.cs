@@ -548,7 +548,7 @@ namespace PosPrinterSO
         /// Restores text attributes to defaults: justify 1, no bold, underline or reverse, and
         /// scale 1.
         /// </summary>
-        private void ResetScaling()
+        private void ResetTextAttributes()
         {
             try
             {

@@ -269,7 +269,7 @@ namespace PosPrinterSO
                 flagNonCont = true;
                 currentJustify = 1;
             }
-            ResetScaling();
+            ResetTextAttributes();
         }
 
         #endregion Printing Method

@@ -257,7 +257,7 @@ namespace PosPrinterSO
 							PageModePrintNormal(normalObject.Data);
 							// Scaling set by escape sequences inside this text applies only to
 							// this operation.
-							ResetScaling();
+							ResetTextAttributes();
 							break;
 						case "PrintBitmapOperation":
 							BaseServiceObjects.PrintBitmapOperation bitmapObject = (BaseServiceObjects.PrintBitmapOperation)printObject;
@@ -334,7 +334,7 @@ namespace PosPrinterSO
 				pgYPos = 0; pgHorPos = 0; pgVerPos = 0; txtRotation = "N";
 				pageFlag = false;
 
-				ResetScaling();
+				ResetTextAttributes();
 
 				Log("Page Mode Print End...");
 

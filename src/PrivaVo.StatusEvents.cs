@@ -529,7 +529,7 @@ namespace PosPrinterSO
         /// <summary>
         /// This method raises the StatusUpdate Event along with polling thread timer. This is decicated to handle online/offline event on port level actually when target printer is either disconnected/connected and the operator is only interested in a general report.
         /// </summary>
-        private PrintResults TriggerStatusUpdateEvent(PrinterStation station, bool StatusUpdate)
+        private PrintResults TriggerStatusUpdateEvent(PrinterStation station, bool statusUpdate)
         {
             // The result starts as success. Later checks overwrite it in order, so the last
             // matching condition decides ErrorCode and ErrorCodeExtended.

@@ -76,7 +76,7 @@ namespace PosPrinterSO
                         currentVertScale = valueN;
                         break;
                     case "N":
-                        ResetScaling();
+                        ResetTextAttributes();
                         break;
                     case "lF":
                         lineFeedValue = flagChk ? valueN : 1;

@@ -494,7 +494,7 @@ namespace PosPrinterSO
                                 flagNonCont = true;
                                 currentJustify = 1;
                             }
-                            ResetScaling();
+                            ResetTextAttributes();
                             result.ErrorCode = ErrorCode.Success;
                             result.ErrorCodeExtended = 0;
                             result.ErrorString = "Printer OK";
@@ -560,7 +560,7 @@ namespace PosPrinterSO
                     currentJustify = 1;
                 }
                 txtRotation = "N";
-                ResetScaling();
+                ResetTextAttributes();
 
                 Log("Transaction Mode Print End...");
                 // When StatusUpdate is set, the result built during the loop is discarded, and the
@@ -655,7 +655,7 @@ namespace PosPrinterSO
                         case "PrintNormalOperation":
                             PrintNormalOperation printNormalOperation = ((PrintNormalOperation)(printOperation));
                             PageModePrintNormal(printNormalOperation.Data);
-                            ResetScaling();
+                            ResetTextAttributes();
                             break;
                         case "PrintBitmapOperation":
                             PrintBitmapOperation printBitmapOperation = ((PrintBitmapOperation)(printOperation));
@@ -673,7 +673,7 @@ namespace PosPrinterSO
                     flagNonCont = true;
                     currentJustify = 1;
                 }
-                ResetScaling();
+                ResetTextAttributes();
                 txtRotation = "N";
                 Log("Rotate Print Mode End...");
                 if (additionalStatusCheck)
