@@ -474,7 +474,6 @@ namespace PosPrinterSO
 						//  normally 256 is sufficient.
 						const int numberOfBytesToRead=1024;
 						
-						//  NuberOfBytesWritten.
 						int NumberOfBytesRead;
 						NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
 						//	Buffer DataReceived from Printer.
@@ -507,7 +506,6 @@ namespace PosPrinterSO
 					byte [] DataReceived = new byte[numberOfBytesToRead];
 					GCHandle pinnedBuffer=GCHandle.Alloc(DataReceived,GCHandleType.Pinned);
 					
-					//  NuberOfBytesWritten.
 					int NumberOfBytesRead;
 					
 					//  Overlapped Structure.
@@ -607,7 +605,6 @@ namespace PosPrinterSO
 						
 						const int numberOfBytesToRead=1024;
 						
-						//  NuberOfBytesWritten.
 						int NumberOfBytesRead;
 						
 						// Overlapped Structure
@@ -641,7 +638,6 @@ namespace PosPrinterSO
 					byte [] DataReceived = new byte[numberOfBytesToRead];
 					GCHandle pinnedBuffer=GCHandle.Alloc(DataReceived,GCHandleType.Pinned);
 					
-					//  NuberOfBytesWritten.
 					int NumberOfBytesRead;
 					
 					//  Overlapped Structure.

@@ -517,7 +517,6 @@ namespace PosPrinterSO
 						//  normally 256 is sufficient.
 						const int numberOfBytesToRead=1024;
 						
-						//  NuberOfBytesWritten.
 						int NumberOfBytesRead;
 						NativeMethods.OVERLAPPED overlapped = new NativeMethods.OVERLAPPED();
 						//	Buffer DataReceived from Printer.
@@ -547,7 +546,6 @@ namespace PosPrinterSO
 					byte [] DataReceived = new byte[numberOfBytesToRead];
 					GCHandle pinnedBuffer=GCHandle.Alloc(DataReceived,GCHandleType.Pinned);
 					
-					//  NuberOfBytesWritten.
 					int NumberOfBytesRead;
 					
 					//  Overlapped Structure.
@@ -644,7 +642,6 @@ namespace PosPrinterSO
 						
 						const int numberOfBytesToRead=1024;
 						
-						//  NuberOfBytesWritten.
 						int NumberOfBytesRead;
 						
 						// Overlapped Structure
@@ -678,7 +675,6 @@ namespace PosPrinterSO
 					byte [] DataReceived = new byte[numberOfBytesToRead];
 					GCHandle pinnedBuffer=GCHandle.Alloc(DataReceived,GCHandleType.Pinned);
 					
-					//  NuberOfBytesWritten.
 					int NumberOfBytesRead;
 					
 					//  Overlapped Structure.

@@ -405,8 +405,8 @@ namespace PosPrinterSO
 
                             if (code128ParsedSubset == 'C')
                             {
-                                // For subset C the halved width is reduced by a further 100 dots
-                                // before centering, which moves the code right by 50 dots.
+                                // For subset C the width is halved and 100 dots are added before
+                                // centering, which moves the code left by 50 dots.
                                 iDataToPrint /= 2;
                                 iDataToPrint += 100;
                             }
