@@ -19,13 +19,13 @@ namespace PosPrinterSO
             {
                 System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
                 string conversion = string.Empty;
-                Version ControlObjVersion;
+                Version controlObjVersion;
                 string controlObjDescription = string.Empty;
 
-                ControlObjVersion = new Version();
+                controlObjVersion = new Version();
                 // Conversion mode and the control-object description and version are read only
                 // when this object implements ILegacyControlObject. Otherwise the log shows
-                // "None". controlObjDescription and ControlObjVersion are collected here but never
+                // "None". controlObjDescription and controlObjVersion are collected here but never
                 // appended to the log.
                 if (this is ILegacyControlObject)
                 {
@@ -37,7 +37,7 @@ namespace PosPrinterSO
                             break;
                     }
                     controlObjDescription = ((ILegacyControlObject)this).ControlObjectDescription;
-                    ControlObjVersion = ((ILegacyControlObject)this).ControlObjectVersion;
+                    controlObjVersion = ((ILegacyControlObject)this).ControlObjectVersion;
                 }
                 else
                 {
